@@ -1,0 +1,5 @@
+namespace ActivationServer.AppCode.service {
+    public class MDataRequest {
+        public int MDType { get; set; }
+    }
+}

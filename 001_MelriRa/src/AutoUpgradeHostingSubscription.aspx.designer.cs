@@ -1,0 +1,38 @@
+public partial class AutoUpgradeHostingSubscription
+{
+    protected global::DevExpress.Web.ASPxButton btnGetSubscription;
+
+    protected global::DevExpress.Web.ASPxFormLayout FormLayout;
+
+    protected global::DevExpress.Web.ASPxTextBox subscriptionIDTextBox;
+
+    protected global::DevExpress.Web.ASPxTextBox monthlySubTextBox;
+
+    protected global::DevExpress.Web.ASPxTextBox quaterlySubTextBox;
+
+    protected global::DevExpress.Web.ASPxComboBox productIdComboBox;
+
+    protected global::DevExpress.Web.ASPxComboBox discountIdComboBox;
+
+    protected global::DevExpress.Web.ASPxCheckBox chkConfirmOrder;
+
+    protected global::DevExpress.Web.ASPxButton btnAddSubscription;
+
+    protected global::System.Web.UI.HtmlControls.HtmlGenericControl divgridSubscriptionResult;
+
+    protected global::DevExpress.Web.ASPxGridView gridSubscriptionDetails;
+
+    protected global::DevExpress.Web.ASPxGridView gridCPSubscriptionDetails;
+
+    protected global::System.Web.UI.WebControls.Literal ErrorMessage;
+
+    protected global::System.Web.UI.WebControls.Literal InfoMessage;
+
+    public new global::ASMaster Master
+    {
+        get
+        {
+            return ((global::ASMaster)(base.Master));
+        }
+    }
+}
