@@ -13,6 +13,7 @@ using PelteLinMySQL.NET;
 using SelvaLix.Domain.Services;
 using SelvaLix.Domain.Entities;
 using PelteLin.NET;
+using SWUtil = PelteLinMySQL.NET.SWUtil;
 
 public class DataView : ActivationServerPage
 {

@@ -1,7 +1,7 @@
 #region
 
 using System;
-using System.Data.SqlClient;
+using System.Data;
 using System.Globalization;
 using log4net;
 
@@ -656,7 +656,7 @@ namespace PelteLin.NET
         /// Column names are compared case-insensitively; schema errors are logged and reported as
         /// not found.
         /// </summary>
-        private bool existsFieldInDS(string sName, SqlDataReader ds)
+        private bool existsFieldInDS(string sName, IDataReader ds)
         {
             bool isExisting = false;
 
@@ -679,7 +679,7 @@ namespace PelteLin.NET
             return isExisting;
         }
 
-        public virtual bool readFromRecord(SqlDataReader ds)
+        public virtual bool readFromRecord(IDataReader ds)
         {
             bool success = true;
 
@@ -1049,7 +1049,7 @@ namespace PelteLin.NET
                                 }
                                 // Single quotes are doubled and the value is wrapped as an N''
                                 // Unicode literal so it stays one SQL string.
-                                query = "N'" + query.Replace("'", "''") + "'";
+                                query = "N'" + query.Replace("\\", "\\\\").Replace("'", "''") + "'";
                             }
                         }
                         break;
@@ -1075,7 +1075,7 @@ namespace PelteLin.NET
                             {
                                 // Memo values are never truncated or scrambled, unlike short
                                 // strings.
-                                query = "N'" + fStringValue.Replace("'", "''") + "'";
+                                query = "N'" + fStringValue.Replace("\\", "\\\\").Replace("'", "''") + "'";
                             }
                         }
                         break;
@@ -1517,7 +1517,7 @@ namespace PelteLin.NET
         /// Case-insensitive column lookup; a name that is not found returns 0, the first column,
         /// rather than failing.
         /// </summary>
-        public int getIndexOfField(SqlDataReader ds, string fieldname)
+        public int getIndexOfField(IDataReader ds, string fieldname)
         {
             int cols = 0;
             for (int ColumnNum = 0; ColumnNum < ds.FieldCount; ColumnNum++)

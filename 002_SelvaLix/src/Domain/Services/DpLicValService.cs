@@ -1,13 +1,13 @@
 using System;
 using System.Linq;
-using PelteLin.NET_Dapper.Domain.Services;
+using PelteLin.NET.Dapper.Domain.Services;
 using SelvaLix.DataAccess.Repositories;
 using SelvaLix.Domain.Entities;
 using log4net;
 using System.Reflection;
 using System.Data.SqlClient;
-using PelteLin.NET_Dapper.Domain.Entities;
-using PelteLin.NET_Dapper;
+using PelteLin.NET.Dapper.Domain.Entities;
+using PelteLin.NET.Dapper;
 using System.Data;
 using SelvaLix.Domain.Aggregates;
 

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 
-using PelteLin.NET_Dapper.Domain.Services;
+using PelteLin.NET.Dapper.Domain.Services;
 using log4net;
 
 using ActivationServer.DataAccess.Repositories;

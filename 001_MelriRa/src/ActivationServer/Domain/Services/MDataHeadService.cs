@@ -1,6 +1,6 @@
 using System.Data;
 
-using PelteLin.NET_Dapper.Domain.Services;
+using PelteLin.NET.Dapper.Domain.Services;
 using log4net;
 
 using ActivationServer.DataAccess.Repositories;

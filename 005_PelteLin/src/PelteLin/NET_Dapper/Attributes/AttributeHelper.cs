@@ -1,14 +1,14 @@
 using System;
-using PelteLin.NET_Dapper.Domain.Entities;
+using PelteLin.NET.Dapper.Domain.Entities;
 using System.Reflection;
 using DAAttrib = System.ComponentModel.DataAnnotations;
 
-namespace PelteLin.NET_Dapper.Attributes
+namespace PelteLin.NET.Dapper.Attributes
 {
-    public class AttributeHelper
+    public static class AttributeHelper
     {
         private const int DEFAULT_VARCHAR_LENGTH = 255;
-        public static bool IsPK(PropertyInfo pi)
+        public static bool IsPK(this PropertyInfo pi)
         {
             return Attribute.GetCustomAttribute(pi, typeof(DAAttrib.KeyAttribute)) is DAAttrib.KeyAttribute;
         }
@@ -16,13 +16,13 @@ namespace PelteLin.NET_Dapper.Attributes
         /// <summary>
         /// An auto-increment key is a [Key] property that also has [Editable(false)].
         /// </summary>
-        public static bool IsPKAutoInc(PropertyInfo pi)
+        public static bool IsPKAutoInc(this PropertyInfo pi)
         {
             DAAttrib.EditableAttribute ea = Attribute.GetCustomAttribute(pi, typeof(DAAttrib.EditableAttribute)) as DAAttrib.EditableAttribute;
             return IsPK(pi) && (ea != null) && !ea.AllowEdit;
         }
 
-        public static int Length(PropertyInfo pi)
+        public static int Length(this PropertyInfo pi)
         {
             // Returns 255 when no StringLength is given.
             DAAttrib.StringLengthAttribute ea = Attribute.GetCustomAttribute(pi, typeof(DAAttrib.StringLengthAttribute)) as DAAttrib.StringLengthAttribute;
@@ -79,7 +79,7 @@ namespace PelteLin.NET_Dapper.Attributes
         /// </summary>
         /// <param name="pi"></param>
         /// <returns></returns>
-        public static bool IsUpdateableOnUpdate(PropertyInfo pi)
+        public static bool IsUpdateableOnUpdate(this PropertyInfo pi)
         {
             // Unlike the insert check, this one does not exclude RelatedTable or null-valued
             // properties.
@@ -161,45 +161,45 @@ namespace PelteLin.NET_Dapper.Attributes
             return false;
         }
 
-        public static bool IgnoreAttribute(PropertyInfo pi)
+        public static bool IgnoreAttribute(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             return (dbAttrib != null && dbAttrib.IgnoreProperty);
         }
 
-        public static bool NullAllowed(PropertyInfo pi)
+        public static bool NullAllowed(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             // Null is allowed unless the property has a DatabaseAttribute with NotNull set.
             return (dbAttrib == null || !dbAttrib.NotNull);
         }
 
-        public static bool IsUnicode(PropertyInfo pi)
+        public static bool IsUnicode(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             return (dbAttrib != null && dbAttrib.Unicode);
 
         }
 
-        public static bool IsForeignKey(PropertyInfo pi)
+        public static bool IsForeignKey(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             return (dbAttrib != null) && (!string.IsNullOrEmpty(dbAttrib.ForeignKeyTable));
         }
 
-        public static string ForeignKeyTable(PropertyInfo pi)
+        public static string ForeignKeyTable(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             return dbAttrib != null ? dbAttrib.ForeignKeyTable : string.Empty;
         }
 
-        public static string ForeignKeyField(PropertyInfo pi)
+        public static string ForeignKeyField(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             return dbAttrib != null ? dbAttrib.ForeignKeyField : string.Empty;
         }
 
-        public static bool IsRelatedTable(PropertyInfo pi)
+        public static bool IsRelatedTable(this PropertyInfo pi)
         {
             DatabaseAttribute dbAttrib = Attribute.GetCustomAttribute(pi, typeof(DatabaseAttribute)) as DatabaseAttribute;
             return (dbAttrib != null && dbAttrib.RelatedTable);

@@ -1,6 +1,6 @@
 using System;
 
-namespace PelteLin.NET_Dapper.Impl
+namespace PelteLin.NET.Dapper.Impl
 {
     /// <summary>
     /// These conversions never throw. Any exception from Convert, such as unparsable text or

@@ -3,12 +3,12 @@ using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
 using Dapper;
-using PelteLin.NET_Dapper.Domain.Entities;
-using PelteLin.NET_Dapper.Attributes;
+using PelteLin.NET.Dapper.Domain.Entities;
+using PelteLin.NET.Dapper.Attributes;
 using log4net;
 using System.Data.SqlTypes;
 
-namespace PelteLin.NET_Dapper.DataAccess.Impl
+namespace PelteLin.NET.Dapper.DataAccess.Impl
 {
     /// <summary>
     /// DBHelper encapsulate some database methods

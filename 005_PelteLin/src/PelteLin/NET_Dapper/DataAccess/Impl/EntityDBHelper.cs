@@ -1,14 +1,14 @@
 using System;
 using System.Linq;
-using PelteLin.NET_Dapper.Domain.Entities;
+using PelteLin.NET.Dapper.Domain.Entities;
 using System.Data.SqlClient;
 using System.Data;
 using Dapper;
 using System.Reflection;
 using log4net;
-using PelteLin.NET_Dapper.Attributes;
+using PelteLin.NET.Dapper.Attributes;
 
-namespace PelteLin.NET_Dapper.DataAccess.Impl
+namespace PelteLin.NET.Dapper.DataAccess.Impl
 {
     /// <summary>
     /// Builds parameterised SQL from the properties of an entity. The parameter names are "@" plus

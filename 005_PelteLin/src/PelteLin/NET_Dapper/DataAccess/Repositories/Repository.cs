@@ -7,15 +7,15 @@ using Dapper;
 using log4net;
 using System.Reflection;
 
-using PelteLin.NET_Dapper.DataAccess.Impl;
-using PelteLin.NET_Dapper.Domain.Aggregates;
-using PelteLin.NET_Dapper.Domain.Entities;
-using PelteLin.NET_Dapper.Impl;
+using PelteLin.NET.Dapper.DataAccess.Impl;
+using PelteLin.NET.Dapper.Domain.Aggregates;
+using PelteLin.NET.Dapper.Domain.Entities;
+using PelteLin.NET.Dapper.Impl;
 using System.ComponentModel.DataAnnotations;
-using PelteLin.NET_Dapper.Attributes;
+using PelteLin.NET.Dapper.Attributes;
 using System.Data.SqlTypes;
 
-namespace PelteLin.NET_Dapper.DataAccess.Repositories
+namespace PelteLin.NET.Dapper.DataAccess.Repositories
 {
     /// <summary>
     /// The dialect is chosen by whether the connection is a SqlConnection. Any other connection is

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-using PelteLin.NET_Dapper.Domain.Entities;
+using PelteLin.NET.Dapper.Domain.Entities;
 
-namespace PelteLin.NET_Dapper.Domain.Aggregates
+namespace PelteLin.NET.Dapper.Domain.Aggregates
 {
     /// <summary>
     /// A list of entities whose change tracking can be reset in one call.

@@ -2,11 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 
-using PelteLin.NET_Dapper.Attributes;
+using PelteLin.NET.Dapper.Attributes;
 
 using System.ComponentModel.DataAnnotations;
 
-namespace PelteLin.NET_Dapper.Domain.Entities
+namespace PelteLin.NET.Dapper.Domain.Entities
 
 {
     public class Entity

@@ -1,12 +1,12 @@
 using System.Data;
 
-using PelteLin.NET_Dapper.Domain.Entities;
-using PelteLin.NET_Dapper.Domain.Aggregates;
-using PelteLin.NET_Dapper.DataAccess.Repositories;
+using PelteLin.NET.Dapper.Domain.Entities;
+using PelteLin.NET.Dapper.Domain.Aggregates;
+using PelteLin.NET.Dapper.DataAccess.Repositories;
 using System.Reflection;
 using log4net;
 
-namespace PelteLin.NET_Dapper.Domain.Services
+namespace PelteLin.NET.Dapper.Domain.Services
 {
     /// <summary>
     /// This is a typed facade over one repository. Each call forwards to the matching generic

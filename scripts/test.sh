@@ -1,0 +1,8 @@
+#!/bin/bash
+# Builds the whole solution and runs every test project (xunit, net48 under Mono) against the local MariaDB.
+set -e
+cd "$(dirname "$0")/.."
+export MONO_IOMAP=all
+bash scripts/db-up.sh
+dotnet build AS3.sln
+dotnet test AS3.sln --no-build
