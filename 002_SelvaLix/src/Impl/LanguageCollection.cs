@@ -12,6 +12,20 @@ namespace SelvaLix.Impl
     public class LanguageCollection
     {
         /// <summary>
+        /// Text ids of the language file for the search form's messages.
+        /// </summary>
+        public enum LI
+        {
+            From = 7001,
+            To = 7002,
+            Date = 7003,
+            Bool = 7004,
+            Value = 7005,
+            ExpectedType = 7006,
+            PrecedesOrInvalid = 7007
+        }
+
+        /// <summary>
         /// Shared by every caller in the process; ReadLanguageFile clears and refills this one
         /// instance rather than replacing it.
         /// </summary>

@@ -11,7 +11,8 @@ using log4net;
 using System.Reflection;
 using System.Web;
 using System.Web.SessionState;
-using SelvaLix.Datasets;
+using AccessList = SelvaLix.Domain.Entities.AccessList;
+using AccessListItem = SelvaLix.Domain.Entities.AccessListItem;
 
 namespace SelvaLix.Domain.BObjects
 {
