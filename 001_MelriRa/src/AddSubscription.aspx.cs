@@ -42,7 +42,7 @@ public partial class AddSubscription : ActivationServerPage
             if (bValid)
             {
 
-                Master.Theme = (int)Themes.Theme.AWOW_Violet;
+                Master.Theme = (int)ASMaster.Themes.AWOW_Violet;
                 Session["ShowLPWASSidebar"] = "true";
 
                 if (!IsPostBack)

@@ -38,7 +38,7 @@ public partial class AutoUpgradeSubscription : ActivationServerPage
 
             if (validUser.Equals(true))
             {                
-                Master.Theme = MKWeb.ThemeLookupType.CONTENT_ENTRY;
+                Master.Theme = (int)ASMaster.Themes.CONTENT_ENTRY;
                 Session["ShowLPWASSidebar"] = "true";
 
                 if (!IsPostBack)

@@ -201,7 +201,7 @@ public class ChangePassword : ActivationServerPage
                 lblInfo.Text = LanguageCollection.getTextForID(lpwebfrontend.Language, (int)LanguageCollection.appl.Password.expired);
                 lblInfo.Visible = true;
             }
-            Master.Theme = (int)Themes.NormalNoSidebar;
+            Master.Theme = (int)ASMaster.Themes.NormalNoSidebar;
             Session["ShowLPWASSidebar"] = "true";
             Disabling();
             if (!IsPostBack) {

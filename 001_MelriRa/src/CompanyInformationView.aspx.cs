@@ -493,7 +493,7 @@ public partial class CompanyInformationView : ActivationServerPage
 
             if (userIsValid)
             {
-                Master.Theme = ASMasterTheme.ContentPage;
+                Master.Theme = (int)ASMaster.Themes.ContentPage;
                 Session["ShowLPWASSidebar"] = "true";
 
                 if (!IsPostBack)

@@ -768,7 +768,7 @@ public class ModuleView : ActivationServerPage
             log.Info("ModuleView.aspx");
             if (okay)
             {
-                Master.Theme = ASMaster.ThemeColor.LICENSE;
+                Master.Theme = (int)ASMaster.Themes.LICENSE;
 
                 if (!IsPostBack)
                 {

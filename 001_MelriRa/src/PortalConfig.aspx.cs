@@ -122,7 +122,7 @@ public partial class PortalConfig : ActivationServerPage
 
             if (isUserValid)
             {
-                Master.Theme = ASMaster.THEME.PORTAL;
+                Master.Theme = (int)ASMaster.Themes.PORTAL;
 
                 if (!IsPostBack)
                 {

@@ -62,7 +62,7 @@ public partial class TwoFactorAuth : ActivationServerPage
 
             lpwebfrontend = (MelriRa.LPWebFrontend)Session["LPWebFrontend"];
             log.Info("TwoFactorAuth.aspx");
-            this.Master.Theme = Theme.Black;
+            this.Master.Theme = (int)ASMaster.Themes.Black;
             Session["ShowLPWASSidebar"] = "true";
             dbp = Session["dbp"] as PelteLinMySQL.NET.SJDBProperty;
             if (dbp == null)

@@ -57,7 +57,7 @@ public partial class UpdateCPSubscription : ActivationServerPage
             // Load the controls only if the user validation is success
             if (isUserValid)
             {
-                this.Master.Theme = Theme.Black;
+                this.Master.Theme = (int)ASMaster.Themes.Black;
                 Session["ShowLPWASSidebar"] = "true";
                 if (!IsPostBack)
                 {

@@ -42,7 +42,7 @@ public partial class UpdateSubscription : ActivationServerPage
             {
 
 
-                Master.Theme = global::ActivationServer.Theme.aluminized;
+                Master.Theme = (int)ASMaster.Themes.aluminized;
                 Session["ShowLPWASSidebar"] = "true";
                 if (!IsPostBack)
                 {

@@ -287,7 +287,7 @@ public partial class UsageMetrics : ActivationServerPage
 
         if (valid)
         {
-            Master.Theme = global::ActivationServer.Theme.utilitarian;
+            Master.Theme = (int)ASMaster.Themes.utilitarian;
 
             if (!IsPostBack)
             {

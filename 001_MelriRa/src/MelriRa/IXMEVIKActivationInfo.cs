@@ -6,7 +6,7 @@ using SelvaLix.Impl;
 
 namespace MelriRa
 {
-	public class IXMEVIKActivationInfo
+	public class LPWASActivationInfo
 	{
 		#region fields
 
@@ -28,7 +28,7 @@ namespace MelriRa
 		/// Reads only the first row. The reader is closed on every path, so the caller must not use
 		/// it afterwards.
 		/// </summary>
-		public IXMEVIKActivationInfo(MySqlDataReader reader)
+		public LPWASActivationInfo(MySqlDataReader reader)
 		{
 			int col=-1;
 			if(!reader.IsClosed)
@@ -76,7 +76,7 @@ namespace MelriRa
 		/// file. The path argument must end with a directory separator, because the file name is
 		/// appended to it directly.
 		/// </summary>
-		public string WriteXMLFile(DraleLiaFrontend lpwebfrontend,string path)
+		public string WriteXMLFile(LPWebFrontend lpwebfrontend,string path)
 		{
 			string UserName;
 			int Elements=0;

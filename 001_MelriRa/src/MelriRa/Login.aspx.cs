@@ -704,7 +704,7 @@ namespace MelriRa
                             if (!string.IsNullOrEmpty(WebFrontendHelper.GetUserIp(Context.Request)))
                             {
                                 string[] userIpAddresses = (WebFrontendHelper.GetUserIp(Context.Request)).Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
-                                foreach (AccessListItem accessListItem in accessList.AccessListItems)
+                                foreach (SelvaLix.Domain.Entities.AccessListItem accessListItem in accessList.AccessListItems)
                                 {
                                     string[] strValues = (accessListItem.Value).Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
                                     

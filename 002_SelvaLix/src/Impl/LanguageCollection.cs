@@ -26,6 +26,29 @@ namespace SelvaLix.Impl
         }
 
         /// <summary>
+        /// Text ids of the language file by area, for the password and settings pages.
+        /// </summary>
+        public class appl
+        {
+            public enum Buttontext { Cancel = 34, Save = 256 }
+            public enum Klammer { mandatoryInput = 7201 }
+            public enum MasterPage { MyLoginSettings = 7211, CustomizeViewAndModifyscreen = 7212, UsernameCapture = 7213 }
+            public enum Tooltip_help { desription_line_directory_service = 7221 }
+            public enum Password
+            {
+                ChangePasswordHeader = 7231, ChangePasswordText = 7232, CurrentPassword = 7233, NewPassword = 7234, Repetition = 7235,
+                pwd_not_the_same = 7236, enter_valid_new_pwd = 7237, incorrect_current_pwd = 7238, expired = 7239,
+                pwd_length_too_short = 7240, pwd_contains_username = 7241
+            }
+            public enum Message
+            {
+                min_two_loweror_upper_letters = 7251, Please_include_atleast_one_uppecase_character_in_password = 7252,
+                Please_include_atleast_two_numerical_character_in_password = 7253, one_special_symbols_in_passwords = 7254,
+                new_password_shouldnot_be_old_old = 7255
+            }
+        }
+
+        /// <summary>
         /// Shared by every caller in the process; ReadLanguageFile clears and refills this one
         /// instance rather than replacing it.
         /// </summary>

@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+using SelvaLix.service;
 
 namespace SelvaLix.Registerserver00000000 {
     /// <summary>

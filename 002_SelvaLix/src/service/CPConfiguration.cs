@@ -237,8 +237,11 @@ SELECT '' as eMail, CompanyName, HostingID FROM tblCompanyInformation;", conn))
                     try
                     {
                         log.Debug(string.Format("Now checking license with {0}...", jChk.ToString()));
-                        BasicHttpsBinding binding = new BasicHttpsBinding();
-                        EndpointAddress endpoint = new EndpointAddress("https://registerserver.net/00000000/lpws.asmx");
+                        // The register server's address is the setting RegisterServerURL (default: the
+                        // maker's server); a plain http address, e.g. a local stand-in, gets the http binding.
+                        string registerServerUrl = SWUtil.getAppConfig("RegisterServerURL", "https://registerserver.net/00000000/lpws.asmx");
+                        System.ServiceModel.Channels.Binding binding = registerServerUrl.StartsWith("http:") ? (System.ServiceModel.Channels.Binding)new BasicHttpBinding() : new BasicHttpsBinding();
+                        EndpointAddress endpoint = new EndpointAddress(registerServerUrl);
                         MelreZaASPNetWebServiceSoapClient client = new MelreZaASPNetWebServiceSoapClient(binding, endpoint);
                         string strChkLicRes = client.ChkLic(jChk.ToString());
 

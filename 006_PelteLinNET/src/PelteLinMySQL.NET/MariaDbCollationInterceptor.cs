@@ -1,5 +1,6 @@
-// Added so MySql.Data 6.9.12 can open connections to MariaDB 10.10 and later: their SHOW COLLATION
-// lists collations without an id, which the connector cannot read while opening a connection.
+// Added so MySql.Data 6.9.12 can work with MariaDB 10.10 and later: their SHOW COLLATION lists
+// collations without an id, which the connector cannot read while opening a connection, and names
+// the utf8 character set "utf8mb3", which the connector does not know (information_schema columns).
 // Used from the connection string:
 // CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET
 using System.Data;
@@ -15,7 +16,7 @@ namespace PelteLinMySQL.NET
             {
                 return false;
             }
-            returnValue = new MySqlCommand("SHOW COLLATION WHERE Id IS NOT NULL", ActiveConnection).ExecuteReader(behavior);
+            returnValue = new MySqlCommand("SELECT ID AS id, REPLACE(CHARACTER_SET_NAME, 'utf8mb3', 'utf8') AS charset FROM information_schema.COLLATIONS WHERE ID IS NOT NULL", ActiveConnection).ExecuteReader(behavior);
             return true;
         }
     }

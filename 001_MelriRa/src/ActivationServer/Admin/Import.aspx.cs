@@ -588,7 +588,7 @@ namespace ActivationServer.Admin
             writevalid = IsUserValid(lpwebfrontend, "tls");
 
             log.Info("Import.aspx");
-            Master.Theme = ThemeFrontend.Jobs;
+            Master.Theme = (int)ASMaster.Themes.Jobs;
             Session["ShowLPWASSidebar"] = "true";
             if (writevalid)
             {

@@ -26,7 +26,10 @@ namespace PelteLin.NET.Dapper.Domain.Entities
                 {
                     if (painfo.IsPK())
                     {
-                        return Convert.ToInt32(painfo.GetValue(this, null));
+                        object key = painfo.GetValue(this, null);
+                        // A text key (AspNetUsers.Id) is not numbered: once set, the row is stored.
+                        if (key is string) return string.IsNullOrEmpty((string)key) ? -1 : 1;
+                        return Convert.ToInt32(key);
                     }
                 }
 

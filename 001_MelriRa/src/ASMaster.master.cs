@@ -1,0 +1,76 @@
+// Written for this build from its callers (29 pages use it as their master; the first commit does not hold it):
+// the master page with the tabulators, the sidebar, the toolbar action field and the AjaxPro registrations.
+using System;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+using System.Web.UI.WebControls;
+using MelriRa;
+
+public class ASMaster : MasterPage
+{
+    /// <summary>
+    /// The themes pages choose; Key (1) and Normal (2) are the ones most pages set by number.
+    /// </summary>
+    public enum Themes
+    {
+        Key = 1, Normal = 2, NormalNoSidebar, Classic, ContentPage, Black, LICENSE, CONTENT_ENTRY, PORTAL,
+        AWOW_Violet, Jobs, utilitarian, aluminized
+    }
+
+    protected HtmlGenericControl masterBody;
+    protected HtmlForm form1;
+    protected HiddenField hfBtnAction;
+    protected LPWASTabulators LPWASTabulators1;
+    protected LPWASSidebar LPWASSidebar1;
+    protected ContentPlaceHolder MainContent;
+
+    public int Theme { get; set; } = (int)Themes.Normal;
+
+    /// <summary>
+    /// The toolbar action posted back by ASMasterAction('save'|'cancel'|...) in the browser; pages reset it to "".
+    /// </summary>
+    public string BtnAction
+    {
+        get { return hfBtnAction.Value; }
+        set { hfBtnAction.Value = value; }
+    }
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        LPWebFrontend lpwebfrontend = Session["LPWebFrontend"] as LPWebFrontend;
+        if (lpwebfrontend == null || lpwebfrontend.userloggedin == null)
+        {
+            Response.Redirect("Login.aspx?timeout=true");
+            return;
+        }
+        if (!(Page is ActivationServerPage))
+        {
+            lpwebfrontend.userloggedin.timeoutSessionIfNec(Session, Request, Response);
+        }
+
+        if (string.IsNullOrEmpty(lpwebfrontend.ReportsMenu.Header))
+        {
+            lpwebfrontend.ReloadMenues();
+        }
+        LPWASSidebar1.Initialize(lpwebfrontend.ReportsMenu, true, Theme == (int)Themes.NormalNoSidebar);
+
+        string page = System.IO.Path.GetFileName(Request.Path).ToLower();
+        if (page.StartsWith("manage") || page.StartsWith("edit"))
+        {
+            LPWASTabulators1.Initialize(LPWASTabulators.Scope_ViewAndModify);
+        }
+        else if (page.StartsWith("tools"))
+        {
+            LPWASTabulators1.Initialize(LPWASTabulators.Scope_Tools);
+        }
+        else
+        {
+            LPWASTabulators1.Initialize(LPWASTabulators.Scope_Report);
+        }
+    }
+
+    protected void Page_PreRender(object sender, EventArgs e)
+    {
+        masterBody.Attributes["class"] = "theme-" + ((Themes)Theme).ToString();
+    }
+}

@@ -1,0 +1,82 @@
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Admin.Tests
+{
+    [Collection("admin")]
+    public class LoginTests
+    {
+        private readonly AdminApp app;
+
+        public LoginTests(AdminApp app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public void AdminLogsInAndLandsOnStartWithTheMenu()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                HttpResponseMessage res = AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string html = res.Content.ReadAsStringAsync().Result;
+                Assert.EndsWith("/Start.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                Assert.Contains("<div id=\"menuJson\">", html);
+                Assert.Contains("ManageActivations.aspx?showgrid=requests", html);
+                Assert.Contains("Logout", html);
+            }
+        }
+
+        [Fact]
+        public void WrongPasswordShowsTheLoginError()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                HttpResponseMessage res = AdminApp.Login(client, "admin", "wrong");
+                Assert.EndsWith("/Login.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                Assert.Contains("Unknown user name or wrong password!", res.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void EmptyUserNameShowsTheRequiredFieldMessage()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                string html = AdminApp.Login(client, "", "x").Content.ReadAsStringAsync().Result;
+                Match validator = Regex.Match(html, "<span[^>]*id=\"rfvUsername\"[^>]*>([^<]*)</span>");
+                Assert.True(validator.Success);
+                Assert.DoesNotContain("display:none", validator.Value.Replace(" ", ""));
+                Assert.Equal("Please enter your user name!", validator.Groups[1].Value);
+            }
+        }
+
+        [Fact]
+        public void NonAdminUserIsRefusedUnderTheBasicLicence()
+        {
+            app.Exec("INSERT INTO tblUser (Username, Password, eMail, IsActive, ViewAndModify, Language, PasswordUpdatedDate) "
+                + "VALUES ('jdoe', @p0, 'jdoe@localhost', 1, 1, 'english', NOW())",
+                System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile("Secret#1", "sha1"));
+            using (HttpClient client = app.NewClient())
+            {
+                HttpResponseMessage res = AdminApp.Login(client, "jdoe", "Secret#1");
+                Assert.EndsWith("/Login.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                Assert.Contains("Access denied!", res.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void MenuJsonOnlyAfterLogin()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                Assert.Equal("unauthorized", client.GetStringAsync("ASMenu.aspx").Result.Trim());
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string json = client.GetStringAsync("ASMenu.aspx").Result;
+                Assert.StartsWith("[{\"id\":1,\"parentId\":-1,\"text\":\"Start\"", json);
+                Assert.Contains("\"url\":\"ManageUsers.aspx\"", json);
+            }
+        }
+    }
+}
