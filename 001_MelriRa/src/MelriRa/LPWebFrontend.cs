@@ -16,7 +16,7 @@ using SelvaLix.service;
 
 namespace MelriRa
 {
-    public class LPWebFrontend
+    public partial class LPWebFrontend
     {
         private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
