@@ -1,0 +1,253 @@
+// Written for this build: the web service class of jobservice.asmx, which the first commit's
+// LpWeb/jobservice.asmx.cs does not hold (that file has only the protocol helpers). Its operations
+// are those of the SOAP interface in 002 Registerserver00000000/MelreZaASPNetWebServiceSoapClient.cs
+// that a handler of the first commit does: each hands its request to WSWorker, DataWorker and the
+// SelvaLix.service Call* classes and returns their result.
+using System;
+using System.Reflection;
+using System.Web.Services;
+using log4net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using SelvaLix.Impl;
+using SelvaLix.service;
+
+namespace LpWeb
+{
+    [WebService(Namespace = "http://www.mirage-systems.de/", Name = "MelreZa-ASP.Net-WebService")]
+    public class jobservice : WebService
+    {
+        private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+        private WSWorker Worker
+        {
+            get { return (WSWorker)Application["wsworker"]; }
+        }
+
+        private string IP
+        {
+            get { return Context.Request.UserHostAddress; }
+        }
+
+        /// <summary>
+        /// Licence check as JSON {Projectname, EntryKey, SysId, Customer, EMail, AppVersion}
+        /// (the request CPConfiguration sends); answered by WSWorker.ChkLic.
+        /// </summary>
+        [WebMethod]
+        public string ChkLic(string reqjson)
+        {
+            JObject req;
+            try
+            {
+                req = JObject.Parse(reqjson ?? "");
+            }
+            catch (JsonException ex)
+            {
+                log.Warn("ChkLic called with a request that is no JSON object", ex);
+                return new JObject { { "ChkLicError", 3061 } }.ToString(Formatting.None);
+            }
+            return Worker.ChkLic((string)req["Projectname"], 83, (string)req["EntryKey"], (string)req["SysId"],
+                (string)req["Customer"], (string)req["EMail"], (string)req["AppVersion"], IP, Context.Request.UserHostName, LPUtils.GetNewID());
+        }
+
+        /// <summary>
+        /// Activation of a module for the licence entry of the key: the entry is checked (or made)
+        /// and the keys for the module and the system id come back, with the id to acknowledge.
+        /// </summary>
+        [WebMethod]
+        public LPResult ActivateModule(LPRequest request)
+        {
+            LPResult res = new LPResult();
+            checkLicence(request, request.Modulename, 0, res);
+            return res;
+        }
+
+        /// <summary>
+        /// Check of the licence entry of the key for a module; answers the next and end of
+        /// validation.
+        /// </summary>
+        [WebMethod]
+        public LPAdvResult CheckModule(LPAdvRequest request)
+        {
+            LPAdvResult res = new LPAdvResult();
+            checkLicence(request, "", 0, res);
+            return res;
+        }
+
+        /// <summary>
+        /// Frees the computer of the request from the key's licence entry (no module, or module
+        /// "Licence") or module entry.
+        /// </summary>
+        [WebMethod]
+        public LPAdvResult DeactivateModule(LPAdvRequest request)
+        {
+            request.Requesttype = (int)LPAdvRequest.EnumRequesttype.art_DeactivateModule;
+            return deactivate(request, 0);
+        }
+
+        /// <summary>
+        /// Whether the module of the project is configured for key generation in-process: "0",
+        /// "3063" for an unknown project, "3101" for an unknown module, "3102" for a licence
+        /// definition without secure key.
+        /// </summary>
+        [WebMethod]
+        public string TestConfiguration(string project, string moduleID)
+        {
+            WebProject proj = ASConfiguration.Projects.getProject(project ?? "");
+            if (proj == null)
+            {
+                return WSWorker.UnknownProject.ToString();
+            }
+            string psk = "";
+            return proj.doSimpleProduct(proj.GeneratorPath, proj.GeneratorConfig, moduleID, ref psk).ToString();
+        }
+
+        [WebMethod]
+        public string Version(bool fullInfo)
+        {
+            Version v = typeof(WSWorker).Assembly.GetName().Version;
+            return fullInfo ? v.ToString() : v.ToString(2);
+        }
+
+        [WebMethod]
+        public string TestJoinCustomer(string listWithComma)
+        {
+            return CustomerHandling.testJoinCustomers(listWithComma);
+        }
+
+        /// <summary>
+        /// A call of the LP client: parms are the coded parameters (ASRPs) of the request type,
+        /// answered by the coded result (ASRRs), or "" when the request is too broken to answer.
+        /// </summary>
+        [WebMethod]
+        public string ASReq(string projectname, int ctype, string parms)
+        {
+            WebProject proj = ASConfiguration.Projects.getProject(projectname ?? "");
+            ASRPs asrps = new ASRPs(ctype, proj);
+            int rc = asrps.unpackParams(parms);
+            if (rc != 0)
+            {
+                log.Warn(string.Format("ASReq for project {0} refused with {1}", projectname, rc));
+                return refuse(ctype, asrps.RPW, rc);
+            }
+            switch (asrps.Requesttype)
+            {
+                case "InitLicence":
+                    {
+                        CallInitLicence call = new CallInitLicence(asrps);
+                        LPAdvRequest req = new LPAdvRequest();
+                        call.fillAdvRequest(req);
+                        LPAdvResult res = new LPAdvResult();
+                        checkLicence(req, req.Modulename, call.Systemtype, res);
+                        return answer(call, res);
+                    }
+                case "CheckModule":
+                    {
+                        CallCheckModule call = new CallCheckModule(asrps);
+                        LPAdvRequest req = new LPAdvRequest();
+                        call.fillAdvRequest(req, call.getParamByToken("RT", -1));
+                        LPAdvResult res = new LPAdvResult();
+                        checkLicence(req, "", call.getParamByToken("ST", 0), res);
+                        call.NextValidation = res.NextValidation;
+                        call.EndValidation = res.EndValidation;
+                        call.Keys = res.Keys;
+                        call.NewWebActivationState = res.NewWebActivationState;
+                        return answer(call, res);
+                    }
+                case "DeactivateModule":
+                    {
+                        CallDeactivateModule call = new CallDeactivateModule(asrps);
+                        LPAdvRequest req = new LPAdvRequest();
+                        call.fillAdvRequest(req);
+                        return answer(call, deactivate(req, call.getParamByToken("ST", 0)));
+                    }
+                default:
+                    log.Warn(string.Format("ASReq with unknown request type {0}", asrps.Requesttype));
+                    return refuse(ctype, asrps.RPW, 3061);
+            }
+        }
+
+        private static string refuse(int ctype, string rpw, int rc)
+        {
+            if (string.IsNullOrEmpty(rpw))
+            {
+                return "";
+            }
+            ASRRs rrs = new ASRRs(ctype, rpw);
+            rrs.Returncode = rc;
+            return rrs.packResult();
+        }
+
+        private static string answer(CallBase call, LPResult res)
+        {
+            call.Returncode = res.Returncode;
+            call.ReturnMessage = res.Errormessage;
+            call.Ack = res.Ack;
+            return call.getResultString();
+        }
+
+        // Runs the licence check of the request through DataWorker and stores it; product names
+        // the module to make keys for (none when empty). An LPAdvResult gets the next and end of
+        // validation of the module; an LPResult the id to acknowledge the keys with.
+        private void checkLicence(LPRequest request, string product, int systemtype, LPResult res)
+        {
+            WebProject proj = ASConfiguration.Projects.getProject(request.Projectname ?? "");
+            if (proj == null)
+            {
+                res.Returncode = WSWorker.UnknownProject;
+                res.Errormessage = string.Format("Project {0} is not configured", request.Projectname);
+                return;
+            }
+            request.CallerType = "LP";
+            DataWorker dw = new DataWorker(ASConfiguration.ConnectionString, LPUtils.GetNewID());
+            if (!dw.protocolRequest(IP, request, systemtype) || !dw.createObjects())
+            {
+                res.Returncode = 3008;
+                return;
+            }
+            string keys = "";
+            string error = "";
+            bool isAbused = false;
+            int rc = dw.processCheckLicence(proj.Projectname, request.EntryKey, product, request.Customername, 0,
+                request.SystemID, proj, ref keys, ref error, ref isAbused, proj.ExpiresAfterDay, proj.DefaultLicenceInfo,
+                proj.DefaultMaxVersion, request.AppVersion);
+            LPAdvResult adv = res as LPAdvResult;
+            if (rc == 0 && adv != null)
+            {
+                adv.NextValidation = dw.getNextValidation(proj, request.Modulename);
+                adv.EndValidation = dw.getEndValidation(proj, request.Modulename);
+            }
+            int ackId = -1;
+            int stored = dw.storeAll(rc, ref ackId, adv != null);
+            res.Returncode = rc != 0 ? rc : stored;
+            res.Errormessage = error;
+            res.Ack = ackId;
+            res.Keys = res.Returncode == 0 ? keys : "";
+        }
+
+        private LPAdvResult deactivate(LPAdvRequest request, int systemtype)
+        {
+            WebProject proj = ASConfiguration.Projects.getProject(request.Projectname ?? "");
+            LPAdvResult res = new LPAdvResult();
+            if (proj == null)
+            {
+                res.Returncode = WSWorker.UnknownProject;
+                res.Errormessage = string.Format("Project {0} is not configured", request.Projectname);
+                return res;
+            }
+            request.CallerType = "LP";
+            DataWorker dw = new DataWorker(ASConfiguration.ConnectionString, LPUtils.GetNewID());
+            if (!dw.protocolAdvRequest(IP, request, systemtype) || !dw.createObjects())
+            {
+                res.Returncode = 3008;
+                return res;
+            }
+            if (string.IsNullOrEmpty(request.Modulename) || request.Modulename == "Licence")
+            {
+                return Worker.doDeactivateLicence(proj.Projectname, request.EntryKey, dw, proj, "");
+            }
+            return Worker.doDeactivateModule(proj.Projectname, request.Modulename, request.EntryKey, request.InstCodes,
+                request.Hostname, request.SystemID, dw, proj, "");
+        }
+    }
+}
