@@ -1,0 +1,183 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Xml.Linq;
+using MySql.Data.MySqlClient;
+using SelvaLix.service;
+using Xunit;
+
+namespace Admin.Tests
+{
+    /// <summary>
+    /// An app of its own whose project is configured for the client calls before the app first
+    /// reads its projects: a project password, reactivation on the same host, one module with a
+    /// secure key for key generation.
+    /// </summary>
+    public sealed class ClientApp : IDisposable
+    {
+        public const string Password = "pw-client";
+        public AdminApp App { get; } = new AdminApp();
+
+        public ClientApp()
+        {
+            App.Exec("UPDATE tblProject SET ProjectPassword = @p0, TicketValidMinutes = 60, AllowReactivation = 1, UseHostnameMatching = 1, CheckLicenceDays = 30", Password);
+            App.Exec("INSERT INTO tblPLicence (idxProject, IsMain, ProjectName, ProjectSecureKey) SELECT idProject, 1, Projectname, '0123456789ABCDEF0123' FROM tblProject");
+            App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, Value, WebActivation) SELECT idPLicence, 'MOD1', 'Module one', '1', 3 FROM tblPLicence");
+            App.Exec("INSERT INTO tblPKeyGenConf (idxProject, idxPLicence, ModuleID, KeyForModuleID) SELECT idxProject, idPLicence, 'MOD1', 0 FROM tblPLicence");
+        }
+
+        public object Scalar(string sql, params object[] values)
+        {
+            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=as3;Pwd=as3;SslMode=None;Database=" + App.Db
+                + ";CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;"))
+            {
+                c.Open();
+                MySqlCommand cmd = new MySqlCommand(sql, c);
+                for (int i = 0; i < values.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        public void Dispose()
+        {
+            App.Dispose();
+        }
+    }
+
+    public class ClientServiceTests : IClassFixture<ClientApp>
+    {
+        private static readonly XNamespace Ns = "http://www.mirage-systems.de/";
+        private readonly ClientApp client;
+
+        public ClientServiceTests(ClientApp client)
+        {
+            this.client = client;
+        }
+
+        // Calls an operation of jobservice.asmx over SOAP 1.1; the result element.
+        private XElement Soap(string op, XElement[] args)
+        {
+            XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            XDocument env = new XDocument(new XElement(soap + "Envelope", new XElement(soap + "Body", new XElement(Ns + op, args))));
+            using (HttpClient http = client.App.NewClient())
+            {
+                StringContent body = new StringContent(env.ToString(), Encoding.UTF8, "text/xml");
+                body.Headers.Add("SOAPAction", "\"http://www.mirage-systems.de/" + op + "\"");
+                HttpResponseMessage res = http.PostAsync("jobservice.asmx", body).Result;
+                return XDocument.Parse(res.Content.ReadAsStringAsync().Result).Descendants(Ns + op + "Result").Single();
+            }
+        }
+
+        private XElement Request(string op, string project, string key, string module)
+        {
+            return Soap(op, new[] { new XElement(Ns + "request", new XElement(Ns + "Projectname", project), new XElement(Ns + "Modulename", module),
+                new XElement(Ns + "EntryKey", key), new XElement(Ns + "SystemID", "1A2B3C4D"), new XElement(Ns + "Hostname", "pc-1")) });
+        }
+
+        private static string Field(XElement result, string name)
+        {
+            return (string)result.Element(Ns + name);
+        }
+
+        [Fact]
+        public void ChkLicForANewEntryKeyCreatesTheLicenceEntry()
+        {
+            string json = (string)Soap("ChkLic", new[] { new XElement(Ns + "reqjson", "{\"Projectname\":\"DemoProject\",\"EntryKey\":\"CHK-1\",\"SysId\":\"1A2B3C4D\"}") });
+            Assert.StartsWith("{\"ChkLicError\":0,\"NextCheck\":\"20", json);
+            Assert.Equal(1L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'CHK-1' AND Keytype = 3")));
+            Assert.StartsWith("{\"ChkLicError\":3063,", (string)Soap("ChkLic", new[] { new XElement(Ns + "reqjson", "{\"Projectname\":\"Nope\",\"EntryKey\":\"CHK-1\"}") }));
+            Assert.Equal("{\"ChkLicError\":3061}", (string)Soap("ChkLic", new[] { new XElement(Ns + "reqjson", "no json") }));
+        }
+
+        [Fact]
+        public void ActivateCheckAndDeactivateAModule()
+        {
+            XElement act = Request("ActivateModule", "DemoProject", "KEY-1", "MOD1");
+            Assert.Equal("0", Field(act, "Returncode"));
+            Assert.Matches("^20[0-9-]+T[0-9:]+;[0-9A-Za-z]{5}(-[0-9A-Za-z]{5})+;$", Field(act, "Keys"));
+            Assert.NotEqual("-1", Field(act, "Ack"));
+
+            XElement check = Request("CheckModule", "DemoProject", "KEY-1", "MOD1");
+            Assert.Equal("0", Field(check, "Returncode"));
+            Assert.StartsWith(DateTime.Now.AddDays(30).ToString("yyyy-MM-dd"), Field(check, "NextValidation"));
+
+            Assert.Equal("0", Field(Request("DeactivateModule", "DemoProject", "KEY-1", ""), "Returncode"));
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON a.idWASActivation = s.idxWASActivation "
+                + "WHERE a.Entrykey = 'KEY-1' AND s.Active <> 0")));
+        }
+
+        [Fact]
+        public void UnknownProjectAndUnknownKeyAreRefused()
+        {
+            Assert.Equal("3063", Field(Request("CheckModule", "Nope", "KEY-1", "MOD1"), "Returncode"));
+            Assert.Equal("3015", Field(Request("DeactivateModule", "DemoProject", "NEVER-USED", ""), "Returncode"));
+            XElement sysid = Request("ActivateModule", "DemoProject", "KEY-2", "NOMOD");
+            Assert.Equal("3101", Field(sysid, "Returncode"));
+        }
+
+        [Fact]
+        public void TestConfigurationAndVersion()
+        {
+            Assert.Equal("0", (string)Soap("TestConfiguration", new[] { new XElement(Ns + "project", "DemoProject"), new XElement(Ns + "moduleID", "MOD1") }));
+            Assert.Equal("3101", (string)Soap("TestConfiguration", new[] { new XElement(Ns + "project", "DemoProject"), new XElement(Ns + "moduleID", "X") }));
+            Assert.Equal("3063", (string)Soap("TestConfiguration", new[] { new XElement(Ns + "project", "Nope"), new XElement(Ns + "moduleID", "MOD1") }));
+            Assert.Matches("^[0-9]+\\.[0-9]+$", (string)Soap("Version", new[] { new XElement(Ns + "fullInfo", "false") }));
+        }
+
+        // The client's packing: parameters coded with the project password, result coded with rpw.
+        private XElement ASReq(string parms)
+        {
+            return Soap("ASReq", new[] { new XElement(Ns + "projectname", "DemoProject"), new XElement(Ns + "ctype", "715"), new XElement(Ns + "parms", parms) });
+        }
+
+        private static string Pack(string password, string rtype, params string[] tokens)
+        {
+            ASRPs p = new ASRPs((int)EnumControltype.ct_Win, new WebProject { ProjectPassword = password });
+            p.Requesttype = rtype;
+            p.RPW = "rpw-1";
+            for (int i = 0; i < tokens.Length; i += 2)
+            {
+                p.setParam(tokens[i], tokens[i + 1]);
+            }
+            return p.getAsEncodedString(LPUtils.getWinPw4(password));
+        }
+
+        [Fact]
+        public void PackedCheckModuleRequestIsAnsweredPacked()
+        {
+            Request("ActivateModule", "DemoProject", "KEY-3", "MOD1");
+            string answer = (string)ASReq(Pack(ClientApp.Password, "CheckModule", "PN", "DemoProject", "EK", "KEY-3", "MID", "MOD1", "HN", "pc-1"));
+            ASRRs rrs = new ASRRs((int)EnumControltype.ct_Win, "rpw-1");
+            Assert.Equal(0, rrs.unpackResult(answer));
+            Assert.Equal(0, rrs.Returncode);
+            Assert.StartsWith(DateTime.Now.AddDays(30).ToString("yyyy-MM-dd"), rrs.getParam("NV"));
+
+            string unknown = (string)ASReq(Pack(ClientApp.Password, "NoSuchCall", "PN", "DemoProject"));
+            rrs = new ASRRs((int)EnumControltype.ct_Win, "rpw-1");
+            Assert.Equal(0, rrs.unpackResult(unknown));
+            Assert.Equal(3061, rrs.Returncode);
+        }
+
+        [Fact]
+        public void BrokenOrWronglyCodedParametersGetNoAnswer()
+        {
+            Assert.Equal("", (string)ASReq("broken parameter string"));
+            Assert.Equal("", (string)ASReq(Pack("other-password", "CheckModule", "PN", "DemoProject")));
+        }
+
+        [Fact]
+        public void ChkLicPageAnswersOnlyOverHttps()
+        {
+            using (HttpClient http = client.App.NewClient())
+            {
+                Assert.Equal("This service answers only over a secure connection (HTTPS).",
+                    http.GetStringAsync("ChkLic.aspx?projectname=DemoProject&entrykey=CHK-2").Result.Trim());
+            }
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-2'")));
+        }
+    }
+}
