@@ -9,6 +9,10 @@ using System.Web.Services;
 using log4net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using MySql.Data.MySqlClient;
+using PelteLinMySQL.NET;
+using SelvaLix.Domain.Aggregates;
+using SelvaLix.Domain.Services;
 using SelvaLix.Impl;
 using SelvaLix.service;
 
@@ -86,6 +90,35 @@ namespace LpWeb
         }
 
         /// <summary>
+        /// Licence values of the client (LicData: transport string) stored as the value set of
+        /// the key's licence entry.
+        /// </summary>
+        [WebMethod]
+        public int UploadLic(LPAdvRequest request)
+        {
+            return upload(request, 0).Returncode;
+        }
+
+        /// <summary>
+        /// The value set of the key's licence entry as transport string (licData); all values,
+        /// or with DownloadMode 2 the changed ones.
+        /// </summary>
+        [WebMethod]
+        public LPAdvResult DownloadLic(LPAdvRequest request)
+        {
+            return download(request, 0);
+        }
+
+        /// <summary>
+        /// Customer data for the key of the project (ticketed by the client).
+        /// </summary>
+        [WebMethod]
+        public int SendCustomerinfo(LPCustomerinfo cust)
+        {
+            return sendCustomerinfo(cust, true);
+        }
+
+        /// <summary>
         /// Whether the module of the project is configured for key generation in-process: "0",
         /// "3063" for an unknown project, "3101" for an unknown module, "3102" for a licence
         /// definition without secure key.
@@ -139,6 +172,7 @@ namespace LpWeb
                         call.fillAdvRequest(req);
                         LPAdvResult res = new LPAdvResult();
                         checkLicence(req, req.Modulename, call.Systemtype, res);
+                        call.setResultByToken("KY", res.Keys);
                         return answer(call, res);
                     }
                 case "CheckModule":
@@ -160,6 +194,29 @@ namespace LpWeb
                         LPAdvRequest req = new LPAdvRequest();
                         call.fillAdvRequest(req);
                         return answer(call, deactivate(req, call.getParamByToken("ST", 0)));
+                    }
+                case "UploadLic":
+                    {
+                        CallUploadLic call = new CallUploadLic(asrps);
+                        LPAdvRequest req = new LPAdvRequest();
+                        call.fillAdvRequest(req, call.getParamByToken("RT", -1));
+                        return answer(call, upload(req, call.getParamByToken("ST", 0)));
+                    }
+                case "DownloadLic":
+                    {
+                        CallDownloadLic call = new CallDownloadLic(asrps);
+                        LPAdvRequest req = new LPAdvRequest();
+                        call.fillAdvRequest(req, call.getParamByToken("RT", -1));
+                        LPAdvResult res = download(req, call.getParamByToken("ST", 0));
+                        call.LicData = res.licData;
+                        return answer(call, res);
+                    }
+                case "SendCustomerinfo":
+                    {
+                        CallSendCustomerinfo call = new CallSendCustomerinfo(asrps);
+                        LPCustomerinfo cust = new LPCustomerinfo();
+                        call.fillCustomerinfo(cust);
+                        return answer(call, new LPResult { Returncode = sendCustomerinfo(cust, false) });
                     }
                 default:
                     log.Warn(string.Format("ASReq with unknown request type {0}", asrps.Requesttype));
@@ -223,6 +280,101 @@ namespace LpWeb
             res.Errormessage = error;
             res.Ack = ackId;
             res.Keys = res.Returncode == 0 ? keys : "";
+        }
+
+        // Records the request and finds the licence entry of its key (dw.act); 0, 3063 for an
+        // unknown project, 3008 when the request cannot be recorded, 3015 for an unknown key.
+        private int openLicenceEntry(LPAdvRequest request, int systemtype, out DataWorker dw, out WebProject proj)
+        {
+            dw = null;
+            proj = ASConfiguration.Projects.getProject(request.Projectname ?? "");
+            if (proj == null)
+            {
+                return WSWorker.UnknownProject;
+            }
+            request.CallerType = "LP";
+            dw = new DataWorker(ASConfiguration.ConnectionString, LPUtils.GetNewID());
+            if (!dw.protocolAdvRequest(IP, request, systemtype) || !dw.createObjects())
+            {
+                dw = null;
+                return 3008;
+            }
+            int n = dw.getNumberOfActivationsForCheckLicence(proj.Projectname, request.EntryKey);
+            if (n <= 0)
+            {
+                dw.onlyStoreRequest = true;
+                return n == 0 ? 3015 : 3009;
+            }
+            return dw.processFoundActivation();
+        }
+
+        // Stores the request with the outcome rc of its job; the outcome, or 3008.
+        private static int store(DataWorker dw, int rc)
+        {
+            if (dw == null)
+            {
+                return rc;
+            }
+            int ackId = -1;
+            int stored = dw.storeAll(rc, ref ackId, true);
+            return rc != 0 ? rc : stored;
+        }
+
+        private LPAdvResult upload(LPAdvRequest request, int systemtype)
+        {
+            DataWorker dw;
+            WebProject proj;
+            int rc = openLicenceEntry(request, systemtype, out dw, out proj);
+            if (rc == 0)
+            {
+                rc = dw.licuploader.buildObjectsFromTransportstring(ASConfiguration.ConnectionString, request.LVSName, request.LicData ?? "",
+                    dw.act.idWASActivation, 1, request.Code, proj.MultipleLVS, proj.LvsDefaultName, proj.LvsOverwriteServerChanges);
+                dw.useLicUploader = rc == 0;
+            }
+            return new LPAdvResult { Returncode = store(dw, rc) };
+        }
+
+        private LPAdvResult download(LPAdvRequest request, int systemtype)
+        {
+            DataWorker dw;
+            WebProject proj;
+            LPAdvResult res = new LPAdvResult();
+            int rc = openLicenceEntry(request, systemtype, out dw, out proj);
+            if (rc == 0)
+            {
+                string lic = "";
+                int idLVS = 0;
+                rc = dw.licuploader.downloadLic(request.LVSName, dw.act.idWASActivation, 1, request.DownloadMode != 2, true, request.Code,
+                    ref lic, proj.MultipleLVS, ref idLVS, clsVB.Chr(0));
+                if (rc == 0)
+                {
+                    dw.downloadedLVS = idLVS;
+                    res.licData = lic;
+                }
+            }
+            res.Returncode = store(dw, rc);
+            return res;
+        }
+
+        // Checks the customer data (with the client's ticket when checkTicket) and stores it with
+        // the project's and key's customer records.
+        private static int sendCustomerinfo(LPCustomerinfo cust, bool checkTicket)
+        {
+            int citype = 0;
+            int rc = cust.checkCustomerinfo(ASConfiguration.Projects, ref citype, checkTicket);
+            if (rc != 0)
+            {
+                return rc;
+            }
+            using (MySqlConnection conn = new MySqlConnection(ASConfiguration.ConnectionString))
+            {
+                conn.Open();
+                ASCustomerInfoService svc = new ASCustomerInfoService(conn);
+                ASCustomerInfoAggregate cis = new ASCustomerInfoAggregate(svc.LoadByQuery(
+                    "SELECT * FROM tblCustomerInfo WHERE Projectname = @project AND EntryKey = @key", null,
+                    new { project = cust.Projectname, key = cust.EntryKey ?? "" }));
+                return cust.saveCustomerInfo(svc, cis);
+            }
         }
 
         private LPAdvResult deactivate(LPAdvRequest request, int systemtype)

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Text;
 using System.Xml.Linq;
 using MySql.Data.MySqlClient;
+using PelteLinMySQL.NET;
 using SelvaLix.service;
 using Xunit;
 
@@ -136,6 +137,14 @@ namespace Admin.Tests
 
         private static string Pack(string password, string rtype, params string[] tokens)
         {
+            return PackWithSid(password, rtype, null, tokens);
+        }
+
+        // sid: the system id, coded as the client codes it with the ticket time of the packing.
+        private static string PackWithSid(string password, string rtype, string sid, params string[] tokens)
+        {
+            DateTime now = DateTime.UtcNow;
+            now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerSecond));
             ASRPs p = new ASRPs((int)EnumControltype.ct_Win, new WebProject { ProjectPassword = password });
             p.Requesttype = rtype;
             p.RPW = "rpw-1";
@@ -143,7 +152,19 @@ namespace Admin.Tests
             {
                 p.setParam(tokens[i], tokens[i + 1]);
             }
-            return p.getAsEncodedString(LPUtils.getWinPw4(password));
+            if (sid != null)
+            {
+                p.setParam("SID", LPUtils.codeStringForWin(sid, LPUtils.getWinPw8(password, now)));
+            }
+            string coded = p.getAsEncodedString(LPUtils.getWinPw4(password));
+            return sid == null || DateTime.UtcNow - now < TimeSpan.FromSeconds(1) ? coded : PackWithSid(password, rtype, sid, tokens);
+        }
+
+        private static ASRRs Unpack(string answer)
+        {
+            ASRRs rrs = new ASRRs((int)EnumControltype.ct_Win, "rpw-1");
+            Assert.Equal(0, rrs.unpackResult(answer));
+            return rrs;
         }
 
         [Fact]
@@ -151,15 +172,61 @@ namespace Admin.Tests
         {
             Request("ActivateModule", "DemoProject", "KEY-3", "MOD1");
             string answer = (string)ASReq(Pack(ClientApp.Password, "CheckModule", "PN", "DemoProject", "EK", "KEY-3", "MID", "MOD1", "HN", "pc-1"));
-            ASRRs rrs = new ASRRs((int)EnumControltype.ct_Win, "rpw-1");
-            Assert.Equal(0, rrs.unpackResult(answer));
+            ASRRs rrs = Unpack(answer);
             Assert.Equal(0, rrs.Returncode);
             Assert.StartsWith(DateTime.Now.AddDays(30).ToString("yyyy-MM-dd"), rrs.getParam("NV"));
 
             string unknown = (string)ASReq(Pack(ClientApp.Password, "NoSuchCall", "PN", "DemoProject"));
-            rrs = new ASRRs((int)EnumControltype.ct_Win, "rpw-1");
-            Assert.Equal(0, rrs.unpackResult(unknown));
-            Assert.Equal(3061, rrs.Returncode);
+            Assert.Equal(3061, Unpack(unknown).Returncode);
+        }
+
+        [Fact]
+        public void PackedInitLicenceMakesTheEntryOfTheSystemAndItsKey()
+        {
+            ASRRs rrs = Unpack((string)ASReq(PackWithSid(ClientApp.Password, "InitLicence", "5E6F7A8B", "PN", "DemoProject", "MID", "MOD1", "ST", "1", "CN", "ACME")));
+            Assert.Equal(0, rrs.Returncode);
+            Assert.Matches("^20[0-9-]+T[0-9:]+;[0-9A-Za-z]{5}(-[0-9A-Za-z]{5})+;$", rrs.getParam("KY"));
+            Assert.Equal("ACME", client.Scalar("SELECT r.Customername FROM tblWASActivation a JOIN tblWASRequestActivationLink l ON l.idxWASActivation = a.idWASActivation "
+                + "JOIN tblWASRequest r ON r.idWASRequest = l.idxWASRequest WHERE a.Entrykey = '5E6F7A8B' AND a.Keytype = 3"));
+        }
+
+        [Fact]
+        public void UploadedLicenceValuesAreDownloaded()
+        {
+            Request("ActivateModule", "DemoProject", "KEY-U", "MOD1");
+            string[] items = { LVSBO_Flag, Hex4("1"), Hex4("Pro"), Hex4("MID"), Hex4("MOD1"), Hex4("MOD1--1"), Hex4("5") };
+            string lic = PelteLin64.encryptBase64(Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Join("\0", items))), "");
+            Func<string, XElement[]> req = key => new[] { new XElement(Ns + "request", new XElement(Ns + "Projectname", "DemoProject"),
+                new XElement(Ns + "EntryKey", key), new XElement(Ns + "LicData", lic)) };
+            Assert.Equal("0", (string)Soap("UploadLic", req("KEY-U")));
+            Assert.Equal("3015", (string)Soap("UploadLic", req("KEY-NONE")));
+
+            string values = "";
+            for (int i = 0; i < 20 && !values.Contains(Hex4("MOD1--1")); i++)
+            {
+                System.Threading.Thread.Sleep(250); // the values are written after the commit
+                XElement down = Soap("DownloadLic", req("KEY-U"));
+                Assert.Equal("0", Field(down, "Returncode"));
+                values = PelteLin64.decode64(PelteLin64.decryptBase64(Field(down, "licData"), ""));
+            }
+            Assert.Equal(items, values.Split('\0'));
+        }
+
+        private const string LVSBO_Flag = "$##$ID4##$$#$";
+
+        private static string Hex4(string s)
+        {
+            return string.Concat(s.Select(c => ((int)c).ToString("X4")));
+        }
+
+        [Fact]
+        public void CustomerInfoIsStoredFromAPackedCallOnly()
+        {
+            Assert.Equal(0, Unpack((string)ASReq(Pack(ClientApp.Password, "SendCustomerinfo", "PN", "DemoProject", "EK", "KEY-C", "CN", "ACME Ltd", "LAN", "Doe", "EMA", "doe@acme.test"))).Returncode);
+            Assert.Equal("doe@acme.test", client.Scalar("SELECT eMail FROM tblCustomerInfo WHERE EntryKey = 'KEY-C' AND CompanyName = 'ACME Ltd' AND LastName = 'Doe'"));
+            // Sent directly, customer data needs the client's ticket.
+            Assert.Equal("3014", (string)Soap("SendCustomerinfo", new[] { new XElement(Ns + "cust", new XElement(Ns + "Projectname", "DemoProject"),
+                new XElement(Ns + "EntryKey", "KEY-D"), new XElement(Ns + "CompanyName", "Other")) }));
         }
 
         [Fact]
