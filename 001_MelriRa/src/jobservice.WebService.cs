@@ -142,6 +142,16 @@ namespace LpWeb
             return fullInfo ? v.ToString() : v.ToString(2);
         }
 
+        /// <summary>
+        /// A new serial for this server's own licence (ASConfiguration.ApplyNewSerial): "0" when
+        /// applied, otherwise the error code.
+        /// </summary>
+        [WebMethod]
+        public string License(string newSerial)
+        {
+            return ASConfiguration.ApplyNewSerial(newSerial).ToString();
+        }
+
         [WebMethod]
         public string TestJoinCustomer(string listWithComma)
         {

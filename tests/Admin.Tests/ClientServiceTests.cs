@@ -127,6 +127,8 @@ namespace Admin.Tests
             Assert.Equal("3101", (string)Soap("TestConfiguration", new[] { new XElement(Ns + "project", "DemoProject"), new XElement(Ns + "moduleID", "X") }));
             Assert.Equal("3063", (string)Soap("TestConfiguration", new[] { new XElement(Ns + "project", "Nope"), new XElement(Ns + "moduleID", "MOD1") }));
             Assert.Matches("^[0-9]+\\.[0-9]+$", (string)Soap("Version", new[] { new XElement(Ns + "fullInfo", "false") }));
+            // The server's own licence client refuses every serial.
+            Assert.Equal("3015", (string)Soap("License", new[] { new XElement(Ns + "newSerial", "AAAAA-BBBBB-CCCCC") }));
         }
 
         // The client's packing: parameters coded with the project password, result coded with rpw.
@@ -227,6 +229,15 @@ namespace Admin.Tests
             // Sent directly, customer data needs the client's ticket.
             Assert.Equal("3014", (string)Soap("SendCustomerinfo", new[] { new XElement(Ns + "cust", new XElement(Ns + "Projectname", "DemoProject"),
                 new XElement(Ns + "EntryKey", "KEY-D"), new XElement(Ns + "CompanyName", "Other")) }));
+        }
+
+        [Fact]
+        public void TestJoinCustomerJoinsTheGivenCustomersIntoANewOne()
+        {
+            client.App.Exec("INSERT INTO tblCustomerInfo (CompanyName, Projectname, AddressType) VALUES ('Join A', 'DemoProject', 1), ('Join B', 'DemoProject', 1)");
+            string ids = Convert.ToString(client.Scalar("SELECT GROUP_CONCAT(idCustomerInfo) FROM tblCustomerInfo WHERE CompanyName LIKE 'Join %'"));
+            Assert.Equal("0", (string)Soap("TestJoinCustomer", new[] { new XElement(Ns + "listWithComma", ids) }));
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblCustomerInfo WHERE CompanyName LIKE 'Join %'")));
         }
 
         [Fact]
