@@ -228,6 +228,17 @@ namespace LpWeb
                         call.fillCustomerinfo(cust);
                         return answer(call, new LPResult { Returncode = sendCustomerinfo(cust, false) });
                     }
+                case "SendMData":
+                    {
+                        CallSendMData call = new CallSendMData(asrps);
+                        LPMData md = new LPMData();
+                        int mrc = call.fillMData(md, call.getParamByToken("ST", 0));
+                        if (mrc == 0)
+                        {
+                            mrc = md.protocolCall(ASConfiguration.ConnectionString, IP) ? md.saveAll(ASConfiguration.ConnectionString, 0) : 3008;
+                        }
+                        return answer(call, new LPResult { Returncode = mrc });
+                    }
                 default:
                     log.Warn(string.Format("ASReq with unknown request type {0}", asrps.Requesttype));
                     return refuse(ctype, asrps.RPW, 3061);

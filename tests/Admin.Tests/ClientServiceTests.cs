@@ -232,6 +232,15 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void PackedMetricsAreStored()
+        {
+            string mdata = "<MDs><MD t=\"i\" sec=\"Usage\" et=\"Starts\">7</MD></MDs>";
+            Assert.Equal(0, Unpack((string)ASReq(Pack(ClientApp.Password, "SendMData", "PRJ", "DemoProject", "MID", "MOD1", "SN", "KEY-M", "ANO", "0", "MDATA", mdata))).Returncode);
+            Assert.Equal(7L, Convert.ToInt64(client.Scalar("SELECT d.iValue FROM tblMData d JOIN tblMDataHead h ON h.idMDataHead = d.idxMDataHead WHERE h.Serial = 'KEY-M'")));
+            Assert.Equal(3061, Unpack((string)ASReq(Pack(ClientApp.Password, "SendMData", "PRJ", "DemoProject", "MDATA", "<Other/>"))).Returncode);
+        }
+
+        [Fact]
         public void TestJoinCustomerJoinsTheGivenCustomersIntoANewOne()
         {
             client.App.Exec("INSERT INTO tblCustomerInfo (CompanyName, Projectname, AddressType) VALUES ('Join A', 'DemoProject', 1), ('Join B', 'DemoProject', 1)");
