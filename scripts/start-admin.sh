@@ -4,13 +4,14 @@
 #   bash scripts/start-admin.sh          start (servers keep running in the background)
 #   bash scripts/start-admin.sh stop     stop the servers this script started
 # Settings (environment): AS3_DB (database, default AS3), ADMIN_PORT (http, default 8081),
-# ADMIN_FCGI_PORT (default 9081), ADMIN_RUN (scratch folder), SKIP_BUILD=1 (use the existing build).
+# ADMIN_FCGI_PORT (default 9081), ADMIN_HTTPS_PORT (https with a self-signed certificate, default 8443), ADMIN_RUN (scratch folder), SKIP_BUILD=1 (use the existing build).
 # Seeded user: admin / Start#2026 (SHA1 as Login.aspx hashes it); a company row and one project.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 DB="${AS3_DB:-AS3}"
 PORT="${ADMIN_PORT:-8081}"
 FCGI="${ADMIN_FCGI_PORT:-9081}"
+HTTPS_PORT="${ADMIN_HTTPS_PORT:-8443}"
 RUN="${ADMIN_RUN:-/tmp/as3-admin-$PORT}"
 WEB="$ROOT/001_MelriRa/web"
 
@@ -55,6 +56,9 @@ export MONO_IOMAP=all
 setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 
+# ChkLic.aspx answers client software only over HTTPS.
+[ -f "$RUN/cert.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -keyout "$RUN/key.pem" -out "$RUN/cert.pem" \
+  -days 30 -subj /CN=127.0.0.1 > /dev/null 2>&1
 USERLINE=""
 [ "$(id -u)" = "0" ] && USERLINE="user root;"
 cat > "$RUN/nginx.conf" <<CONF
@@ -73,6 +77,9 @@ http {
   scgi_temp_path $RUN/tmp/scgi;
   server {
     listen 127.0.0.1:$PORT;
+    listen 127.0.0.1:$HTTPS_PORT ssl;
+    ssl_certificate $RUN/cert.pem;
+    ssl_certificate_key $RUN/key.pem;
     root $RUN/www;
     index Login.aspx;
     location / {

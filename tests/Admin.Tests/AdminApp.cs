@@ -24,6 +24,7 @@ namespace Admin.Tests
         private readonly string root;
         public string Db { get; } = "admintest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public string BaseUrl { get; }
+        public string HttpsUrl { get; }
 
         public AdminApp()
         {
@@ -39,6 +40,9 @@ namespace Admin.Tests
             env["ADMIN_RUN"] = Path.Combine(Path.GetTempPath(), "as3-admin-test-" + port);
             env["SKIP_BUILD"] = "1"; // the test build builds 001 first (project reference)
             BaseUrl = "http://127.0.0.1:" + port + "/";
+            int httpsPort = FreePort();
+            env["ADMIN_HTTPS_PORT"] = httpsPort.ToString();
+            HttpsUrl = "https://127.0.0.1:" + httpsPort + "/";
             string output = Script("");
             if (!output.Contains(BaseUrl + "Login.aspx"))
             {

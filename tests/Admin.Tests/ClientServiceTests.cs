@@ -265,6 +265,15 @@ namespace Admin.Tests
                     http.GetStringAsync("ChkLic.aspx?projectname=DemoProject&entrykey=CHK-2").Result.Trim());
             }
             Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-2'")));
+
+            // Over HTTPS (self-signed certificate of the start script) the licence check runs: a new entry.
+            HttpClientHandler trustAll = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true };
+            using (HttpClient https = new HttpClient(trustAll) { BaseAddress = new Uri(client.App.HttpsUrl) })
+            {
+                string answer = https.GetStringAsync("ChkLic.aspx?projectname=DemoProject&entrykey=CHK-3").Result;
+                Assert.Contains("\"ChkLicError\":0", answer.Replace(" ", ""));
+            }
+            Assert.Equal(1L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-3'")));
         }
     }
 }
