@@ -46,6 +46,15 @@ public class ASMaster : MasterPage
         if (!(Page is ActivationServerPage))
         {
             lpwebfrontend.userloggedin.timeoutSessionIfNec(Session, Request, Response);
+            // pages without the base page's check (Start) route a pending two-factor setup or agreement the same way
+            if (lpwebfrontend.IsTwoFactorAuthRequired)
+            {
+                Response.Redirect("TwoFactorAuth.aspx");
+            }
+            else if (!lpwebfrontend.IsMasterSubscriptionAgreementAgreed)
+            {
+                Response.Redirect("MasterSubscriptionAgreement.aspx");
+            }
         }
 
         if (string.IsNullOrEmpty(lpwebfrontend.ReportsMenu.Header))

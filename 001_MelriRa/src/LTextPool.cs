@@ -4,23 +4,23 @@ namespace CI.Enumerations
 {
     public enum LTextPool
     {
-        ltpInfo = 7201,
-        ltpNext = 7202,
-        ltpRestart = 7203,
-        ltpCPRestart = 7204,
-        ltpCPRestartInfo = 7205,
-        ltpCPRestartSaved = 7206,
-        ltpSecurityCodesInfo = 7207,
-        ltpGenerateSecurityCodes = 7208,
-        ltpEmptyRecoveryCodesInfo = 7209,
-        ltpExistingRecoveryCodesInfo = 7210,
-        ltpSecurityCodesGeneratedMailSubject = 7211,
-        ltpSearchHelpInfo = 7212,
-        ltpSearchHelpInfoNotice = 7213,
-        ltpSearchHelpInfoNotice1 = 7214,
-        ltpSearchHelpInfoNotice2 = 7215,
-        ltpSearchHelpInfoNotice3 = 7216,
-        ltpSearchHelpInfoNotice4 = 7217,
-        ltpSearchHelpInfoNotice5 = 7218
+        ltpInfo = 7301,
+        ltpNext = 7302,
+        ltpRestart = 7303,
+        ltpCPRestart = 7304,
+        ltpCPRestartInfo = 7305,
+        ltpCPRestartSaved = 7306,
+        ltpSecurityCodesInfo = 7307,
+        ltpGenerateSecurityCodes = 7308,
+        ltpEmptyRecoveryCodesInfo = 7309,
+        ltpExistingRecoveryCodesInfo = 7310,
+        ltpSecurityCodesGeneratedMailSubject = 7311,
+        ltpSearchHelpInfo = 7312,
+        ltpSearchHelpInfoNotice = 7313,
+        ltpSearchHelpInfoNotice1 = 7314,
+        ltpSearchHelpInfoNotice2 = 7315,
+        ltpSearchHelpInfoNotice3 = 7316,
+        ltpSearchHelpInfoNotice4 = 7317,
+        ltpSearchHelpInfoNotice5 = 7318
     }
 }

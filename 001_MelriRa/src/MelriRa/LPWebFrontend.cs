@@ -25,7 +25,16 @@ namespace MelriRa
         private readonly Hashtable lastSortDirections = new Hashtable();
 
         public string Language { get; set; }
-        public UserBO userloggedin { get; set; }
+        private UserBO loggedIn;
+
+        /// <summary>
+        /// The logged-in user; the settings pages work on this user (User4Settings) until another is chosen.
+        /// </summary>
+        public UserBO userloggedin
+        {
+            get { return loggedIn; }
+            set { loggedIn = value; if (User4Settings == null) User4Settings = value; }
+        }
         public UserBO User4Settings { get; set; }
         public string ApplicationPath { get; set; }
 
