@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using OtpNet;
+using Xunit;
+
+namespace Admin.Tests
+{
+    [Collection("acct")]
+    public class AccountTests
+    {
+        private const string P = "ctl00$MainContent$";
+        private readonly AcctApp acct;
+
+        public AccountTests(AcctApp acct)
+        {
+            this.acct = acct;
+        }
+
+        private void ResetAdmin()
+        {
+            acct.App.Exec("UPDATE tblUser SET Password = @p0, ChangePassword = 0, PasswordUpdatedDate = NOW(), SecretAccessKey = NULL, RecoveryCodes = NULL WHERE Username = 'admin'",
+                System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(AdminApp.AdminPassword, "sha1"));
+            acct.App.Exec("UPDATE tblCompanyInformation SET TwoFactorAuth = 0, PasswordExpiryPeriod = 0");
+        }
+
+        [Fact]
+        public void PasswordThatBreaksThePolicyIsRefused()
+        {
+            using (HttpClient client = acct.App.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string html = client.GetStringAsync("ChangePassword.aspx?idUser=1").Result;
+                html = AcctApp.Post(client, "ChangePassword.aspx?idUser=1", html, "save",
+                    P + "tbOldPassword", AdminApp.AdminPassword, P + "tbNewPassword", "Abcdefgh1", P + "tbRepetition", "Abcdefgh1");
+                Assert.Equal("The password must contain at least one special symbol!", AcctApp.Span(html, "lblError"));
+            }
+        }
+
+        [Fact]
+        public void ExpiredPasswordLeadsFromLoginToChangePasswordAndTheNewOneLogsIn()
+        {
+            acct.App.Exec("UPDATE tblUser SET PasswordUpdatedDate = '2020-01-01' WHERE Username = 'admin'");
+            acct.App.Exec("UPDATE tblCompanyInformation SET PasswordExpiryPeriod = 30");
+            try
+            {
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    HttpResponseMessage res = AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                    string url = res.RequestMessage.RequestUri.PathAndQuery.TrimStart('/');
+                    Assert.Equal("ChangePassword.aspx?idUser=1&pwd=expired", url);
+                    string html = res.Content.ReadAsStringAsync().Result;
+                    Assert.Equal("Your password has expired. Please choose a new one.", AcctApp.Span(html, "lblInfo"));
+                    AcctApp.Post(client, url, html, "save",
+                        P + "tbOldPassword", AdminApp.AdminPassword, P + "tbNewPassword", "New#Pass2027", P + "tbRepetition", "New#Pass2027");
+                }
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    Assert.EndsWith("/Start.aspx", AdminApp.Login(client, "admin", "New#Pass2027").RequestMessage.RequestUri.AbsolutePath);
+                }
+            }
+            finally
+            {
+                ResetAdmin();
+            }
+        }
+
+        [Fact]
+        public void TwoFactorSetupRefusesAWrongPinTakesTheRightOneAndMailsTheRecoveryCodes()
+        {
+            acct.App.Exec("UPDATE tblCompanyInformation SET TwoFactorAuth = 1");
+            try
+            {
+                string[] codes;
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    HttpResponseMessage res = AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                    Assert.EndsWith("/TwoFactorAuth.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                    string html = res.Content.ReadAsStringAsync().Result;
+                    Assert.Contains("src=\"data:image/png;base64,", html);
+                    string key = AcctApp.Span(html, "lblManualSetupCode");
+                    html = AcctApp.Post(client, "TwoFactorAuth.aspx", html, "validate", P + "txtCode", "000000");
+                    Assert.Contains("000000 is not a valid PIN", AcctApp.Span(html, "lblValidationResult"));
+                    string pin = new Totp(Base32Encoding.ToBytes(key)).ComputeTotp();
+                    html = AcctApp.Post(client, "TwoFactorAuth.aspx", html, "validate", P + "txtCode", pin);
+                    Assert.Contains("Generate recovery codes", html);
+
+                    codes = AcctApp.Post(client, "RecoveryCodes.aspx", html, "recoverycodes").Split(new[] { "\r\n", "\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+                    Assert.Equal(8, codes.Length);
+                    Assert.All(codes, c => Assert.Matches("^[0-9a-f]{8}$", c));
+                    html = AcctApp.Post(client, "RecoveryCodes.aspx", html, "next");
+                    Assert.Contains("<div id=\"start\">", html);
+                }
+                string mail = acct.WaitForMail("admin@localhost");
+                Assert.Contains("Subject: Two-factor authentication enabled", mail);
+
+                // next login: a recovery code instead of the PIN, once
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    string html = AdminApp.Login(client, "admin", AdminApp.AdminPassword).Content.ReadAsStringAsync().Result;
+                    Assert.Equal("", AcctApp.Span(html, "lblManualSetupCode"));
+                    html = AcctApp.Post(client, "TwoFactorAuth.aspx", html, "validate", P + "txtCode", codes[0]);
+                    Assert.Contains("<div id=\"start\">", html);
+                }
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    string html = AdminApp.Login(client, "admin", AdminApp.AdminPassword).Content.ReadAsStringAsync().Result;
+                    html = AcctApp.Post(client, "TwoFactorAuth.aspx", html, "validate", P + "txtCode", codes[0]);
+                    Assert.Contains("is not a valid PIN", AcctApp.Span(html, "lblValidationResult"));
+                }
+            }
+            finally
+            {
+                ResetAdmin();
+            }
+        }
+
+        [Fact]
+        public void ForgotPasswordMailsANewPasswordThatMustBeChanged()
+        {
+            acct.App.Exec("UPDATE tblUser SET eMail = 'forgot@localhost' WHERE Username = 'admin'");
+            try
+            {
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    string form = client.GetStringAsync("Login.aspx").Result;
+                    Dictionary<string, string> fields = Regex.Matches(form, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                        .ToDictionary(m => m.Groups[1].Value, m => System.Net.WebUtility.HtmlDecode(m.Groups[2].Value));
+                    fields["__EVENTTARGET"] = "lbRequestPassword";
+                    fields["tbEmail"] = "forgot@localhost";
+                    HttpResponseMessage res = client.PostAsync("Login.aspx", new FormUrlEncodedContent(fields)).Result;
+                    Assert.Equal("/Login.aspx?mail=sent", res.RequestMessage.RequestUri.PathAndQuery);
+                }
+                string mail = acct.WaitForMail("forgot@localhost");
+                string password = Regex.Match(mail, "<p><b>([^<]+)</b></p>").Groups[1].Value;
+                Assert.NotEqual("", password);
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    HttpResponseMessage res = AdminApp.Login(client, "admin", System.Net.WebUtility.HtmlDecode(password));
+                    Assert.Equal("/ChangePassword.aspx?idUser=1", res.RequestMessage.RequestUri.PathAndQuery);
+                }
+            }
+            finally
+            {
+                acct.App.Exec("UPDATE tblUser SET eMail = 'admin@localhost' WHERE Username = 'admin'");
+                ResetAdmin();
+            }
+        }
+    }
+}
