@@ -14,6 +14,7 @@ using MelriRa;
 using MelriRa.helper;
 using MySql.Data.MySqlClient;
 using PelteLin.NET.MySql;
+using AccessListItem = SelvaLix.Domain.Entities.AccessListItem;
 
 namespace ActivationServer
 {

@@ -1,0 +1,43 @@
+// Written for this build from its callers (the first commit uses these LPWebFrontend members but does not hold
+// them): the drop-downs of the user pages. FillProjectCombo is the same member, with the same meaning, as in the
+// keys area's LPWebFrontend.Keys.cs: when both areas are joined, one copy goes.
+using System.Web.UI.WebControls;
+using SelvaLix.Domain.BObjects;
+using SelvaLix.Domain.Entities;
+using SelvaLix.service;
+
+namespace MelriRa
+{
+    public partial class LPWebFrontend
+    {
+        /// <summary>
+        /// Fills the active projects (value: project name, text: description); with a user, only the projects assigned
+        /// to the user, or all of them for administrators and users with AllProjects when allProjectsIfPermitted is set.
+        /// </summary>
+        public void FillProjectCombo(DropDownList ddl, bool addEmptyItem, bool addAllItem, bool allProjectsIfPermitted, bool textWithName, bool selectDefaultProject, UserBO user)
+        {
+            ddl.Items.Clear();
+            if (addEmptyItem)
+            {
+                ddl.Items.Add(new ListItem(string.Empty, string.Empty));
+            }
+            if (addAllItem)
+            {
+                ddl.Items.Add(new ListItem(SelvaLix.Impl.LanguageCollection.getTextForID(Language, 131), "%"));
+            }
+            foreach (WebProject prj in ASConfiguration.Projects)
+            {
+                if (user != null && !(allProjectsIfPermitted && (user.User.IsAdministrator || user.User.AllProjects)) && user.getProjectByProjectId(prj.Projectname) == null)
+                {
+                    continue;
+                }
+                string text = textWithName && prj.ProjectDescription != prj.Projectname ? prj.Projectname + " - " + prj.ProjectDescription : prj.ProjectDescription;
+                ddl.Items.Add(new ListItem(text, prj.Projectname));
+            }
+            if (selectDefaultProject && user != null && ddl.Items.FindByValue(user.User.DefaultProject ?? string.Empty) != null)
+            {
+                ddl.SelectedValue = user.User.DefaultProject;
+            }
+        }
+    }
+}
