@@ -526,6 +526,17 @@ namespace DevExpress.Web
             RequiresRebind = true;
         }
 
+        // Captions set after DataBind still reach the header, as they do in DevExpress.
+        protected override void OnPreRender(EventArgs e)
+        {
+            base.OnPreRender(e);
+            if (inner?.HeaderRow == null) return;
+            var shown = Columns.Where(c => c.Visible).ToList();
+            for (int i = 0; i < shown.Count && i < inner.HeaderRow.Cells.Count; i++)
+                if (inner.HeaderRow.Cells[i].Controls.Count == 0)
+                    inner.HeaderRow.Cells[i].Text = HttpUtility.HtmlEncode(shown[i].Caption ?? (shown[i] as GridViewDataColumn)?.FieldName);
+        }
+
         // One GridView field per visible column: data cells show the display text or the data-item template,
         // command cells the selection box and the Edit / Delete / custom buttons (New in the header).
         private class Field : DataControlField
