@@ -23,6 +23,8 @@ namespace Admin.Tests
 
         public AcctApp()
         {
+            // a second project before the app first reads its projects (the user tests assign two)
+            App.Exec("INSERT INTO tblProject (Projectname, Projectdesc, Active) VALUES ('SecondProject', 'Second project', 1)");
             string config = Path.GetFileName(Path.GetDirectoryName(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar)));
             string exe = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "stubs", "SmtpSink", "bin", config, "net48", "SmtpSink.exe");
             sink = Process.Start(new ProcessStartInfo("mono", "\"" + exe + "\" 2525 \"" + MailDir + "\"") { UseShellExecute = false, RedirectStandardOutput = true });

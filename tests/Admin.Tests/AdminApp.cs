@@ -92,6 +92,20 @@ namespace Admin.Tests
             }
         }
 
+        public string Scalar(string sql, params object[] values)
+        {
+            using (MySqlConnection c = new MySqlConnection(Server + "Database=" + Db + ";"))
+            {
+                c.Open();
+                MySqlCommand cmd = new MySqlCommand(sql, c);
+                for (int i = 0; i < values.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return System.Convert.ToString(cmd.ExecuteScalar());
+            }
+        }
+
         /// <summary>
         /// A browser with its own session cookie and languages.
         /// </summary>

@@ -236,15 +236,14 @@ DELETE FROM tblUser WHERE idUser = {0}", User.idUser));
                             // The link row is inserted only when it is missing, so saving the same
                             // user more than once does not add duplicate assignments.
                             if (SWUtilMySql.execQuery(conn, trans, string.Format(@"
-if not exists 
+insert into tblUserAccessList (idxUser, idxAccessList) 
+select {1}, {0} from dual where not exists 
 (
     select * 
     from tblUserAccessList 
     where idxAccessList = {0} 
     and idxUser = {1}
-)
-insert into tblUserAccessList (idxUser, idxAccessList) 
-values ({1}, {0});", albo.AccessList.idAccessList, User.idUser)) < 0) {
+);", albo.AccessList.idAccessList, User.idUser)) < 0) {
                                 throw new Exception(string.Format(@"Error assigning AccessList {0} to user {1}",
                                     albo.AccessList.idAccessList, User.idUser));
                             }
