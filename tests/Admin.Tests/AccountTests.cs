@@ -147,5 +147,41 @@ namespace Admin.Tests
                 ResetAdmin();
             }
         }
+
+        [Fact]
+        public void DueNotificationAfterLoginIsMarkedSeenAndNotShownAgain()
+        {
+            string file = System.IO.Path.Combine(acct.App.WebRoot, "pagecontent", "Notification.xml");
+            string plain = System.IO.File.ReadAllText(file);
+            System.IO.File.Delete(file); // the run's link to the shipped file
+            System.IO.File.WriteAllText(file, "<Notifications xmlns=\"http://www.mirage-systems.de/ActivationServer/4.0/Notification\">"
+                + "<Notification id=\"n1\"><ShowType>once</ShowType><Users all=\"true\" /><Languages><Language code=\"en\"><Title>Maintenance</Title>"
+                + "<NotificationText>Down on Sunday</NotificationText></Language></Languages></Notification></Notifications>");
+            try
+            {
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    HttpResponseMessage res = AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                    Assert.EndsWith("/Notification.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                    string html = res.Content.ReadAsStringAsync().Result;
+                    Assert.Equal("Maintenance", AcctApp.Span(html, "lblHead"));
+                    Assert.Contains("display:none", Regex.Match(html, "<input[^>]*id=\"btnReject\"[^>]*>").Value.Replace(" ", ""));
+                    Dictionary<string, string> fields = Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
+                        .ToDictionary(m => m.Groups[1].Value, m => System.Net.WebUtility.HtmlDecode(m.Groups[2].Value));
+                    fields["btnOk"] = "OK";
+                    res = client.PostAsync("Notification.aspx", new FormUrlEncodedContent(fields)).Result;
+                    Assert.EndsWith("/Start.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                }
+                Assert.Equal("n1|False", acct.App.Scalar("SELECT CONCAT(NotificationId, '|', IF(Rejected, 'True', 'False')) FROM tblUserNotification WHERE idxUser = 1"));
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    Assert.EndsWith("/Start.aspx", AdminApp.Login(client, "admin", AdminApp.AdminPassword).RequestMessage.RequestUri.AbsolutePath);
+                }
+            }
+            finally
+            {
+                System.IO.File.WriteAllText(file, plain);
+            }
+        }
     }
 }

@@ -24,6 +24,10 @@ namespace Admin.Tests
         private readonly string root;
         public string Db { get; } = "admintest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public string BaseUrl { get; }
+        /// <summary>
+        /// The web root of this run (the app's files linked into the scratch folder).
+        /// </summary>
+        public string WebRoot => Path.Combine(env["ADMIN_RUN"], "www");
 
         public AdminApp()
         {

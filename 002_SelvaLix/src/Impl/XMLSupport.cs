@@ -155,11 +155,8 @@ namespace SelvaLix.Impl
         public static bool ValidateXML(string xmlFile, string schemaFile)
         {
             var xmlReader = new XmlTextReader(xmlFile);
-            // External resolution is switched off on both readers, so DTDs and other external
-            // references are not fetched while validating.
-            xmlReader.XmlResolver = null;
+            // Mono's validating reader finds no schema information without a resolver, so both readers keep the default one.
             var vr = new XmlValidatingReader(xmlReader);
-            vr.XmlResolver = null;
             vr.ValidationType = ValidationType.Schema;
             var xxs = new XmlSchemaCollection();
             xxs.Add(null, schemaFile);
