@@ -183,5 +183,23 @@ namespace Admin.Tests
                 System.IO.File.WriteAllText(file, plain);
             }
         }
+
+        [Fact]
+        public void AgreementIsShownAndItsAcceptanceNeedsBothConfirmations()
+        {
+            using (HttpClient client = acct.App.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string html = client.GetStringAsync("MasterSubscriptionAgreement.aspx").Result;
+                Assert.Contains("<p>Master Subscription Agreement</p>", html);
+                Assert.Equal("14 days left to accept the agreement.", AcctApp.Span(html, "lblDaysLeft"));
+                html = AcctApp.Post(client, "MasterSubscriptionAgreement.aspx", html, "save", P + "chkAgree", "on");
+                Assert.Equal("Please confirm both statements to accept the agreement!", AcctApp.Span(html, "lblError"));
+                Assert.Equal("", acct.App.Scalar("SELECT AgreementDate FROM tblUser WHERE idUser = 1"));
+                html = AcctApp.Post(client, "MasterSubscriptionAgreement.aspx", html, "save", P + "chkAgree", "on", P + "chkAuthorizeUser", "on");
+                Assert.Equal("You have accepted the master subscription agreement:", AcctApp.Span(html, "lblAccpetanceMsg"));
+                Assert.NotEqual("", acct.App.Scalar("SELECT AgreementDate FROM tblUser WHERE idUser = 1"));
+            }
+        }
     }
 }
