@@ -361,6 +361,7 @@ public partial class DisplayFields : ActivationServerPage
             else if (sField == chkCreated.Text) { chkCreated.Checked = true; }
             else if (sField == chkResellerAct.Text) { chkResellerAct.Checked = true; }
             else if (sField == chkCountry.Text) { chkCountry.Checked = true; }
+            else if (sField == chkEntrykey.Text) { chkEntrykey.Checked = true; }
         }
     }
 

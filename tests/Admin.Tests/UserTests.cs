@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -145,6 +146,22 @@ namespace Admin.Tests
                 html = client.GetStringAsync("ManageLinkedEmails.aspx?MKWebRF_idUser=pia@mail.local&PI=0").Result;
                 Assert.Contains("pia@mail.local - e-mail addresses linked to this portal user", html);
                 Assert.Contains("pia2@mail.local", html);
+            }
+        }
+
+        [Fact]
+        public void ChosenGridColumnsAreStoredAndShownChecked()
+        {
+            string id = NewUser("columns");
+            using (HttpClient client = Admin())
+            {
+                string url = "DisplayFields.aspx?action=manage&idUser=" + id;
+                string html = AcctApp.Post(client, url, client.GetStringAsync(url).Result, "save",
+                    P + "chkEntrykey", "on", P + "chkCountry", "on", P + "chkResult", "on");
+                Assert.Equal("Successfully changed!", AcctApp.Span(html, "lblInfo"));
+                Assert.Equal("39;203|69", acct.App.Scalar("SELECT CONCAT(DisplayFieldsWASActivation, '|', DisplayFieldsWASRequest) FROM tblUser WHERE idUser = @p0", id));
+                MatchCollection checkedBoxes = Regex.Matches(client.GetStringAsync(url).Result, "name=\"ctl00\\$MainContent\\$(\\w+)\" checked");
+                Assert.Equal(new[] { "chkEntrykey", "chkCountry", "chkResult" }, checkedBoxes.Cast<Match>().Select(m => m.Groups[1].Value));
             }
         }
     }
