@@ -25,6 +25,10 @@ namespace Admin.Tests
         public string Db { get; } = "admintest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public string BaseUrl { get; }
         public string HttpsUrl { get; }
+        /// <summary>
+        /// The web root of this run (the app's files linked into the scratch folder).
+        /// </summary>
+        public string WebRoot => Path.Combine(env["ADMIN_RUN"], "www");
 
         public AdminApp()
         {
@@ -93,6 +97,20 @@ namespace Admin.Tests
                     cmd.Parameters.AddWithValue("@p" + i, values[i]);
                 }
                 cmd.ExecuteNonQuery();
+            }
+        }
+
+        public string Scalar(string sql, params object[] values)
+        {
+            using (MySqlConnection c = new MySqlConnection(Server + "Database=" + Db + ";"))
+            {
+                c.Open();
+                MySqlCommand cmd = new MySqlCommand(sql, c);
+                for (int i = 0; i < values.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return System.Convert.ToString(cmd.ExecuteScalar());
             }
         }
 
