@@ -4,7 +4,7 @@
 #   bash scripts/start-admin.sh          start (servers keep running in the background)
 #   bash scripts/start-admin.sh stop     stop the servers this script started
 # Settings (environment): AS3_DB (database, default AS3), ADMIN_PORT (http, default 8081),
-# ADMIN_FCGI_PORT (default 9081), ADMIN_HTTPS_PORT (https with a self-signed certificate, default 8443), ADMIN_RUN (scratch folder), SKIP_BUILD=1 (use the existing build).
+# ADMIN_SMTP=0 (no SMTP stand-in), ADMIN_FCGI_PORT (default 9081), ADMIN_HTTPS_PORT (https with a self-signed certificate, default 8443), ADMIN_RUN (scratch folder), SKIP_BUILD=1 (use the existing build).
 # Seeded user: admin / Start#2026 (SHA1 as Login.aspx hashes it); a company row and one project.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -16,7 +16,7 @@ RUN="${ADMIN_RUN:-/tmp/as3-admin-$PORT}"
 WEB="$ROOT/001_MelriRa/web"
 
 stop() {
-  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid"; do
+  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid"; do
     [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
     rm -f "$f"
   done
@@ -38,6 +38,7 @@ SELECT 'DemoProject', 'Demo project', 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FRO
 SQL
 
 if [ "$SKIP_BUILD" != "1" ]; then
+  dotnet build "$ROOT/stubs/SmtpSink/SmtpSink.csproj" > /dev/null 2>&1
   dotnet build "$ROOT/001_MelriRa/MelriRa.csproj" 2>&1 | grep -E " error |Build succeeded" | sort -u | head -20
   [ -f "$WEB/bin/MelriRa.dll" ] || { echo "build failed"; exit 1; }
 fi
@@ -53,6 +54,11 @@ for f in "$WEB"/pagecontent/* ; do ln -sfn "$f" "$RUN/www/pagecontent/$(basename
 sed "s/Database=AS3;/Database=$DB;/" "$WEB/web.config" > "$RUN/www/web.config"
 
 export MONO_IOMAP=all
+# The SMTP stand-in of EmailSettings.xml (127.0.0.1:2525) keeps the mails in $RUN/mail (ADMIN_SMTP=0: not started).
+if [ "$ADMIN_SMTP" != "0" ]; then
+  setsid mono "$ROOT/stubs/SmtpSink/bin/Debug/net48/SmtpSink.exe" 2525 "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
+  echo $! > "$RUN/smtp.pid"
+fi
 setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 

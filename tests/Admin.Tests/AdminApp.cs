@@ -46,6 +46,7 @@ namespace Admin.Tests
             BaseUrl = "http://127.0.0.1:" + port + "/";
             int httpsPort = FreePort();
             env["ADMIN_HTTPS_PORT"] = httpsPort.ToString();
+            env["ADMIN_SMTP"] = "0"; // tests that read mails start the SMTP stand-in themselves
             HttpsUrl = "https://127.0.0.1:" + httpsPort + "/";
             string output = Script("");
             if (!output.Contains(BaseUrl + "Login.aspx"))
