@@ -21,7 +21,6 @@ using SelvaLix.Domain.Aggregates;
 using SelvaLix.Domain.Entities;
 using System.Net.NetworkInformation;
 using System.Net.Mail;
-using BririFen.Domain.Services;
 using MySql.Data.MySqlClient;
 
 namespace BririFen

@@ -7,8 +7,6 @@ using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using BririFen.Models;
 using SelvaLix.Domain.Services;
-using SelvaLix.Domain.Rules;
-using SelvaLix.Infra.Persistency.MySQL.Factories;
 using SelvaLix.service;
 using SelvaLix;
 

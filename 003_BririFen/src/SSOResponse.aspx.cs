@@ -12,7 +12,6 @@ using System.Web;
 using Microsoft.AspNet.Identity.Owin;
 using DevExpress.Web;
 using BririFen.Helpers;
-using BririFen.Models.ModelFactory;
 using System.Web.Script.Serialization;
 using SelvaLix.service;
 using System.Security.Claims;

@@ -18,9 +18,6 @@ using SelvaLix.service;
 using SelvaLix.Extensions;
 using System.Web;
 using SelvaLix.Domain.Entities;
-using SelvaLix.Interfaces;
-using System.IO.Packaging;
-using System.Windows.Xps.Packaging;
 using System.Configuration;
 using System.IO;
 using System.Xml.Serialization;
@@ -29,26 +26,16 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 
 using System.Net.Mime;
-using SelvaLix.Utils.Email;
-using SelvaLix.Presentation;
-using SelvaLix.Utils;
 using System.Runtime.Remoting.Messaging;
 using System.Linq.Expressions;
-using BririFen.Support_Code;
 using System.Security.AccessControl;
 using DevExpress.Web;
 using DevExpress.Data;
 using DevExpress.Data.Filtering;
-using System.ServiceModel;
 using Gravatar;
-using System.ServiceModel.Description;
-using System.ServiceModel.Dispatcher;
-using System.ServiceModel.Channels;
 using System.Web.UI.HtmlControls;
 using System.Security.Principal;
 using System.Security.Cryptography;
-using SelvaLix.Broker;
-using SelvaLix.Utils.LinqExtensions;
 
 namespace BririFen.Helpers
 {

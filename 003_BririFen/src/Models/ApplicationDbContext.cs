@@ -1,6 +1,5 @@
 using System.Data.Entity;
 using Microsoft.AspNet.Identity.EntityFramework;
-using BririFen.Migrations;
 
 namespace BririFen.Models
 {
