@@ -1,8 +1,7 @@
 // The portal's start, which the first commit implies but does not hold (no Startup class, no Application_Start): the OWIN-style
-// registrations on OwinHttpModule.App, routes, bundles, the WSWorker in application state, and log4net from web.config.
+// registrations on OwinHttpModule.App, routes, the WSWorker in application state, and log4net from web.config.
 using System;
 using System.Web;
-using System.Web.Optimization;
 using System.Web.Routing;
 using BririFen.Models;
 using Microsoft.AspNet.Identity;
@@ -24,7 +23,8 @@ namespace BririFen
             app.UseCookieAuthentication(new CookieAuthenticationOptions { AuthenticationType = DefaultAuthenticationTypes.ApplicationCookie });
             app.UseTwoFactorSignInCookie(DefaultAuthenticationTypes.TwoFactorCookie, TimeSpan.FromMinutes(5));
             RouteConfig.RegisterRoutes(RouteTable.Routes);
-            BundleConfig.RegisterBundles(new BundleCollection()); // the stand-in has no BundleTable; pages name their scripts directly
+            // BundleConfig.RegisterBundles is not called: Mono's System.Web.Extensions lacks ScriptManager.ScriptResourceMapping, and the
+            // bundles stand-in only records bundles (pages name their scripts directly).
             Application["wsworker"] = new SelvaLix.service.WSWorker();
         }
     }

@@ -47,6 +47,9 @@ namespace Microsoft.AspNet.Identity.EntityFramework
     {
         private static readonly ConcurrentDictionary<string, string[]> Columns = new ConcurrentDictionary<string, string[]>();
         private readonly string connectionString;
+        // As EF's DbContext does, the store hands out one instance per user: a later find of a loaded user gives that instance, so a
+        // change made inside a manager call (ResetPassword, ConfirmEmail) is kept when the caller then updates its own copy.
+        private readonly Dictionary<string, TUser> loaded = new Dictionary<string, TUser>();
 
         /// <summary>The context gives the connection: a name in connectionStrings (such as "AS3") or a connection string.</summary>
         public UserStore(DbContext context)
@@ -91,8 +94,12 @@ namespace Microsoft.AspNet.Identity.EntityFramework
 
         private TUser Find(string column, string value)
         {
+            TUser user;
             using (var connection = Open())
-                return connection.QueryFirstOrDefault<TUser>("SELECT * FROM AspNetUsers WHERE " + column + " = @value", new { value });
+                user = connection.QueryFirstOrDefault<TUser>("SELECT * FROM AspNetUsers WHERE " + column + " = @value", new { value });
+            if (user == null) return null;
+            if (loaded.TryGetValue(user.Id, out var known)) return known;
+            return loaded[user.Id] = user;
         }
 
         public TUser FindById(string userId) => Find("Id", userId);

@@ -1,0 +1,104 @@
+#!/bin/bash
+# Starts the customer portal (003_BririFen): MariaDB with the database (created from db/AS3.sql when missing; the portal's
+# English texts and settings row from 003_BririFen/seed/cp-texts.sql), the build, the register-server stand-in (always refuses),
+# the SMTP stand-in (mails stored as files in $PORTAL_RUN/mail), fastcgi-mono-server4 and nginx on 127.0.0.1; prints the URL.
+#   bash scripts/start-portal.sh          start (servers keep running in the background)
+#   bash scripts/start-portal.sh stop     stop the servers this script started
+# Settings (environment): AS3_DB (database, default AS3), PORTAL_PORT (http, default 8082), PORTAL_FCGI_PORT (default 9082),
+# PORTAL_SMTP_PORT (default 2525), PORTAL_REG_PORT (register server, default 8095), PORTAL_RUN (scratch folder), SKIP_BUILD=1.
+set -e
+ROOT="$(cd "$(dirname "$0")/.." && pwd)"
+DB="${AS3_DB:-AS3}"
+PORT="${PORTAL_PORT:-8082}"
+FCGI="${PORTAL_FCGI_PORT:-9082}"
+SMTP="${PORTAL_SMTP_PORT:-2525}"
+REG="${PORTAL_REG_PORT:-8095}"
+RUN="${PORTAL_RUN:-/tmp/as3-portal-$PORT}"
+WEB="$ROOT/003_BririFen/web"
+
+stop() {
+  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/register.pid"; do
+    [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
+    rm -f "$f"
+  done
+}
+if [ "$1" = "stop" ]; then stop; exit 0; fi
+
+bash "$ROOT/scripts/db-up.sh" "$DB"
+mysql -h127.0.0.1 -uas3 -pas3 "$DB" < "$ROOT/003_BririFen/seed/cp-texts.sql"
+
+if [ "$SKIP_BUILD" != "1" ]; then
+  for p in 003_BririFen/BririFen.csproj stubs/SmtpSink/SmtpSink.csproj stubs/RegisterServer/RegisterServer.csproj; do
+    dotnet build "$ROOT/$p" 2>&1 | grep -E " error |Build succeeded" | sort -u | head -20
+  done
+  [ -f "$WEB/bin/BririFen.dll" ] || { echo "build failed"; exit 1; }
+fi
+
+stop
+mkdir -p "$RUN/www" "$RUN/tmp" "$RUN/mail" "$RUN/home"
+# The SMTP stand-in's certificate (the portal always mails over SSL); Mono trusts it through the HOME of this run only.
+if [ ! -f "$RUN/smtp.pfx" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -keyout "$RUN/smtp.key" -out "$RUN/smtp.crt" -days 3650 -subj "/CN=127.0.0.1" \
+    -addext "subjectAltName=IP:127.0.0.1" 2>/dev/null
+  openssl pkcs12 -export -out "$RUN/smtp.pfx" -inkey "$RUN/smtp.key" -in "$RUN/smtp.crt" -passout pass:sink \
+    -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1
+  HOME="$RUN/home" cert-sync --user "$RUN/smtp.crt" > /dev/null
+fi
+setsid mono "$ROOT/stubs/SmtpSink/bin/Debug/net48/SmtpSink.exe" "$SMTP" "$RUN/mail" "$RUN/smtp.pfx" sink > "$RUN/smtp.log" 2>&1 &
+echo $! > "$RUN/smtp.pid"
+setsid mono "$ROOT/stubs/RegisterServer/bin/Debug/net48/RegisterServer.exe" "http://127.0.0.1:$REG/00000000/" > "$RUN/register.log" 2>&1 &
+echo $! > "$RUN/register.pid"
+
+# The web root of this run: the app's files linked; web.config and the mail settings with this run's database and ports.
+for f in "$WEB"/* ; do
+  case "$(basename "$f")" in web.config|EmailSettings|App_Data) ;; *) ln -sfn "$f" "$RUN/www/$(basename "$f")" ;; esac
+done
+mkdir -p "$RUN/www/EmailSettings" "$RUN/www/App_Data"
+sed "s/<SMTPPort>[0-9]*</<SMTPPort>$SMTP</" "$WEB/EmailSettings/EmailSettings.xml" > "$RUN/www/EmailSettings/EmailSettings.xml"
+sed -e "s/Database=AS3;/Database=$DB;/" -e "s#http://127.0.0.1:8093/#http://127.0.0.1:$REG/#" -e "s#127.0.0.1:8082/#127.0.0.1:$PORT/#" \
+  "$WEB/web.config" > "$RUN/www/web.config"
+
+export MONO_IOMAP=all
+HOME="$RUN/home" setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" > "$RUN/fastcgi.log" 2>&1 &
+echo $! > "$RUN/fastcgi.pid"
+
+USERLINE=""
+[ "$(id -u)" = "0" ] && USERLINE="user root;"
+# Extensionless URLs (the code redirects to "Login", "ResetPassword?..", "AccountConfirm?..") are served by their .aspx page.
+cat > "$RUN/nginx.conf" <<CONF
+$USERLINE
+daemon off;
+worker_processes 1;
+pid $RUN/nginx.pid;
+error_log $RUN/nginx-error.log;
+events { worker_connections 64; }
+http {
+  access_log $RUN/access.log;
+  client_body_temp_path $RUN/tmp/body;
+  fastcgi_temp_path $RUN/tmp/fastcgi;
+  proxy_temp_path $RUN/tmp/proxy;
+  uwsgi_temp_path $RUN/tmp/uwsgi;
+  scgi_temp_path $RUN/tmp/scgi;
+  server {
+    listen 127.0.0.1:$PORT;
+    root $RUN/www;
+    index Login.aspx;
+    location / {
+      if (-f \$request_filename.aspx) { rewrite ^(.*)\$ \$1.aspx last; }
+      include /etc/nginx/fastcgi_params;
+      fastcgi_param PATH_INFO "";
+      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+      fastcgi_pass 127.0.0.1:$FCGI;
+    }
+  }
+}
+CONF
+setsid nginx -c "$RUN/nginx.conf" -p "$RUN" > "$RUN/nginx.log" 2>&1 &
+
+URL="http://127.0.0.1:$PORT/Login.aspx"
+for i in $(seq 1 120); do
+  curl -s -o /dev/null -f "$URL" && break
+  sleep 1
+done
+curl -s -o /dev/null -f "$URL" || { echo "the app does not answer; see $RUN/fastcgi.log"; exit 1; }
+echo "$URL"
