@@ -23,6 +23,7 @@ namespace Portal.Tests
             + "CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;";
         private readonly Dictionary<string, string> env = new Dictionary<string, string>();
         private readonly string root;
+        public string ConnStr => Server + "Database=" + Db + ";";
         public string Db { get; } = "portaltest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public string BaseUrl { get; }
         public string Run { get; }

@@ -1,0 +1,98 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Reflection;
+using System.Security.Claims;
+using System.Web;
+using BririFen;
+using BririFen.Models;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.Owin;
+
+namespace Portal.Tests
+{
+    /// <summary>
+    /// Calls a portal page's own code in this process, for a signed-in user, as the page calls it behind the licence gate that
+    /// the master page keeps closed over HTTP: the portal's start (Global) on the fixture's database, a request of its own,
+    /// the page's controls set as the markup declares them.
+    /// </summary>
+    public static class PageCall
+    {
+        private static bool started;
+        private static FieldInfo configSystemField;
+        private static object clientConfigSystem;
+
+        // Mono's System.Web puts its own configuration system in place once it is touched, and that one needs a hosted
+        // application; the test process keeps reading its App.config.
+        private static void KeepClientConfiguration()
+        {
+            if (configSystemField == null)
+            {
+                foreach (FieldInfo f in typeof(ConfigurationManager).GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+                    if (f.FieldType.Name == "IInternalConfigSystem") configSystemField = f;
+                clientConfigSystem = configSystemField.GetValue(null);
+            }
+            configSystemField.SetValue(null, clientConfigSystem);
+        }
+
+        public static void Start(PortalApp app)
+        {
+            if (started) return;
+            KeepClientConfiguration();
+            ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings["AS3"];
+            foreach (FieldInfo f in typeof(ConfigurationElement).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (f.FieldType == typeof(bool) && f.Name.ToLower().Contains("readonly")) f.SetValue(cs, false);
+            cs.ConnectionString = app.ConnStr;
+            // EF reads its configuration once, here, before System.Web takes over the configuration system of this process.
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ApplicationDbContext).TypeHandle);
+            typeof(Global).GetMethod("Application_Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Global(), new object[] { null, EventArgs.Empty });
+            KeepClientConfiguration();
+            started = true;
+        }
+
+        /// <summary>A new request to <paramref name="url"/> by the user; the user is made (confirmed) when missing.</summary>
+        public static ApplicationUser SignedIn(PortalApp app, string email, string url = "http://127.0.0.1/Default.aspx", string query = "")
+        {
+            Start(app);
+            HttpContext.Current = new HttpContext(new HttpRequest("", url, query), new HttpResponse(TextWriter.Null));
+            KeepClientConfiguration();
+            var manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
+            var user = manager.FindByName(email);
+            if (user == null)
+            {
+                user = new ApplicationUser { UserName = email, Email = email, EmailConfirmed = true, IsActive = true, LastName = "Doe",
+                    CreatedDate = DateTime.Now, LastLogin = DateTime.Now, PasswordUpdatedDate = DateTime.Now };
+                Assert(manager.Create(user, "Secret#2026a").Succeeded);
+            }
+            HttpContext.Current.User = new ClaimsPrincipal(manager.CreateIdentity(user, DefaultAuthenticationTypes.ApplicationCookie));
+            return user;
+        }
+
+        private static void Assert(bool ok)
+        {
+            if (!ok) throw new InvalidOperationException("user not created");
+        }
+
+        /// <summary>
+        /// The page object without its constructors: Mono's Page constructor reads the hosted application's configuration, which a
+        /// test process has not. The page's own field initializer (the connection string) is set as it would be.
+        /// </summary>
+        public static T New<T>() where T : System.Web.UI.Page
+        {
+            var page = (T)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(T));
+            page.GetType().GetField("constring", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(page, ConfigurationManager.ConnectionStrings["AS3"].ConnectionString);
+            return page;
+        }
+
+        public static T Set<T>(object page, string field, T control)
+        {
+            page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, control);
+            return control;
+        }
+
+        public static T Get<T>(object page, string field) => (T)page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
+
+        public static void Call(object page, string method, params object[] args) =>
+            page.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(page, args);
+    }
+}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Specialized;
+using System.Web.UI.WebControls;
+using BririFen;
+using DevExpress.Web;
+using DevExpress.Web.Data;
+using SelvaLix.Domain.Aggregates;
+using SelvaLix.Domain.Entities;
+using SelvaLix.Domain.Services;
+using Xunit;
+
+namespace Portal.Tests
+{
+    /// <summary>The jobs of the pages behind the licence gate, run through each page's own code (PageCall).</summary>
+    [Collection("portal")]
+    public class PageTests
+    {
+        private readonly PortalApp app;
+
+        public PageTests(PortalApp app)
+        {
+            this.app = app;
+        }
+
+        private static string NewEmail(string name) => name + "." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+
+        private static Literal Messages(object page)
+        {
+            PageCall.Set(page, "InfoMessage", new Literal());
+            return PageCall.Set(page, "ErrorMessage", new Literal());
+        }
+
+        [Fact]
+        public void ChangePasswordNeedsTheCurrentOneAndSetsTheNewOne()
+        {
+            string email = NewEmail("pwd");
+            PageCall.SignedIn(app, email);
+            var page = PageCall.New<ManagePassword>();
+            Literal error = Messages(page);
+            var current = PageCall.Set(page, "currentpasswordTextBox", new ASPxTextBox { Text = "Wrong#2026x" });
+            PageCall.Set(page, "passwordTextBox", new ASPxTextBox { Text = "Changed#2026b" });
+            PageCall.Set(page, "confirmPasswordTextBox", new ASPxTextBox { Text = "Changed#2026b" });
+            page.Validate();
+            PageCall.Call(page, "ChangePassword_Click", null, EventArgs.Empty);
+            Assert.Equal("Incorrect password.", error.Text);
+
+            current.Text = "Secret#2026a";
+            PageCall.Call(page, "ChangePassword_Click", null, EventArgs.Empty);
+            Assert.Contains("not licensed", PortalApp.Text(PortalApp.Post(app.NewClient(), "Login.aspx", "btnLogin", "txtEmail", email, "txtPassword", "Changed#2026b")));
+        }
+
+        [Fact]
+        public void ProfileIsSaved()
+        {
+            string email = NewEmail("profile");
+            PageCall.SignedIn(app, email);
+            var page = PageCall.New<UserProfile>();
+            Literal error = Messages(page);
+            PageCall.Set(page, "txtEmail", new ASPxTextBox { Text = email });
+            PageCall.Set(page, "chkTFA", new ASPxCheckBox { Checked = true });
+            PageCall.Set(page, "firstNameTextBox", new ASPxTextBox { Text = "Jo" });
+            PageCall.Set(page, "lastNameTextBox", new ASPxTextBox { Text = "Miller" });
+            PageCall.Set(page, "companyNameTextBox", new ASPxTextBox { Text = "Miller Inc" });
+            foreach (var (field, value) in new[] { ("languageComboBox", "en"), ("themeComboBox", "Moderno"), ("timezoneComboBox", "UTC"), ("dateFormatComboBox", "dd/MM/yyyy HH:mm:ss") })
+                PageCall.Set(page, field, new ASPxComboBox()).Items.Add(value, value).Selected = true;
+            PageCall.Call(page, "UpdateUser_Click", null, EventArgs.Empty);
+            Assert.Equal("", error.Text);
+            Assert.Equal("Miller Inc|Moderno|UTC|1", app.Scalar("SELECT CONCAT(CompanyName, '|', Theme, '|', Timezone, '|', TwoFactorEnabled) FROM AspNetUsers WHERE UserName = @p0", email));
+        }
+
+        [Fact]
+        public void KeysOfTheUserAreListed()
+        {
+            string email = NewEmail("keys");
+            ASProjectService.save(app.ConnStr, new ASProject { Projectname = "CPKeys", VisibleInCP = true });
+            Assert.True(ASActivationService.save(app.ConnStr, new ASActivation { Projectname = "CPKeys", Entrykey = "LIST-" + email, CPEMail = email }));
+            PageCall.SignedIn(app, email);
+            var page = PageCall.New<ManageKeys>();
+            var grid = PageCall.Set(page, "dxManageKeys", new ASPxGridView());
+            PageCall.Call(page, "dxManageKeys_BeforePerformDataSelect", grid, EventArgs.Empty);
+            Assert.Equal("LIST-" + email, Assert.Single((ASActivationAggregate)grid.DataSource).Entrykey);
+        }
+
+        [Fact]
+        public void SerialNumberIsClaimedOnceAndAnUnknownOneIsRefused()
+        {
+            string email = NewEmail("serial");
+            Assert.True(ASActivationService.save(app.ConnStr, new ASActivation { Projectname = "DemoProject", Entrykey = "CLAIM-" + email }));
+            PageCall.SignedIn(app, email);
+            var page = PageCall.New<AddSerialNumber>();
+            Literal error = Messages(page);
+            var serial = PageCall.Set(page, "txtSerialNumber", new ASPxTextBox { Text = "NO-SUCH-" + email });
+            PageCall.Call(page, "AddSerialNumberRequest", null, EventArgs.Empty);
+            Assert.Equal("This serial number does not exist.", error.Text);
+
+            serial.Text = "CLAIM-" + email;
+            PageCall.Call(page, "AddSerialNumberRequest", null, EventArgs.Empty);
+            Assert.Equal(email, app.Scalar("SELECT CPEMail FROM tblWASActivation WHERE Entrykey = @p0", serial.Text));
+        }
+
+        [Fact]
+        public void LinkedEmailIsInvitedAndDeleted()
+        {
+            string email = NewEmail("owner"), linked = NewEmail("linked");
+            PageCall.SignedIn(app, email, "http://127.0.0.1/ManageLinkedEmails.aspx");
+            var page = PageCall.New<ManageLinkedEmails>();
+            Messages(page);
+            var grid = PageCall.Set(page, "dxManageUsers", new ASPxGridView());
+            PageCall.Call(page, "dxManageUsers_RowInserting", grid, new ASPxDataInsertingEventArgs(new OrderedDictionary { { "LinkedEmail", linked } }));
+            LinkedEMailAddress link = LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked);
+            Assert.False(link.EmailConfirmed);
+
+            grid.DataSource = new[] { new { idLinkedEMailAddress = link.idLinkedEMailAddress, LinkedEmail = linked } };
+            grid.KeyFieldName = "idLinkedEMailAddress";
+            grid.DataBind();
+            PageCall.Call(page, "dxManageUsers_RowDeleting", grid, new ASPxDataDeletingEventArgs(new OrderedDictionary { { "idLinkedEMailAddress", link.idLinkedEMailAddress } }, new OrderedDictionary()));
+            Assert.Null(LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked));
+        }
+    }
+}
