@@ -1,3 +1,4 @@
+using Project = SelvaLix.service.WebProject;
 using SelvaLix.Domain.Aggregates;
 using SelvaLix.Domain.Entities;
 using SelvaLix.Domain.BObjects;

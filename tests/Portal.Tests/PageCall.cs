@@ -18,7 +18,7 @@ namespace Portal.Tests
     /// </summary>
     public static class PageCall
     {
-        private static bool started;
+        private static Global application;
         private static FieldInfo configSystemField;
         private static object clientConfigSystem;
 
@@ -37,7 +37,7 @@ namespace Portal.Tests
 
         public static void Start(PortalApp app)
         {
-            if (started) return;
+            if (application != null) return;
             KeepClientConfiguration();
             ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings["AS3"];
             foreach (FieldInfo f in typeof(ConfigurationElement).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
@@ -45,16 +45,17 @@ namespace Portal.Tests
             cs.ConnectionString = app.ConnStr;
             // EF reads its configuration once, here, before System.Web takes over the configuration system of this process.
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(ApplicationDbContext).TypeHandle);
-            typeof(Global).GetMethod("Application_Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new Global(), new object[] { null, EventArgs.Empty });
+            var global = new Global();
+            typeof(Global).GetMethod("Application_Start", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(global, new object[] { null, EventArgs.Empty });
             KeepClientConfiguration();
-            started = true;
+            application = global;
         }
 
         /// <summary>A new request to <paramref name="url"/> by the user; the user is made (confirmed) when missing.</summary>
         public static ApplicationUser SignedIn(PortalApp app, string email, string url = "http://127.0.0.1/Default.aspx", string query = "")
         {
             Start(app);
-            HttpContext.Current = new HttpContext(new HttpRequest("", url, query), new HttpResponse(TextWriter.Null));
+            HttpContext.Current = new HttpContext(new HttpRequest("", url, query), new HttpResponse(TextWriter.Null)) { ApplicationInstance = application };
             KeepClientConfiguration();
             var manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
             var user = manager.FindByName(email);
@@ -75,11 +76,16 @@ namespace Portal.Tests
 
         /// <summary>
         /// The page object without its constructors: Mono's Page constructor reads the hosted application's configuration, which a
-        /// test process has not. The page's own field initializer (the connection string) is set as it would be.
+        /// test process has not. The request and the page's own field initializer (the connection string) are set as they would be.
         /// </summary>
         public static T New<T>() where T : System.Web.UI.Page
         {
             var page = (T)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(T));
+            foreach (FieldInfo f in typeof(System.Web.UI.Page).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (f.FieldType == typeof(HttpContext)) f.SetValue(page, HttpContext.Current);
+                else if (f.FieldType == typeof(HttpApplicationState)) f.SetValue(page, application.Application);
+                else if (f.FieldType == typeof(HttpRequest)) f.SetValue(page, HttpContext.Current.Request);
+                else if (f.FieldType == typeof(HttpResponse)) f.SetValue(page, HttpContext.Current.Response);
             page.GetType().GetField("constring", BindingFlags.Instance | BindingFlags.NonPublic)?.SetValue(page, ConfigurationManager.ConnectionStrings["AS3"].ConnectionString);
             return page;
         }

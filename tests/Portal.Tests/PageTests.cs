@@ -116,5 +116,24 @@ namespace Portal.Tests
             PageCall.Call(page, "dxManageUsers_RowDeleting", grid, new ASPxDataDeletingEventArgs(new OrderedDictionary { { "idLinkedEMailAddress", link.idLinkedEMailAddress } }, new OrderedDictionary()));
             Assert.Null(LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked));
         }
+
+        [Fact]
+        public void ChosenSlotIsDeactivatedWithANotice()
+        {
+            string email = NewEmail("slot");
+            app.Scalar("INSERT INTO tblProject (Projectname, Projectdesc, Active) SELECT 'SlotPrj', 'Slot project', 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblProject WHERE Projectname = 'SlotPrj')");
+            app.Scalar("INSERT INTO tblWASActivation (Projectname, Keytype, Entrykey, Tries, CPEMail) VALUES ('SlotPrj', 1, @p0, 1, @p0)", "SLOT-" + email);
+            int act = Convert.ToInt32(app.Scalar("SELECT idWASActivation FROM tblWASActivation WHERE Entrykey = @p0", "SLOT-" + email));
+            app.Scalar("INSERT INTO tblWASActivationSlot (idxWASActivation, Hostname, Hosttype, Active) VALUES (@p0, 'pc1', 0, 1)", act);
+            int slot = Convert.ToInt32(app.Scalar("SELECT idWASActivationSlot FROM tblWASActivationSlot WHERE idxWASActivation = @p0", act));
+            SelvaLix.service.ASConfiguration.RefreshProjects();
+            PageCall.SignedIn(app, email, "http://127.0.0.1/EditKey.aspx", "MKWebRF_idWASActivation=" + act);
+            var page = PageCall.New<EditKey>();
+            var grid = PageCall.Set(page, "gvDeactivate", new ASPxGridView());
+            var keys = new OrderedDictionary { { "idWASActivation", act }, { "idWASActivationSlot", slot }, { "idWASRequest", 0 } };
+            PageCall.Call(page, "gvDeactivate_RowDeleting", grid, new ASPxDataDeletingEventArgs(keys, new OrderedDictionary()));
+            Assert.False(Convert.ToBoolean(app.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idWASActivationSlot = @p0", slot)));
+            Assert.Equal("Customer Portal (" + email + ")", app.Scalar("SELECT CreatedBy FROM tblNotice WHERE idxWASActivation = @p0 AND IsAutomatedNotice = 1", act));
+        }
     }
 }
