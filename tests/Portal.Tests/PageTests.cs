@@ -7,6 +7,7 @@ using DevExpress.Web.Data;
 using SelvaLix.Domain.Aggregates;
 using SelvaLix.Domain.Entities;
 using SelvaLix.Domain.Services;
+using Microsoft.AspNet.Identity.Owin;
 using Xunit;
 
 namespace Portal.Tests
@@ -134,6 +135,34 @@ namespace Portal.Tests
             PageCall.Call(page, "gvDeactivate_RowDeleting", grid, new ASPxDataDeletingEventArgs(keys, new OrderedDictionary()));
             Assert.False(Convert.ToBoolean(app.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idWASActivationSlot = @p0", slot)));
             Assert.Equal("Customer Portal (" + email + ")", app.Scalar("SELECT CreatedBy FROM tblNotice WHERE idxWASActivation = @p0 AND IsAutomatedNotice = 1", act));
+        }
+
+        [Fact]
+        public void LicenceIsActivatedWithAnUnlockKey()
+        {
+            string email = NewEmail("act");
+            app.Scalar(@"INSERT INTO tblProject (Projectname, Projectdesc, Active, NoOfAllowedEntryOccur, CheckLicenceDays, TicketValidMinutes, ProjectPassword)
+SELECT 'ActPrj', 'Activation project', 1, 2, 30, 60, 'secret' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblProject WHERE Projectname = 'ActPrj');
+INSERT INTO tblPLicence (idxProject, ProjectName, ProjectSecureKey, IsMain) SELECT idProject, 'ActPrj', 'A1B2C3D4E5F60718', 1 FROM tblProject p
+  WHERE Projectname = 'ActPrj' AND NOT EXISTS (SELECT 1 FROM tblPLicence WHERE ProjectName = 'ActPrj');
+INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName) SELECT idPLicence, 'MOD1', 'Module one' FROM tblPLicence l
+  WHERE ProjectName = 'ActPrj' AND NOT EXISTS (SELECT 1 FROM tblPModule m WHERE m.idxPLicence = l.idPLicence);
+INSERT INTO tblPKeyGenConf (idxProject, idxPLicence, ModuleID) SELECT idxProject, idPLicence, 'MOD1' FROM tblPLicence l
+  WHERE ProjectName = 'ActPrj' AND NOT EXISTS (SELECT 1 FROM tblPKeyGenConf c WHERE c.idxPLicence = l.idPLicence);");
+            SelvaLix.service.ASConfiguration.RefreshProjects();
+            PageCall.SignedIn(app, email, "http://127.0.0.1/ActivateLicense.aspx", "key=ACT-" + email + "&pname=ActPrj&mod=MOD1");
+            var page = PageCall.New<ActivateLicense>();
+            Literal error = Messages(page);
+            PageCall.Set(page, "manager", System.Web.HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>());
+            PageCall.Set(page, "SystemIDTextBox", new ASPxTextBox { Text = "1A2B3C4D" });
+            PageCall.Set(page, "customerNameTextBox", new ASPxTextBox { Text = "Doe Ltd" });
+            PageCall.Set(page, "lblKeyHeader", new ASPxLabel());
+            PageCall.Set(page, "divCreatedKey", new System.Web.UI.HtmlControls.HtmlGenericControl("div"));
+            var keys = PageCall.Set(page, "lblKeys", new ASPxLabel());
+            PageCall.Call(page, "ActivateLicense_Click", null, EventArgs.Empty);
+            Assert.Equal("", error.Text ?? "");
+            Assert.Equal(keys.Text, app.Scalar("SELECT SentKey FROM tblAnswer a JOIN tblWASRequest r ON a.idxWASRequest = r.idWASRequest WHERE r.TheKey = @p0", "ACT-" + email));
+            Assert.False(string.IsNullOrEmpty(keys.Text));
         }
     }
 }
