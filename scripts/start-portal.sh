@@ -5,7 +5,8 @@
 #   bash scripts/start-portal.sh          start (servers keep running in the background)
 #   bash scripts/start-portal.sh stop     stop the servers this script started
 # Settings (environment): AS3_DB (database, default AS3), PORTAL_PORT (http, default 8082), PORTAL_FCGI_PORT (default 9082),
-# PORTAL_SMTP_PORT (default 2525), PORTAL_REG_PORT (register server, default 8095), PORTAL_RUN (scratch folder), SKIP_BUILD=1.
+# PORTAL_SMTP_PORT (default 2525), PORTAL_REG_PORT (register server, default 8095), PORTAL_RUN (scratch folder), SKIP_BUILD=1,
+# PORTAL_SSO_HOST (the setting HostingIdSSO: requests whose URL holds it are the single sign-on host's; default empty = none).
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 DB="${AS3_DB:-AS3}"
@@ -55,7 +56,7 @@ for f in "$WEB"/* ; do
 done
 mkdir -p "$RUN/www/EmailSettings" "$RUN/www/App_Data"
 sed "s/<SMTPPort>[0-9]*</<SMTPPort>$SMTP</" "$WEB/EmailSettings/EmailSettings.xml" > "$RUN/www/EmailSettings/EmailSettings.xml"
-sed -e "s/Database=AS3;/Database=$DB;/" -e "s#http://127.0.0.1:8093/#http://127.0.0.1:$REG/#" -e "s#127.0.0.1:8082/#127.0.0.1:$PORT/#" \
+sed -e "s/Database=AS3;/Database=$DB;/" -e "s#key=\"HostingIdSSO\" value=\"\"#key=\"HostingIdSSO\" value=\"${PORTAL_SSO_HOST:-}\"#" -e "s#http://127.0.0.1:8093/#http://127.0.0.1:$REG/#" -e "s#127.0.0.1:8082/#127.0.0.1:$PORT/#" \
   "$WEB/web.config" > "$RUN/www/web.config"
 
 export MONO_IOMAP=all

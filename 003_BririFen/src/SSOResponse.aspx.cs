@@ -148,9 +148,8 @@ public class Certificate
     {
         try
         {
-            cert = new X509Certificate2();
             String webRootPath = HttpRuntime.AppDomainAppPath;
-            cert.Import(webRootPath + LoadProperties.certificateFileName);
+            cert = new X509Certificate2(webRootPath + LoadProperties.certificateFileName);
         }
         catch (CryptographicException e)
         {

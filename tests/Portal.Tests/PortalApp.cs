@@ -26,6 +26,7 @@ namespace Portal.Tests
         public string ConnStr => Server + "Database=" + Db + ";";
         public string Db { get; } = "portaltest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
         public string BaseUrl { get; }
+        public const string SsoHost = "sso-host";
         public string Run { get; }
 
         public PortalApp()
@@ -41,6 +42,7 @@ namespace Portal.Tests
             env["PORTAL_SMTP_PORT"] = FreePort().ToString();
             env["PORTAL_REG_PORT"] = FreePort().ToString();
             env["PORTAL_RUN"] = Run;
+            env["PORTAL_SSO_HOST"] = SsoHost;
             env["SKIP_BUILD"] = "1"; // the test build builds the portal and the stand-ins first (project references)
             BaseUrl = "http://127.0.0.1:" + port + "/";
             string output = Script("");
