@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using MySql.Data.MySqlClient;
@@ -124,7 +123,7 @@ namespace Portal.Tests
 
         public static string Text(HttpResponseMessage res) => res.Content.ReadAsStringAsync().Result;
 
-        /// <summary>The newest mail to <paramref name="to"/> newer than <paramref name="after"/>, decoded (waits up to 10 s).</summary>
+        /// <summary>The newest mail to <paramref name="to"/> newer than <paramref name="after"/> (waits up to 10 s).</summary>
         public string Mail(string to, DateTime after)
         {
             for (int i = 0; i < 50; i++)
@@ -132,23 +131,12 @@ namespace Portal.Tests
                 foreach (string f in Directory.GetFiles(Path.Combine(Run, "mail"), "*.eml").OrderByDescending(f => f))
                 {
                     if (File.GetLastWriteTimeUtc(f) < after) continue;
-                    string mail = Decode(File.ReadAllText(f));
+                    string mail = File.ReadAllText(f);
                     if (Regex.IsMatch(mail, "^To: .*" + Regex.Escape(to), RegexOptions.Multiline)) return mail;
                 }
                 Thread.Sleep(200);
             }
             return null;
-        }
-
-        private static string Decode(string mail)
-        {
-            int body = mail.IndexOf("\r\n\r\n", StringComparison.Ordinal);
-            string head = mail.Substring(0, body), text = mail.Substring(body + 4);
-            if (head.Contains("Content-Transfer-Encoding: base64"))
-                text = Encoding.UTF8.GetString(Convert.FromBase64String(text.Replace("\r\n", "")));
-            else if (head.Contains("Content-Transfer-Encoding: quoted-printable"))
-                text = Regex.Replace(text.Replace("=\r\n", ""), "=([0-9A-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
-            return head + "\r\n\r\n" + text;
         }
 
         public static string Link(string mail) => WebUtility.HtmlDecode(Regex.Match(mail, "href=\"([^\"]+)\"").Groups[1].Value);
