@@ -63,15 +63,10 @@ namespace Portal.Tests
             {
                 user = new ApplicationUser { UserName = email, Email = email, EmailConfirmed = true, IsActive = true, LastName = "Doe",
                     CreatedDate = DateTime.Now, LastLogin = DateTime.Now, PasswordUpdatedDate = DateTime.Now };
-                Assert(manager.Create(user, "Secret#2026a").Succeeded);
+                if (!manager.Create(user, "Secret#2026a").Succeeded) throw new InvalidOperationException("user not created");
             }
             HttpContext.Current.User = new ClaimsPrincipal(manager.CreateIdentity(user, DefaultAuthenticationTypes.ApplicationCookie));
             return user;
-        }
-
-        private static void Assert(bool ok)
-        {
-            if (!ok) throw new InvalidOperationException("user not created");
         }
 
         /// <summary>
@@ -95,8 +90,6 @@ namespace Portal.Tests
             page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(page, control);
             return control;
         }
-
-        public static T Get<T>(object page, string field) => (T)page.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(page);
 
         public static void Call(object page, string method, params object[] args) =>
             page.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(page, args);
