@@ -12,7 +12,6 @@ using System.Web;
 using Microsoft.AspNet.Identity.Owin;
 using DevExpress.Web;
 using BririFen.Helpers;
-using BririFen.Models.ModelFactory;
 using System.Web.Script.Serialization;
 using SelvaLix.service;
 using System.Security.Claims;
@@ -149,9 +148,8 @@ public class Certificate
     {
         try
         {
-            cert = new X509Certificate2();
             String webRootPath = HttpRuntime.AppDomainAppPath;
-            cert.Import(webRootPath + LoadProperties.certificateFileName);
+            cert = new X509Certificate2(webRootPath + LoadProperties.certificateFileName);
         }
         catch (CryptographicException e)
         {
