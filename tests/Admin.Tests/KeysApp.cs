@@ -1,0 +1,64 @@
+using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Admin.Tests
+{
+    /// <summary>
+    /// The admin app whose seeded project has a licence definition with one module (MOD01), read before the app
+    /// first loads its projects; plus form helpers for the key and activation pages.
+    /// </summary>
+    public sealed class KeysApp
+    {
+        public AdminApp App { get; } = new AdminApp();
+
+        public KeysApp()
+        {
+            App.Exec("INSERT INTO tblPLicence (idxProject, IsMain, ProjectName, MainModuleID, ProjectSecureKey) "
+                + "SELECT idProject, 1, Projectname, 'MOD01', 'Test-PSK-0123456789' FROM tblProject WHERE Projectname = 'DemoProject'");
+            App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, ModuleType) SELECT MAX(idPLicence), 'MOD01', 'Main module', 1 FROM tblPLicence");
+        }
+
+        public HttpClient LoggedIn()
+        {
+            HttpClient client = App.NewClient();
+            AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+            return client;
+        }
+
+        /// <summary>
+        /// Posts the page's form (its hidden fields plus the given ones, names without the "ctl00$MainContent$"
+        /// prefix unless they start with "ctl00$"); the HTML of the answer.
+        /// </summary>
+        public static string Post(HttpClient client, string url, string page, Dictionary<string, string> values)
+        {
+            Dictionary<string, string> fields = new Dictionary<string, string>();
+            foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            {
+                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            }
+            foreach (KeyValuePair<string, string> kv in values)
+            {
+                fields[kv.Key.StartsWith("ctl00$") ? kv.Key : "ctl00$MainContent$" + kv.Key] = kv.Value;
+            }
+            return client.PostAsync(url, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        public static string Ajax(HttpClient client, string type, string method, string json)
+        {
+            HttpRequestMessage req = new HttpRequestMessage(HttpMethod.Post, "ajaxpro/" + type + ",MelriRa.ashx") { Content = new StringContent(json) };
+            req.Headers.Add("X-AjaxPro-Method", method);
+            return client.SendAsync(req).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        public static string Text(string html, string id)
+        {
+            return Regex.Match(html, "id=\"ctl00_MainContent_" + id + "\"[^>]*>(.*?)</", RegexOptions.Singleline).Groups[1].Value;
+        }
+    }
+
+    [CollectionDefinition("keys")]
+    public class KeysCollection : ICollectionFixture<KeysApp> { }
+}
