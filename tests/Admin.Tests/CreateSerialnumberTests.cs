@@ -14,7 +14,16 @@ namespace Admin.Tests
             this.keys = keys;
         }
 
-        private string Save(HttpClient client, string project, string number)
+        /// <summary>
+        /// Creates one serial number through the page; its activation id.
+        /// </summary>
+        public static string CreateKey(HttpClient client)
+        {
+            string html = Save(client, "DemoProject", "1");
+            return System.Text.RegularExpressions.Regex.Match(html, "MKWebRF_idWASActivation=(\\d+)").Groups[1].Value;
+        }
+
+        private static string Save(HttpClient client, string project, string number)
         {
             string page = client.GetStringAsync("CreateSerialnumber.aspx").Result;
             return KeysApp.Post(client, "CreateSerialnumber.aspx", page, new Dictionary<string, string>

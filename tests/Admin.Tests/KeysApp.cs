@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Admin.Tests
@@ -21,6 +22,21 @@ namespace Admin.Tests
             App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, ModuleType) SELECT MAX(idPLicence), 'MOD01', 'Main module', 1 FROM tblPLicence");
         }
 
+        public string Scalar(string sql, params object[] values)
+        {
+            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=as3;Pwd=as3;SslMode=None;Database=" + App.Db + ";"
+                + "CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;"))
+            {
+                c.Open();
+                MySqlCommand cmd = new MySqlCommand(sql, c);
+                for (int i = 0; i < values.Length; i++)
+                {
+                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                }
+                return System.Convert.ToString(cmd.ExecuteScalar());
+            }
+        }
+
         public HttpClient LoggedIn()
         {
             HttpClient client = App.NewClient();
@@ -30,7 +46,7 @@ namespace Admin.Tests
 
         /// <summary>
         /// Posts the page's form (its hidden fields plus the given ones, names without the "ctl00$MainContent$"
-        /// prefix unless they start with "ctl00$"); the HTML of the answer.
+        /// prefix unless they start with "ctl00$" or "__"); the HTML of the answer.
         /// </summary>
         public static string Post(HttpClient client, string url, string page, Dictionary<string, string> values)
         {
@@ -41,7 +57,7 @@ namespace Admin.Tests
             }
             foreach (KeyValuePair<string, string> kv in values)
             {
-                fields[kv.Key.StartsWith("ctl00$") ? kv.Key : "ctl00$MainContent$" + kv.Key] = kv.Value;
+                fields[kv.Key.StartsWith("ctl00$") || kv.Key.StartsWith("__") ? kv.Key : "ctl00$MainContent$" + kv.Key] = kv.Value;
             }
             return client.PostAsync(url, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
         }

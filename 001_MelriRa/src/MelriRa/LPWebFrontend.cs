@@ -211,7 +211,9 @@ namespace MelriRa
             string sort = getLastSortExpression(gridKey);
             if (!string.IsNullOrEmpty(where))
             {
-                sql = "SELECT * FROM (" + sql + ") AS " + (string.IsNullOrEmpty(prefix) ? "S" : prefix) + " WHERE " + where;
+                // The condition (" and A.x = ...") continues the query's own WHERE, before its ORDER BY.
+                int by = sql.LastIndexOf(" ORDER BY ", StringComparison.OrdinalIgnoreCase);
+                sql = by >= 0 && sql.IndexOf(')', by) < 0 ? sql.Substring(0, by) + " " + where + sql.Substring(by) : sql + " " + where;
             }
             if (string.IsNullOrEmpty(sort))
             {

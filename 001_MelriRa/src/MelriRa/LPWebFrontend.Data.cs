@@ -1,0 +1,187 @@
+// Written for this build from its callers (the first commit uses these LPWebFrontend members but does not hold
+// them): the value/display mappings of grid fields, the field lists and queries of the key grids, the image-column
+// lists and the tab style.
+using System;
+using System.Collections.Generic;
+using MKDataManipulation;
+using MKWeb;
+using MySql.Data.MySqlClient;
+using SelvaLix.Impl;
+using SelvaLix.service;
+
+namespace MelriRa
+{
+    /// <summary>
+    /// The value/display mapping of the grid fields the pages translate.
+    /// </summary>
+    public class DataManipulationFields
+    {
+        public ManipulationField DateTime { get; } = new ManipulationField("Created", "Date");
+        public ManipulationField CreatedBy { get; } = new ManipulationField("CreatedBy", "Created by");
+        public ManipulationField ModifiedBy { get; } = new ManipulationField("ModifiedBy", "Modified by");
+        public ManipulationField IsLocked { get; } = new ManipulationField("IsLocked", "Locked");
+        public ManipulationField KeyType { get; } = new ManipulationField("Keytype", "Key type");
+        public ManipulationField ModuleType { get; } = new ManipulationField("ModuleType", "Module type");
+        public ManipulationField RequestResult { get; } = new ManipulationField("Result", "Result");
+        public ManipulationField RequestType { get; } = new ManipulationField("Requesttype", "Request type");
+        public ManipulationField CallerType { get; } = new ManipulationField("CallerType", "Caller type");
+        public ManipulationField Projectname { get; } = new ManipulationField("Projectname", "Project");
+
+        public DataManipulationFields(string language)
+        {
+            Add(IsLocked, "0", LanguageCollection.getTextForID(language, 534));
+            Add(IsLocked, "1", LanguageCollection.getTextForID(language, 533));
+            Add(RequestType, ((int)LPAdvRequest.EnumRequesttype.art_DeactivateModule).ToString(), LanguageCollection.getTextForID(language, 684));
+            Add(RequestType, ((int)LPAdvRequest.EnumRequesttype.art_InitLicence).ToString(), LanguageCollection.getTextForID(language, 345));
+            foreach (WebProject prj in ASConfiguration.AllProjects)
+            {
+                Add(Projectname, prj.Projectname, prj.ProjectDescription);
+            }
+        }
+
+        private static void Add(ManipulationField field, string db, string display)
+        {
+            field.Add(new ManipulationItem { DatabaseValue = db, DisplayValue = string.IsNullOrEmpty(display) ? db : display });
+        }
+    }
+
+    public partial class LPWebFrontend
+    {
+        private DataManipulationFields dataManipulation;
+
+        public DataManipulationFields DataManipulation
+        {
+            get { return dataManipulation ?? (dataManipulation = new DataManipulationFields(Language)); }
+        }
+
+        private DataField Field(string field, int textId, TypeCode type, ManipulationField manipulation = null)
+        {
+            string caption = textId > 0 ? LanguageCollection.getTextForID(Language, textId) : null;
+            return new DataField(field, string.IsNullOrEmpty(caption) ? field : caption, type, "TextBox", manipulation ?? new ManipulationField(field, field));
+        }
+
+        /// <summary>The transactions of one key.</summary>
+        public DataFields RequestFieldsDetail
+        {
+            get
+            {
+                return new DataFields
+                {
+                    Field("RequestTime", 59, TypeCode.DateTime), Field("Requesttype", 0, TypeCode.Int32, DataManipulation.RequestType),
+                    Field("Result", 0, TypeCode.Int32), Field("Projectname", 85, TypeCode.String, DataManipulation.Projectname),
+                    Field("ModuleID", 46, TypeCode.String), Field("LicenceID", 0, TypeCode.String), Field("Hostname", 0, TypeCode.String),
+                    Field("IPAddress", 0, TypeCode.String), Field("eMail", 0, TypeCode.String), Field("Customername", 481, TypeCode.String),
+                    Field("AppVersion", 0, TypeCode.String), Field("FileVersion", 0, TypeCode.Int32), Field("RunNo", 0, TypeCode.Int32)
+                };
+            }
+        }
+
+        /// <summary>The licence files (value sets) of keys.</summary>
+        public DataFields LicenseFileFields
+        {
+            get
+            {
+                return new DataFields
+                {
+                    Field("LVSName", 0, TypeCode.String), Field("Code", 0, TypeCode.String), Field("projectname", 85, TypeCode.String, DataManipulation.Projectname),
+                    Field("moduleid", 46, TypeCode.String), Field("entrykey", 0, TypeCode.String), Field("islocked", 35, TypeCode.Boolean, DataManipulation.IsLocked),
+                    Field("maxtries", 36, TypeCode.Int32), Field("LastDownloaded", 0, TypeCode.DateTime), Field("LastUploaded", 0, TypeCode.DateTime),
+                    Field("created", 0, TypeCode.DateTime), Field("modified", 0, TypeCode.DateTime)
+                };
+            }
+        }
+
+        /// <summary>The installations (active slots) of one key that can be deactivated.</summary>
+        public DataFields RequestFieldsDeactivate
+        {
+            get
+            {
+                return new DataFields
+                {
+                    Field("RequestTime", 59, TypeCode.DateTime), Field("Hostname", 0, TypeCode.String), Field("Hosttype", 0, TypeCode.Int32),
+                    Field("IPAddress", 0, TypeCode.String), Field("Username", 0, TypeCode.String), Field("OS", 0, TypeCode.String),
+                    Field("AppVersion", 0, TypeCode.String), Field("NoOfActivations", 0, TypeCode.Int32), Field("NoOfReactivations", 0, TypeCode.Int32)
+                };
+            }
+        }
+
+        /// <summary>
+        /// The requests linked to the activation or made with its key (alias R).
+        /// </summary>
+        public string RequestsMySQL_KeyDetailsTransaction(string idWASActivation, string key)
+        {
+            int id = Convert.ToInt32(idWASActivation);
+            return "SELECT R.idWASRequest, R.RequestTime, R.Requesttype, R.Result, R.Projectname, R.ModuleID, R.TheKey, R.LicenceID, R.Hostname,"
+                + " R.IPAddress, R.eMail, R.Customername, R.AppVersion, R.FileVersion, R.RunNo, R.NextCheckLicence FROM tblWASRequest R"
+                + " WHERE R.idWASRequest IN (SELECT idxWASRequest FROM tblWASRequestActivationLink WHERE idxWASActivation = " + id + ")"
+                + " OR R.TheKey = (SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = " + id + ")";
+        }
+
+        /// <summary>
+        /// Keys with their licence files (alias A for the key); callers append " and A.…" conditions.
+        /// </summary>
+        public string LicenseFilesMySQL_KeyDetails
+        {
+            get
+            {
+                return "SELECT A.idWASActivation AS idwasactivation, A.Projectname AS projectname, A.ModuleID AS moduleid, A.Entrykey AS entrykey,"
+                    + " A.Keytype AS keytype, A.IsLocked AS islocked, A.MaxTries AS maxtries, L.idLicValueSet, L.LVSName, L.Code, L.LastDownloaded,"
+                    + " L.LastUploaded, L.Created AS created, L.Modified AS modified FROM tblWASActivation A"
+                    + " JOIN tblLVSActivation LA ON LA.idxWASActivation = A.idWASActivation JOIN tblLicValueSet L ON L.idLicValueSet = LA.idxLicValueSet WHERE 1 = 1";
+            }
+        }
+
+        /// <summary>
+        /// The active installations (slots) of one key with the request of their last activation (alias vR).
+        /// </summary>
+        public string LicenseUsageMySQL_KeyDetails(string idWASActivation)
+        {
+            return "SELECT * FROM (SELECT S.idWASActivationSlot, S.idxWASActivation AS idWASActivation, R.idWASRequest, R.RequestTime, S.Hostname,"
+                + " S.Hosttype, R.IPAddress, R.Username, R.OS, R.AppVersion, S.NoOfActivations, S.NoOfReactivations, '' AS Deactivate"
+                + " FROM tblWASActivationSlot S LEFT JOIN tblWASRequest R ON R.idWASRequest = S.idxRequestOfLastActivation"
+                + " WHERE S.idxWASActivation = " + Convert.ToInt32(idWASActivation) + " AND S.Active = 1) vR";
+        }
+
+        /// <summary>
+        /// The activation ids to mark in a grid's image column: keys with abusive usage, locked keys or keys with notices.
+        /// </summary>
+        public List<int> GetImageColumnValues(string column)
+        {
+            string sql;
+            switch (column)
+            {
+                case "abusiveusage": sql = "SELECT idWASActivation FROM tblWASActivation WHERE IsAbused > 0"; break;
+                case "lockedlicense": sql = "SELECT idWASActivation FROM tblWASActivation WHERE IsLocked = 1"; break;
+                case "notice": sql = "SELECT DISTINCT idxWASActivation FROM tblNotice"; break;
+                default: return new List<int>();
+            }
+            List<int> ids = new List<int>();
+            using (MySqlConnection conn = new MySqlConnection(ASConfiguration.ConnectionString))
+            {
+                conn.Open();
+                using (MySqlDataReader r = new MySqlCommand(sql, conn).ExecuteReader())
+                {
+                    while (r.Read())
+                    {
+                        if (!r.IsDBNull(0))
+                        {
+                            ids.Add(r.GetInt32(0));
+                        }
+                    }
+                }
+            }
+            return ids;
+        }
+
+        /// <summary>
+        /// The tab control takes the theme the user chose.
+        /// </summary>
+        public void SetTabControlStyle(DevExpress.Web.ASPxPageControl tabs)
+        {
+            if (userloggedin != null && !string.IsNullOrEmpty(userloggedin.User.UserTheme))
+            {
+                tabs.Theme = userloggedin.User.UserTheme;
+            }
+        }
+    }
+}

@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Admin.Tests
+{
+    [Collection("keys")]
+    public class EditKeyTests
+    {
+        private const string Tabs = "ctl00$MainContent$editKeyTabPage";
+        private readonly KeysApp keys;
+
+        public EditKeyTests(KeysApp keys)
+        {
+            this.keys = keys;
+        }
+
+        private static string Click(HttpClient client, string url, string page, string target, string argument)
+        {
+            return KeysApp.Post(client, url, page, new Dictionary<string, string> { { "__EVENTTARGET", target }, { "__EVENTARGUMENT", argument } });
+        }
+
+        private static string Grid(string html, string id)
+        {
+            return Regex.Replace(Regex.Replace(Regex.Match(html, id + "_g.*?</table>", RegexOptions.Singleline).Value, "<[^>]+>", " "), "\\s+", " ");
+        }
+
+        [Fact]
+        public void AnalyseKeyShowsWhatTheSerialNumberHolds()
+        {
+            using (HttpClient client = keys.LoggedIn())
+            {
+                string url = "EditKey.aspx?MKWebRF_idWASActivation=" + CreateSerialnumberTests.CreateKey(client) + "&PI=0";
+                string page = client.GetStringAsync(url).Result;
+                Assert.Contains("<td id=\"key_Projectname\">DemoProject</td>", page);
+                string grid = Grid(Click(client, url, page, Tabs, "4"), "gvAnalyseKey");
+                Assert.Contains("Key type Serial number", grid);
+                Assert.Contains("Module MOD01 - Main module", grid);
+            }
+        }
+
+        [Fact]
+        public void DeactivatingASlotFreesItAndWritesANotice()
+        {
+            using (HttpClient client = keys.LoggedIn())
+            {
+                string id = CreateSerialnumberTests.CreateKey(client);
+                keys.App.Exec("INSERT INTO tblWASRequest (Projectname, ModuleID, TheKey, RequestTime, Requesttype, Result, Hostname, IPAddress) "
+                    + "SELECT Projectname, ModuleID, Entrykey, NOW(), 31, 0, 'PC-ONE', '10.0.0.1' FROM tblWASActivation WHERE idWASActivation = @p0", id);
+                keys.App.Exec("INSERT INTO tblWASActivationSlot (idxWASActivation, idxRequestOfLastActivation, Hostname, Hosttype, NoOfActivations, Active) "
+                    + "SELECT @p0, MAX(idWASRequest), 'PC-ONE', 0, 1, 1 FROM tblWASRequest", id);
+                string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
+                string usage = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
+                Assert.Contains("PC-ONE 10.0.0.1", Grid(usage, "gvDeactivate"));
+                string after = Click(client, url, usage, Tabs + "$gvDeactivate", "Delete|0");
+                Assert.Contains("The installation was deactivated.", after);
+                Assert.DoesNotContain("PC-ONE", Grid(after, "gvDeactivate"));
+                string again = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
+                Assert.DoesNotContain("PC-ONE", Grid(again, "gvDeactivate"));
+                Assert.Contains("Deactivate license:", keys.Scalar("SELECT Text FROM tblNotice WHERE idxWASActivation = @p0", id));
+            }
+        }
+    }
+}
