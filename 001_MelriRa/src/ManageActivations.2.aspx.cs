@@ -16,7 +16,6 @@ using SelvaLix.service;
 using DevExpress.Web;
 using DevExpress.Data.Filtering;
 using DevExpress.Web.Data;
-using static SelvaLix.Domain.Entities.ASSubscription;
 
 public partial class ManageActivations : ActivationServerPage
 {

@@ -12,8 +12,6 @@ using MelriRa;
 using LPWManager.exceptions;
 using log4net;
 
-namespace ActivationServer
-{
     public partial class ManageActivations : ActivationServerPage
     {
         /// <summary>
@@ -702,4 +700,3 @@ namespace ActivationServer
             }
         }
     }
-}

@@ -60,6 +60,22 @@ namespace MelriRa
             return new DataField(field, string.IsNullOrEmpty(caption) ? field : caption, type, "TextBox", manipulation ?? new ManipulationField(field, field));
         }
 
+        /// <summary>The fields of the activation (key) grids.</summary>
+        public DataFields ActivationFields
+        {
+            get
+            {
+                return new DataFields
+                {
+                    Field("Projectname", 85, TypeCode.String, DataManipulation.Projectname), Field("ModuleID", 46, TypeCode.String),
+                    Field("Entrykey", 0, TypeCode.String), Field("Keytype", 0, TypeCode.Int32, DataManipulation.KeyType),
+                    Field("IsLocked", 35, TypeCode.Boolean, DataManipulation.IsLocked), Field("Tries", 0, TypeCode.Int32), Field("MaxTries", 36, TypeCode.Int32),
+                    Field("ExternalGroup", 87, TypeCode.String), Field("ExternalId", 88, TypeCode.String), Field("Customername", 481, TypeCode.String),
+                    Field("ExpiresAt", 325, TypeCode.DateTime), Field("Created", 0, TypeCode.DateTime), Field("CreatedBy", 0, TypeCode.String, DataManipulation.CreatedBy)
+                };
+            }
+        }
+
         /// <summary>The transactions of one key.</summary>
         public DataFields RequestFieldsDetail
         {
