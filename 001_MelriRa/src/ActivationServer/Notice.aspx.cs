@@ -84,7 +84,7 @@ namespace ActivationServer{
 
                 // A Modified equal to SqlDateTime.MinValue means the notice was never changed, so
                 // the label stays empty.
-                if (notice.Modified != SqlDateTime.MinValue)
+                if (notice.Modified > SqlDateTime.MinValue.Value)
                 {
                     lblModifiedTxt.Text = lpwebfrontend.DataManipulation.DateTime.DB2DisplayValue(notice.Modified.ToString("yyyy-MM-dd HH:mm:ss"), string.Empty);
                 }

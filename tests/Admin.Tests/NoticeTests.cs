@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using System.Net.Http;
+using Xunit;
+
+namespace Admin.Tests
+{
+    [Collection("keys")]
+    public class NoticeTests
+    {
+        private readonly KeysApp keys;
+
+        public NoticeTests(KeysApp keys)
+        {
+            this.keys = keys;
+        }
+
+        private static HttpResponseMessage Save(HttpClient client, string url, string text)
+        {
+            string page = client.GetStringAsync(url).Result;
+            Dictionary<string, string> fields = new Dictionary<string, string> { { "ctl00$hfBtnAction", "save" }, { "tbNotice", text } };
+            return client.PostAsync(url, new FormUrlEncodedContent(FormOf(page, fields))).Result;
+        }
+
+        private static Dictionary<string, string> FormOf(string page, Dictionary<string, string> values)
+        {
+            Dictionary<string, string> form = new Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            {
+                form[m.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
+            }
+            foreach (KeyValuePair<string, string> kv in values)
+            {
+                form[kv.Key.StartsWith("ctl00$") ? kv.Key : "ctl00$MainContent$" + kv.Key] = kv.Value;
+            }
+            return form;
+        }
+
+        [Fact]
+        public void SavesANewNoticeAndThenChangesIt()
+        {
+            using (HttpClient client = keys.LoggedIn())
+            {
+                string id = CreateSerialnumberTests.CreateKey(client);
+                HttpResponseMessage res = Save(client, "Notice.aspx?MKWebRF_idNotice=-1&idWASActivation=" + id, "Called about renewal");
+                Assert.Contains("ManageActivations.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                string noticeId = keys.Scalar("SELECT idNotice FROM tblNotice WHERE idxWASActivation = @p0", id);
+                string url = "Notice.aspx?MKWebRF_idNotice=" + noticeId + "&idWASActivation=" + id;
+                Assert.Contains("Called about renewal</textarea>", client.GetStringAsync(url).Result);
+                Save(client, url, "Renewed for a year");
+                Assert.Equal("Renewed for a year|admin", keys.Scalar("SELECT CONCAT(Text, '|', ModifiedBy) FROM tblNotice WHERE idNotice = @p0", noticeId));
+            }
+        }
+    }
+}
