@@ -160,6 +160,14 @@ namespace MelriRa
         }
 
         /// <summary>
+        /// An installation code is eight hexadecimal digits (e.g. "B3F5AA23").
+        /// </summary>
+        public static bool IsValidInstCode(string instCode)
+        {
+            return instCode != null && System.Text.RegularExpressions.Regex.IsMatch(instCode, "^[0-9A-Fa-f]{8}$");
+        }
+
+        /// <summary>
         /// The tries a key of the project allows: serial numbers (key type 2) the entry occurrences, others the init occurrences.
         /// </summary>
         public string getMaxTries(string projectname, int keyType)
