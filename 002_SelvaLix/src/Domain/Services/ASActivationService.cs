@@ -26,6 +26,11 @@ namespace SelvaLix.Domain.Services
 
         private ASActivationAggregate _myAggregates;
 
+        /// <summary>
+        /// Key types of tblWASActivation.Keytype: a module key (2) and a licence key whose module is taken automatically (3).
+        /// </summary>
+        public enum KeyType { MODID = 2, CDKEY = 3 }
+
         public ASActivationService(IDbConnection con) : base(new ASActivationRepository(con))
         {
             _myAggregates = null;
