@@ -48,7 +48,7 @@ namespace Admin.Tests
         /// Posts the page's form (its hidden fields plus the given ones, names without the "ctl00$MainContent$"
         /// prefix unless they start with "ctl00$" or "__"); the HTML of the answer.
         /// </summary>
-        public static string Post(HttpClient client, string url, string page, Dictionary<string, string> values)
+        public static string Post(HttpClient client, string url, string page, Dictionary<string, string> values, string prefix = "ctl00$MainContent$")
         {
             Dictionary<string, string> fields = new Dictionary<string, string>();
             foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
@@ -57,7 +57,7 @@ namespace Admin.Tests
             }
             foreach (KeyValuePair<string, string> kv in values)
             {
-                fields[kv.Key.StartsWith("ctl00$") || kv.Key.StartsWith("__") ? kv.Key : "ctl00$MainContent$" + kv.Key] = kv.Value;
+                fields[kv.Key.StartsWith("ctl00$") || kv.Key.StartsWith("__") ? kv.Key : prefix + kv.Key] = kv.Value;
             }
             return client.PostAsync(url, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
         }

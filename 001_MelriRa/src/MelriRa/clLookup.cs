@@ -70,6 +70,14 @@ namespace MelriRa
                 lookup.SQLStatement = "select idCustomerInfo, CompanyName, FirstName, LastName, City, eMail from tblCustomerInfo where AddressType = " + addressType
                     + " and (CompanyName like @Lookup or LastName like @Lookup or eMail like @Lookup) ORDER BY CompanyName";
             }
+            foreach (string column in lookup.SQLStatement.Substring(7, lookup.SQLStatement.IndexOf(" from ") - 7).Split(','))
+            {
+                string name = column.Trim().Substring(column.Trim().IndexOf('.') + 1);
+                if (name != lookup.RequestedField)
+                {
+                    lookup.SearchFields.Add(new DataField(name, name, System.TypeCode.String, "TextBox", new MKDataManipulation.ManipulationField(name, name)));
+                }
+            }
             session["LookupSettings"] = lookup;
         }
     }
