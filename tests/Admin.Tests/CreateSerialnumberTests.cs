@@ -49,13 +49,14 @@ namespace Admin.Tests
         }
 
         [Fact]
-        public void TooManySerialNumbersAreRefused()
+        public void TooManySerialNumbersAndAnUnknownProjectAreRefused()
         {
             using (HttpClient client = keys.LoggedIn())
             {
                 string html = Save(client, "DemoProject", "1001");
                 Assert.Contains("Number of serial numbers", KeysApp.Text(html, "lblError"));
                 Assert.DoesNotContain("EditKey.aspx?MKWebRF_idWASActivation=", html);
+                Assert.Equal("{\"value\":\"\",\"error\":null}", KeysApp.Ajax(client, "CreateSerialnumber", "DetermineModules", "{\"project\":\"NoSuchProject\"}"));
             }
         }
     }
