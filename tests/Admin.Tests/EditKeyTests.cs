@@ -53,6 +53,14 @@ namespace Admin.Tests
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
                 string usage = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
                 Assert.Contains("PC-ONE 10.0.0.1", Grid(usage, "gvDeactivate"));
+                Dictionary<string, string> export = new Dictionary<string, string>();
+                foreach (Match m in Regex.Matches(usage, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+                {
+                    export[m.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
+                }
+                export[Tabs + "$btnGenExport"] = "Export";
+                HttpResponseMessage xlsx = client.PostAsync(url, new FormUrlEncodedContent(export)).Result;
+                Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(xlsx.Content.ReadAsByteArrayAsync().Result, 0, 2));
                 string after = Click(client, url, usage, Tabs + "$gvDeactivate", "Delete|0");
                 Assert.Contains("The installation was deactivated.", after);
                 Assert.DoesNotContain("PC-ONE", Grid(after, "gvDeactivate"));
