@@ -1,6 +1,6 @@
 // Written for this build from its callers (the first commit uses these LPWebFrontend members but does not hold
-// them): the drop-downs of the user pages and the refresh after a change of the displayed grid columns. FillProjectCombo is the same member, with the same meaning, as in the
-// keys area's LPWebFrontend.Keys.cs: when both areas are joined, one copy goes.
+// them): the drop-downs of the user pages and the refresh after a change of the displayed grid columns.
+// FillProjectCombo is in LPWebFrontend.Keys.cs.
 using System.Web.UI.WebControls;
 using SelvaLix.Domain.BObjects;
 using SelvaLix.Domain.Entities;
@@ -10,36 +10,6 @@ namespace MelriRa
 {
     public partial class LPWebFrontend
     {
-        /// <summary>
-        /// Fills the active projects (value: project name, text: description); with a user, only the projects assigned
-        /// to the user, or all of them for administrators and users with AllProjects when allProjectsIfPermitted is set.
-        /// </summary>
-        public void FillProjectCombo(DropDownList ddl, bool addEmptyItem, bool addAllItem, bool allProjectsIfPermitted, bool textWithName, bool selectDefaultProject, UserBO user)
-        {
-            ddl.Items.Clear();
-            if (addEmptyItem)
-            {
-                ddl.Items.Add(new ListItem(string.Empty, string.Empty));
-            }
-            if (addAllItem)
-            {
-                ddl.Items.Add(new ListItem(SelvaLix.Impl.LanguageCollection.getTextForID(Language, 131), "%"));
-            }
-            foreach (WebProject prj in ASConfiguration.Projects)
-            {
-                if (user != null && !(allProjectsIfPermitted && (user.User.IsAdministrator || user.User.AllProjects)) && user.getProjectByProjectId(prj.Projectname) == null)
-                {
-                    continue;
-                }
-                string text = textWithName && prj.ProjectDescription != prj.Projectname ? prj.Projectname + " - " + prj.ProjectDescription : prj.ProjectDescription;
-                ddl.Items.Add(new ListItem(text, prj.Projectname));
-            }
-            if (selectDefaultProject && user != null && ddl.Items.FindByValue(user.User.DefaultProject ?? string.Empty) != null)
-            {
-                ddl.SelectedValue = user.User.DefaultProject;
-            }
-        }
-
         /// <summary>
         /// Fills the user names (value and text) of the users that may be managed; the user in User4Settings is selected.
         /// </summary>
