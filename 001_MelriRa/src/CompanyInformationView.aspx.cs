@@ -15,7 +15,6 @@ using SelvaLix.Domain.Aggregates;
 using MelriRa;
 using SelvaLix.Impl;
 using SelvaLix.service;
-using AppParameter = SelvaLix.Domain.Entities.AppParameter;
 
 public partial class CompanyInformationView : ActivationServerPage
 {

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using Xunit;
+
+namespace Admin.Tests
+{
+    [Collection("admin")]
+    public class CompanyAndEmailTests
+    {
+        private readonly AdminApp app;
+
+        public CompanyAndEmailTests(AdminApp app)
+        {
+            this.app = app;
+        }
+
+        private HttpClient LoggedIn()
+        {
+            HttpClient client = app.NewClient();
+            AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+            return client;
+        }
+
+        [Fact]
+        public void CompanyDataIsSavedAndReloaded()
+        {
+            using (HttpClient client = LoggedIn())
+            {
+                string html = ConfForm.PostBack(client, "CompanyInformationView.aspx", "ctl00$hfBtnAction", "save",
+                    "ctl00$MainContent$tbCompanyName", "Saved Corp", "ctl00$MainContent$ddlPwdExpiryPeriod", "90");
+                Assert.Equal("Data saved.", ConfForm.Label(html, "lblInfo"));
+                var fields = ConfForm.Fields(client.GetStringAsync("CompanyInformationView.aspx").Result);
+                Assert.Equal("Saved Corp", fields["ctl00$MainContent$tbCompanyName"]);
+                Assert.Equal("90", fields["ctl00$MainContent$ddlPwdExpiryPeriod"]);
+            }
+        }
+
+        [Fact]
+        public void AppliedLicenceKeyIsRefused()
+        {
+            using (HttpClient client = LoggedIn())
+            {
+                string html = ConfForm.PostBack(client, "CompanyInformationView.aspx", "ctl00$MainContent$tbApplyKey", "ABCD-EFGH-IJKL",
+                    "ctl00$MainContent$imgbtnApplyKey.x", "3", "ctl00$MainContent$imgbtnApplyKey.y", "3");
+                Assert.Equal("Invalid key applied, please try again!", ConfForm.Label(html, "lblError"));
+                Assert.Equal("This server is not activated", ConfForm.Label(html, "lblActivationStateTxtWin"));
+            }
+        }
+
+        [Fact]
+        public void EmailSettingsAreWrittenToTheSettingsFile()
+        {
+            string file = Path.Combine(ConfForm.Root(), "001_MelriRa", "web", "pagecontent", "EmailSettings.xml");
+            string before = File.ReadAllText(file);
+            try
+            {
+                using (HttpClient client = LoggedIn())
+                {
+                    string html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
+                        "ctl00$MainContent$tbServer", "smtp.localhost", "ctl00$MainContent$tbPort", "2626",
+                        "ctl00$MainContent$tbSender", "noreply@localhost");
+                    Assert.Equal("The e-mail settings are saved.", ConfForm.Label(html, "lblError"));
+                    string xml = File.ReadAllText(file);
+                    Assert.Contains("<SMTPServer>smtp.localhost</SMTPServer>", xml);
+                    Assert.Contains("<SMTPPort>2626</SMTPPort>", xml);
+                    Assert.Contains("<ResponseSenderAddress>noreply@localhost</ResponseSenderAddress>", xml);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(file, before);
+            }
+        }
+
+        [Fact]
+        public void EmailPasswordAndRepetitionMustMatch()
+        {
+            using (HttpClient client = LoggedIn())
+            {
+                string html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
+                    "ctl00$MainContent$tbPassword", "one", "ctl00$MainContent$tbRepetition", "two");
+                Assert.Equal("The passwords do not match!", ConfForm.Label(html, "lblError"));
+            }
+        }
+    }
+}
