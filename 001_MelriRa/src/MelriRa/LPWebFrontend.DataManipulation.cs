@@ -35,6 +35,16 @@ namespace MelriRa
         /// </summary>
         public ManipulationField RequestResult { get; }
 
+        /// <summary>tblWASActivation.KeyType: 1 activation key, 2 serial number.</summary>
+        public ManipulationField KeyType { get; }
+
+        /// <summary>tblWASActivation.IsLocked as read (True/False, or 1/0).</summary>
+        public ManipulationField IsLocked { get; }
+
+        /// <summary>Dates and request types are shown as stored.</summary>
+        public ManipulationField DateTime { get; }
+        public ManipulationField RequestType { get; }
+
         private static readonly int[,] ResultTexts =
         {
             { 3002, 2018 }, { 3003, 2019 }, { 3004, 2020 }, { 3005, 2021 }, { 3006, 2022 }, { 3007, 2023 }, { 3008, 2024 },
@@ -46,6 +56,14 @@ namespace MelriRa
         public LPWebDataManipulation(string language)
         {
             Language = language;
+            KeyType = new ManipulationField("KeyType", "KeyType");
+            KeyType.Add(new ManipulationItem { DatabaseValue = "1", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7203) });
+            KeyType.Add(new ManipulationItem { DatabaseValue = "2", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7204) });
+            IsLocked = new ManipulationField("IsLocked", "IsLocked");
+            IsLocked.Add(new ManipulationItem { DatabaseValue = "True", AlternateDatabaseValue = "1", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7201) });
+            IsLocked.Add(new ManipulationItem { DatabaseValue = "False", AlternateDatabaseValue = "0", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7202) });
+            DateTime = new ManipulationField("DateTime", "DateTime");
+            RequestType = new ManipulationField("RequestType", "RequestType");
             RequestResult = new ManipulationField("Result", "Result");
             for (int i = 0; i < ResultTexts.GetLength(0); i++)
             {
