@@ -69,7 +69,7 @@ public partial class CPRestartService : ActivationServerPage
         {
             string hid = ASConfiguration.IsHosting ? ASConfiguration.HostingData.HostingId : "";
             string cpFolder = string.IsNullOrEmpty(ConfigurationManager.AppSettings["CPFolder"]) ? $@"E:\cpwwwroot\{hid}\CP" : ConfigurationManager.AppSettings["CPFolder"];
-            string signalTextPath = cpFolder + @"\bin\restartme.txt";
+            string signalTextPath = Path.Combine(cpFolder, "bin", "restartme.txt");
 
             if (System.IO.File.Exists(signalTextPath))
             {

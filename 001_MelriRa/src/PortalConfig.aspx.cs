@@ -1203,7 +1203,7 @@ public partial class PortalConfig : ActivationServerPage
             // hosting id; outside hosting the id is empty, so the path collapses to the root
             // followed directly by "\CP".
             string _CPfolderName = string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["CPFolder"]) ? @"E:\cpwwwroot\" + hcid + @"\CP" : System.Configuration.ConfigurationManager.AppSettings["CPFolder"];
-            string _CPRestartFileName = _CPfolderName + @"\bin\restartme.txt";
+            string _CPRestartFileName = System.IO.Path.Combine(_CPfolderName, "bin", "restartme.txt");
 
             // The restart marker is toggled rather than always created: an existing file is
             // deleted and a missing one is created. Either change touches the portal's bin folder,

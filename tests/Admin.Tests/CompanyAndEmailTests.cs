@@ -83,5 +83,21 @@ namespace Admin.Tests
                 Assert.Equal("The passwords do not match!", ConfForm.Label(html, "lblError"));
             }
         }
+
+        [Fact]
+        public void RestartTogglesTheMarkerFileOfThePortal()
+        {
+            string marker = Path.Combine(ConfForm.Root(), "003_BririFen", "web", "bin", "restartme.txt");
+            Directory.CreateDirectory(Path.GetDirectoryName(marker)); // the portal's build folder
+            bool before = File.Exists(marker);
+            using (HttpClient client = LoggedIn())
+            {
+                string html = ConfForm.PostBack(client, "CPRestartService.aspx", "ctl00$hfBtnAction", "restart");
+                Assert.Equal("The customer portal is told to restart.", ConfForm.Label(html, "lblInfo"));
+                Assert.NotEqual(before, File.Exists(marker));
+                ConfForm.PostBack(client, "CPRestartService.aspx", "ctl00$hfBtnAction", "restart");
+                Assert.Equal(before, File.Exists(marker));
+            }
+        }
     }
 }

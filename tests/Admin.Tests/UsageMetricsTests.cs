@@ -71,5 +71,16 @@ namespace Admin.Tests
                 Assert.Equal("{\"d\":\"{}\"}", PageMethod(client, "DetermineVersions", "{\"project\":\"NoSuchProject\"}"));
             }
         }
+
+        [Fact]
+        public void TheDashboardPageShowsItsPlaceholder()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                string html = client.GetStringAsync("DashBoard.aspx").Result;
+                Assert.Contains("<div id=\"ASPxDashboard4\">", html);
+                Assert.Contains("name=\"hfTotalHostingUsageTransactions\"", html);
+            }
+        }
     }
 }

@@ -57,11 +57,11 @@ namespace MelriRa
         {
             Language = language;
             KeyType = new ManipulationField("KeyType", "KeyType");
-            KeyType.Add(new ManipulationItem { DatabaseValue = "1", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7203) });
-            KeyType.Add(new ManipulationItem { DatabaseValue = "2", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7204) });
+            KeyType.Add(new ManipulationItem { DatabaseValue = "1", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7303) });
+            KeyType.Add(new ManipulationItem { DatabaseValue = "2", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7304) });
             IsLocked = new ManipulationField("IsLocked", "IsLocked");
-            IsLocked.Add(new ManipulationItem { DatabaseValue = "True", AlternateDatabaseValue = "1", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7201) });
-            IsLocked.Add(new ManipulationItem { DatabaseValue = "False", AlternateDatabaseValue = "0", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7202) });
+            IsLocked.Add(new ManipulationItem { DatabaseValue = "True", AlternateDatabaseValue = "1", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7301) });
+            IsLocked.Add(new ManipulationItem { DatabaseValue = "False", AlternateDatabaseValue = "0", DisplayValue = LanguageCollection.getTextForID(language ?? "english", 7302) });
             DateTime = new ManipulationField("DateTime", "DateTime");
             RequestType = new ManipulationField("RequestType", "RequestType");
             RequestResult = new ManipulationField("Result", "Result");
