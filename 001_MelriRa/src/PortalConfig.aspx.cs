@@ -28,7 +28,7 @@ public partial class PortalConfig : ActivationServerPage
 
     new public ASMaster Master
     {
-        get { return base.Master; }
+        get { return (ASMaster)base.Master; }
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ namespace Admin.Tests
             foreach (Match m in Regex.Matches(html, "<input[^>]*>"))
             {
                 string type = Attr(m.Value, "type") ?? "text", name = Attr(m.Value, "name");
-                if (name == null || type == "image" || type == "submit" || type == "file"
+                if (name == null || m.Value.Contains("disabled=\"disabled\"") || type == "image" || type == "submit" || type == "file"
                     || ((type == "checkbox" || type == "radio") && !m.Value.Contains("checked")))
                 {
                     continue;
