@@ -85,7 +85,7 @@ public partial class AddHostingSubscription : ActivationServerPage
 
         HttpWebRequest httpWebRequest = null;
         HttpWebResponse httpResponse = null;
-        string URI = "https://rest.cleverbridge.com/subscription/addsubscriptionitem";
+        string URI = MelriRa.helper.BillingService.Url + "subscription/addsubscriptionitem";
 
         try
         {
@@ -184,7 +184,7 @@ public partial class AddHostingSubscription : ActivationServerPage
     protected void GetProductPrice()
     {
 
-        string URI = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string URI = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
         foreach (ListEditItem item in productIdComboBox.Items)
         {
             URI = URI + Convert.ToString(item.Value) + ",";

@@ -86,7 +86,7 @@ public partial class AddSubscription : ActivationServerPage
     protected void btnAddSubscription_Click(object sender, EventArgs e)
     {
         HttpWebRequest httpRequest1 = null; HttpWebResponse httpResponse1 = null; List<UpdateSubscriptionResult> resultUpdateItemSubscription;
-        string requestURI = "https://rest.cleverbridge.com/subscription/addsubscriptionitem";
+        string requestURI = MelriRa.helper.BillingService.Url + "subscription/addsubscriptionitem";
         try
         {
             ServicePointManager.Expect100Continue = true;
@@ -175,7 +175,7 @@ public partial class AddSubscription : ActivationServerPage
 
     protected void GetProductPriceCP()
     {
-        string uri = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string uri = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
 
         foreach (ListEditItem item in productIdComboBox.Items)
         {

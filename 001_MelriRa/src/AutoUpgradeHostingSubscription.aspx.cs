@@ -91,7 +91,7 @@ public partial class AutoUpgradeHostingSubscription : ActivationServerPage
         List<MelriRa.helper.UpdateSubscriptionResult> lstupdateSubscriptionResult;
 
         string productid = GetQuaterlyProductId(Convert.ToString(Request.QueryString["productid"]));
-        string url = "https://rest.cleverbridge.com/subscription/updatesubscriptionitem";
+        string url = MelriRa.helper.BillingService.Url + "subscription/updatesubscriptionitem";
 
         try
         {
@@ -155,7 +155,7 @@ public partial class AutoUpgradeHostingSubscription : ActivationServerPage
                 gridSubscriptionDetails.SettingsText.Title = SelvaLix.Impl.LanguageCollection.getTextForID(this.lpwebfrontend.Language, 6013);
             }
 
-            url = "https://rest.cleverbridge.com/subscription/addsubscriptionitem";
+            url = MelriRa.helper.BillingService.Url + "subscription/addsubscriptionitem";
 
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -244,7 +244,7 @@ public partial class AutoUpgradeHostingSubscription : ActivationServerPage
 
     protected void GetProductPriceHosting()
     {
-        string url = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string url = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
 
         foreach(DevExpress.Web.ListEditItem items in this.productIdComboBox.Items)
         {
@@ -302,7 +302,7 @@ public partial class AutoUpgradeHostingSubscription : ActivationServerPage
 
     protected void GetProductPrice()
     {
-        string url = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string url = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
         string monthlyProductId = Convert.ToString(Request.QueryString["productid"]);
         string quaterlyProductId = GetQuaterlyProductId(monthlyProductId);
 

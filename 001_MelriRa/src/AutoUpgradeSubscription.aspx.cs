@@ -112,7 +112,7 @@ public partial class AutoUpgradeSubscription : ActivationServerPage
         HttpWebResponse httpWebResponse = null;
         List<UpdateSubscriptionResult> subDetails;
         string quaterlyProdId = GetQuaterlyProductId(Convert.ToString(Request.QueryString["productid"]));
-        string url = "https://rest.cleverbridge.com/subscription/updatesubscriptionitem";
+        string url = MelriRa.helper.BillingService.Url + "subscription/updatesubscriptionitem";
         try
         {
             ServicePointManager.Expect100Continue = true;
@@ -161,7 +161,7 @@ public partial class AutoUpgradeSubscription : ActivationServerPage
                 gridSubscriptionDetails.SettingsText.Title = LanguageCollection.getTextForID(lpwebfrontend.Language, 6013);
             }
 
-            url = "https://rest.cleverbridge.com/subscription/addsubscriptionitem";
+            url = MelriRa.helper.BillingService.Url + "subscription/addsubscriptionitem";
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             httpWebRequest = (HttpWebRequest)WebRequest.Create(url);
@@ -236,7 +236,7 @@ public partial class AutoUpgradeSubscription : ActivationServerPage
 
     protected void GetProductPriceCP()
     {
-        string getproductpriceurl = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string getproductpriceurl = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
         foreach (DevExpress.Web.ListEditItem item in productIdComboBox.Items)
         {
             getproductpriceurl += Convert.ToString(item.Value) + ",";
@@ -281,7 +281,7 @@ public partial class AutoUpgradeSubscription : ActivationServerPage
 
     protected void GetProductPriceHosting()
     {
-        string getproductpriceurl = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string getproductpriceurl = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
         string monthlyProdId = Convert.ToString(Request.QueryString["productid"]);
         string quaterlyProdId = GetQuaterlyProductId(monthlyProdId);
         getproductpriceurl = getproductpriceurl + monthlyProdId + "," + quaterlyProdId;

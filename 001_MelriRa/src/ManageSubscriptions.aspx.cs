@@ -103,12 +103,12 @@ public partial class ManageSubscriptions :ActivationServerPage
             HttpWebResponse response = null;
             // The search text is escaped so that characters such as '@', '&' or '+' in an e-mail
             // address cannot break the query string.
-            string url = "https://rest.cleverbridge.com/subscription/getsubscriptionsbypurchase?purchaseid=" + Uri.EscapeDataString(subscriptionIDTextBox.Text);
+            string url = MelriRa.helper.BillingService.Url + "subscription/getsubscriptionsbypurchase?purchaseid=" + Uri.EscapeDataString(subscriptionIDTextBox.Text);
             if (searchTypeComboBox.SelectedItem.Value.ToString() == "E")
             {
                 // Search type "E" looks the subscriptions up by customer e-mail. Any other type
                 // looks them up by order (purchase) id.
-                url = "https://rest.cleverbridge.com/subscription/getsubscriptionsforcustomer?customeremail=" + Uri.EscapeDataString(subscriptionIDTextBox.Text);
+                url = MelriRa.helper.BillingService.Url + "subscription/getsubscriptionsforcustomer?customeremail=" + Uri.EscapeDataString(subscriptionIDTextBox.Text);
             }
             try
             {
@@ -445,7 +445,7 @@ public partial class ManageSubscriptions :ActivationServerPage
         {
             get
             {
-                return base.Master;
+                return (ASMaster)base.Master;
             }
         }
         #endregion

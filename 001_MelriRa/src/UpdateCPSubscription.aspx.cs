@@ -107,7 +107,7 @@ public partial class UpdateCPSubscription : ActivationServerPage
         HttpWebRequest httpWReq = null;
         HttpWebResponse httpWRes = null;
         List<UpdateSubscriptionResult> subscriptionRootObject_resp;
-        const string URL = "https://rest.cleverbridge.com/subscription/updatesubscriptionitem";
+        string URL = MelriRa.helper.BillingService.Url + "subscription/updatesubscriptionitem";
         try
         {
             System.Net.ServicePointManager.Expect100Continue = true;
@@ -214,7 +214,7 @@ public partial class UpdateCPSubscription : ActivationServerPage
     protected void GetProductPriceCP()
     {
 
-        string URL = "https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
+        string URL = MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=";
 
         foreach (DevExpress.Web.ListEditItem item in productIdComboBox.Items)
         {

@@ -86,7 +86,7 @@ public partial class UpdateSubscription : ActivationServerPage
         HttpWebResponse response = null;
         List<UpdateSubscriptionResult> results;
 
-        string strUpdateSubscriptionItem = "https://rest.cleverbridge.com/subscription/updatesubscriptionitem";
+        string strUpdateSubscriptionItem = MelriRa.helper.BillingService.Url + "subscription/updatesubscriptionitem";
 
         try
         {
@@ -170,7 +170,7 @@ public partial class UpdateSubscription : ActivationServerPage
     }
     protected void GetProductPriceHosting()
     {
-        string strProductPrice = string.Concat("https://rest.cleverbridge.com/product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=");
+        string strProductPrice = string.Concat(MelriRa.helper.BillingService.Url + "product/getproductprice?currencyids=" + Convert.ToString(Request.QueryString["cid"]) + "&productids=");
 
 
         foreach (ListEditItem items in productIdComboBox.Items)

@@ -1,0 +1,6 @@
+namespace ActivationServer.helper
+{
+    public static class Public
+    {
+    }
+}

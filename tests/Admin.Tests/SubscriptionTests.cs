@@ -1,0 +1,61 @@
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using Xunit;
+
+namespace Admin.Tests
+{
+    /// <summary>
+    /// The billing stand-in (stubs/Billing) on the address of the setting CleverBridgeUrl, with one stored subscription.
+    /// </summary>
+    public sealed class BillingStandIn
+    {
+        public string Store { get; } = Path.Combine(Path.GetTempPath(), "as3-billing-" + System.Guid.NewGuid().ToString("N") + ".json");
+
+        public BillingStandIn()
+        {
+            File.WriteAllText(Store, "{\"Subscriptions\":[{\"Id\":5001,\"Subscriptionstatus\":1,\"CustomerId\":77,\"CustomerEmail\":\"buyer@localhost\","
+                + "\"CustomerCurrencyId\":\"EUR\",\"NextBillingDate\":\"2027-01-01T00:00:00\",\"StartDate\":\"2026-01-01T00:00:00\",\"LastIntervalNo\":12,"
+                + "\"Items\":[{\"SubscriptionId\":5001,\"RunningNo\":1,\"Quantity\":3,\"ProductId\":300,\"ProductName\":\"AS Standard\",\"IsCurrent\":true,\"Version\":1,"
+                + "\"SubscriptionPurchaseItems\":[{\"PurchaseId\":900100,\"PurchaseItemRunningNo\":1,\"SubscriptionIntervalNo\":12}]}]}],\"Products\":[]}");
+            new Thread(() => Billing.Program.Main(new[] { "http://127.0.0.1:48195/", Store, "as3billing", "billing#local" })) { IsBackground = true }.Start();
+        }
+    }
+
+    [Collection("admin")]
+    public class SubscriptionTests : IClassFixture<BillingStandIn>
+    {
+        private readonly AdminApp app;
+
+        public SubscriptionTests(AdminApp app, BillingStandIn billing)
+        {
+            this.app = app;
+        }
+
+        private string Search(string by, string value)
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                return ConfForm.PostBack(client, "ManageSubscriptions.aspx", "ctl00$MainContent$searchTypeComboBox", by,
+                    "ctl00$MainContent$subscriptionIDTextBox", value, "ctl00$MainContent$btnGetSubscription", "Get");
+            }
+        }
+
+        [Fact]
+        public void ASubscriptionIsFoundByOrderNumberAndByEMail()
+        {
+            string html = Search("0", "900100");
+            Assert.Matches("<td>5001</td><td>77</td><td>EUR</td>.*<td>Active</td><td>12</td>", html);
+            Assert.Contains("<td>AS Standard</td>", html);
+            Assert.Contains(">900100</span>", html);
+            Assert.Matches("<td>5001</td><td>77</td><td>EUR</td>", Search("1", "buyer@localhost"));
+        }
+
+        [Fact]
+        public void AnUnknownOrderShowsTheAnswerOfTheService()
+        {
+            Assert.Equal("Error Message : The remote server returned an error: (404) Not Found.", ConfForm.Label(Search("0", "123"), "ErrorMessage"));
+        }
+    }
+}
