@@ -69,8 +69,10 @@ namespace Billing
                 return new JObject { ["Products"] = new JArray(store["Products"].Where(p => ids.Contains((string)p["Id"]))), ["ResultMessage"] = "OK" };
             }
             JObject sent = JObject.Parse(new StreamReader(request.InputStream).ReadToEnd());
-            JObject sub = (JObject)subscriptions.FirstOrDefault(s => (string)s["Id"] == (string)sent["subscriptionId"]);
-            if (sub == null || (path.EndsWith("/subscription/updatesubscriptionitem") && sub["Items"].All(i => (string)i["RunningNo"] != (string)sent["runningNo"])))
+            // the pages name the same values differently: the first name sent counts
+            Func<string, JToken> field = names => names.Split(',').Select(n => sent.GetValue(n, StringComparison.OrdinalIgnoreCase)).FirstOrDefault(v => v != null);
+            JObject sub = (JObject)subscriptions.FirstOrDefault(s => (string)s["Id"] == (string)field("subscriptionId,partnerSubscriptionID"));
+            if (sub == null || (path.EndsWith("/subscription/updatesubscriptionitem") && sub["Items"].All(i => (string)i["RunningNo"] != (string)field("runningNo"))))
             {
                 status = 400;
                 return new JObject { ["ResultMessage"] = "Subscription or item not found" };
@@ -80,17 +82,15 @@ namespace Billing
             {
                 items.Add(new JObject
                 {
-                    ["SubscriptionId"] = sub["Id"], ["RunningNo"] = items.Count + 1, ["ProductId"] = sent["productId"],
-                    ["Quantity"] = sent["quantity"], ["Couponcode"] = sent["discountCode"], ["IsCurrent"] = true, ["Version"] = 1, ["Status"] = 1
+                    ["SubscriptionId"] = sub["Id"], ["RunningNo"] = items.Count + 1, ["ProductId"] = field("productId,newProductId,newProductItemId,priceminormajorupgradeid"),
+                    ["Quantity"] = field("quantity,NoOfLicenses"), ["Couponcode"] = field("discountCode,discountCouponCode,CouponCode,newDiscountsCouponCode"), ["IsCurrent"] = true, ["Version"] = 1, ["Status"] = 1
                 });
             }
             else if (path.EndsWith("/subscription/updatesubscriptionitem"))
             {
-                JToken item = items.First(i => (string)i["RunningNo"] == (string)sent["runningNo"]);
-                foreach (JProperty p in sent.Properties().Where(p => p.Name != "subscriptionId" && p.Name != "runningNo" && p.Value.Type != JTokenType.Object))
-                {
-                    item[char.ToUpperInvariant(p.Name[0]) + p.Name.Substring(1)] = p.Value;
-                }
+                JToken item = items.First(i => (string)i["RunningNo"] == (string)field("runningNo"));
+                item["ProductId"] = field("productId,newProductId,newProductItemId,priceminormajorupgradeid") ?? item["ProductId"];
+                item["Quantity"] = field("quantity,NoOfLicenses") ?? item["Quantity"];
                 item["Version"] = (int)item["Version"] + 1;
             }
             else

@@ -58,7 +58,13 @@ namespace Admin.Tests
         /// </summary>
         public static string PostBack(HttpClient client, string url, params string[] nameValues)
         {
-            Dictionary<string, string> fields = Fields(client.GetStringAsync(url).Result);
+            return PostBackFrom(client, url, client.GetStringAsync(url).Result, nameValues);
+        }
+
+        /// <summary>As PostBack, from the page's HTML at hand (the answer of an earlier postback).</summary>
+        public static string PostBackFrom(HttpClient client, string url, string html, params string[] nameValues)
+        {
+            Dictionary<string, string> fields = Fields(html);
             for (int i = 0; i < nameValues.Length; i += 2)
             {
                 if (nameValues[i + 1] == null) fields.Remove(nameValues[i]); else fields[nameValues[i]] = nameValues[i + 1];

@@ -17,7 +17,7 @@ namespace Admin.Tests
             File.WriteAllText(Store, "{\"Subscriptions\":[{\"Id\":5001,\"Subscriptionstatus\":1,\"CustomerId\":77,\"CustomerEmail\":\"buyer@localhost\","
                 + "\"CustomerCurrencyId\":\"EUR\",\"NextBillingDate\":\"2027-01-01T00:00:00\",\"StartDate\":\"2026-01-01T00:00:00\",\"LastIntervalNo\":12,"
                 + "\"Items\":[{\"SubscriptionId\":5001,\"RunningNo\":1,\"Quantity\":3,\"ProductId\":300,\"ProductName\":\"AS Standard\",\"IsCurrent\":true,\"Version\":1,"
-                + "\"SubscriptionPurchaseItems\":[{\"PurchaseId\":900100,\"PurchaseItemRunningNo\":1,\"SubscriptionIntervalNo\":12}]}]}],\"Products\":[]}");
+                + "\"SubscriptionPurchaseItems\":[{\"PurchaseId\":900100,\"PurchaseItemRunningNo\":1,\"SubscriptionIntervalNo\":12}]}]}],\"Products\":[{\"Id\":301,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"Quantity\":1,\"SinglePriceNet\":49.5}]}]}");
             new Thread(() => Billing.Program.Main(new[] { "http://127.0.0.1:48195/", Store, "as3billing", "billing#local" })) { IsBackground = true }.Start();
         }
     }
@@ -27,9 +27,12 @@ namespace Admin.Tests
     {
         private readonly AdminApp app;
 
+        private readonly BillingStandIn billing;
+
         public SubscriptionTests(AdminApp app, BillingStandIn billing)
         {
             this.app = app;
+            this.billing = billing;
         }
 
         private string Search(string by, string value)
@@ -56,6 +59,22 @@ namespace Admin.Tests
         public void AnUnknownOrderShowsTheAnswerOfTheService()
         {
             Assert.Equal("Error Message : The remote server returned an error: (404) Not Found.", ConfForm.Label(Search("0", "123"), "ErrorMessage"));
+        }
+
+        [Fact]
+        public void AnItemIsAddedToTheSubscriptionAfterTheOrderIsConfirmed()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string url = "AddSubscription.aspx?subscriptionid=5001&cid=EUR&ctype=admin";
+                string html = client.GetStringAsync(url).Result;
+                Assert.Contains("Activation server (49.5EUR per month )", html);
+                html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$chkConfirmOrder", "on", "__EVENTTARGET", "ctl00$MainContent$chkConfirmOrder");
+                html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$btnAddSubscription", "Add");
+                Assert.Contains("<td>Success</td>", html);
+                Assert.Contains("\"ProductId\": 301", File.ReadAllText(billing.Store));
+            }
         }
     }
 }
