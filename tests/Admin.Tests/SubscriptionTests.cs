@@ -17,7 +17,10 @@ namespace Admin.Tests
             File.WriteAllText(Store, "{\"Subscriptions\":[{\"Id\":5001,\"Subscriptionstatus\":1,\"CustomerId\":77,\"CustomerEmail\":\"buyer@localhost\","
                 + "\"CustomerCurrencyId\":\"EUR\",\"NextBillingDate\":\"2027-01-01T00:00:00\",\"StartDate\":\"2026-01-01T00:00:00\",\"LastIntervalNo\":12,"
                 + "\"Items\":[{\"SubscriptionId\":5001,\"RunningNo\":1,\"Quantity\":3,\"ProductId\":300,\"ProductName\":\"AS Standard\",\"IsCurrent\":true,\"Version\":1,"
-                + "\"SubscriptionPurchaseItems\":[{\"PurchaseId\":900100,\"PurchaseItemRunningNo\":1,\"SubscriptionIntervalNo\":12}]}]}],\"Products\":[{\"Id\":301,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"Quantity\":1,\"SinglePriceNet\":49.5}]}]}");
+                + "\"SubscriptionPurchaseItems\":[{\"PurchaseId\":900100,\"PurchaseItemRunningNo\":1,\"SubscriptionIntervalNo\":12}]}]},"
+                + "{\"Id\":5002,\"Subscriptionstatus\":1,\"CustomerId\":78,\"CustomerCurrencyId\":\"EUR\",\"Items\":[{\"SubscriptionId\":5002,\"RunningNo\":1,"
+                + "\"Quantity\":1,\"ProductId\":112776,\"ProductName\":\"Hosting monthly\",\"IsCurrent\":true,\"Version\":1}]}],\"Products\":[{\"Id\":112776,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":20}]},"
+                + "{\"Id\":167179,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":18}]},{\"Id\":301,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"Quantity\":1,\"SinglePriceNet\":49.5}]}]}");
             new Thread(() => Billing.Program.Main(new[] { "http://127.0.0.1:48195/", Store, "as3billing", "billing#local" })) { IsBackground = true }.Start();
         }
     }
@@ -74,6 +77,24 @@ namespace Admin.Tests
                 html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$btnAddSubscription", "Add");
                 Assert.Contains("<td>Success</td>", html);
                 Assert.Contains("\"ProductId\": 301", File.ReadAllText(billing.Store));
+            }
+        }
+
+        [Fact]
+        public void AMonthlyItemIsUpgradedAndThePortalItemAdded()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string url = "AutoUpgradeSubscription.aspx?subscriptionid=5002&cid=EUR&productid=112776&runningno=1&ctype=admin";
+                string html = client.GetStringAsync(url).Result;
+                Assert.Contains(" (18EUR per month )", html);
+                html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$chkConfirmOrder", "on", "__EVENTTARGET", "ctl00$MainContent$chkConfirmOrder");
+                html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$btnAddSubscription", "Add");
+                Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(html, "<td>Success</td>").Count);
+                string store = File.ReadAllText(billing.Store).Replace(" ", "").Replace("\r", "").Replace("\n", "");
+                Assert.Contains("\"RunningNo\":1,\"Quantity\":3,\"ProductId\":167179,\"ProductName\":\"Hostingmonthly\",\"IsCurrent\":true,\"Version\":2", store);
+                Assert.Contains("\"SubscriptionId\":5002,\"RunningNo\":2,\"ProductId\":301,\"Quantity\":3", store);
             }
         }
     }
