@@ -97,5 +97,19 @@ namespace Admin.Tests
                 Assert.Contains("\"SubscriptionId\":5002,\"RunningNo\":2,\"ProductId\":301,\"Quantity\":3", store);
             }
         }
+
+        [Fact]
+        public void OnlyTheSupervisorMayChangeASubscription()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                foreach (string page in new[] { "UpdateSubscription.aspx", "UpdateCPSubscription.aspx" })
+                {
+                    HttpResponseMessage res = client.GetAsync(page + "?subscriptionid=5003&productid=112776&runningno=1&cid=EUR").Result;
+                    Assert.Equal("/Start.aspx?access=denied", res.RequestMessage.RequestUri.PathAndQuery);
+                }
+            }
+        }
     }
 }
