@@ -29,8 +29,15 @@ namespace MelriRa
 
         public DataManipulationFields(string language)
         {
-            Add(IsLocked, "0", LanguageCollection.getTextForID(language, 534));
-            Add(IsLocked, "1", LanguageCollection.getTextForID(language, 533));
+            Add(IsLocked, "0", LanguageCollection.getTextForID(language, 534), "False");
+            Add(IsLocked, "1", LanguageCollection.getTextForID(language, 533), "True");
+            Add(KeyType, "1", LanguageCollection.getTextForID(language, 7403));
+            Add(KeyType, "2", LanguageCollection.getTextForID(language, 7404));
+            // tblWASRequest.Result: the licence result codes with the texts CompanyInformationView shows for them.
+            for (int i = 0; i < ResultTexts.GetLength(0); i++)
+            {
+                Add(RequestResult, ResultTexts[i, 0].ToString(), LanguageCollection.getTextForID(language, ResultTexts[i, 1]));
+            }
             Add(RequestType, ((int)LPAdvRequest.EnumRequesttype.art_DeactivateModule).ToString(), LanguageCollection.getTextForID(language, 684));
             Add(RequestType, ((int)LPAdvRequest.EnumRequesttype.art_InitLicence).ToString(), LanguageCollection.getTextForID(language, 345));
             foreach (WebProject prj in ASConfiguration.AllProjects)
@@ -39,9 +46,17 @@ namespace MelriRa
             }
         }
 
-        private static void Add(ManipulationField field, string db, string display)
+        private static readonly int[,] ResultTexts =
         {
-            field.Add(new ManipulationItem { DatabaseValue = db, DisplayValue = string.IsNullOrEmpty(display) ? db : display });
+            { 3002, 2018 }, { 3003, 2019 }, { 3004, 2020 }, { 3005, 2021 }, { 3006, 2022 }, { 3007, 2023 }, { 3008, 2024 },
+            { 3009, 2025 }, { 3010, 2026 }, { 3011, 2027 }, { 3012, 2028 }, { 3013, 2029 }, { 3014, 2030 }, { 3015, 2031 },
+            { 3016, 2032 }, { 3017, 2033 }, { 3018, 2013 }, { 3020, 2035 }, { 3021, 2053 }, { 3030, 2036 }, { 3040, 2045 },
+            { 3997, 2058 }, { 3998, 2038 }, { 3999, 2037 }
+        };
+
+        private static void Add(ManipulationField field, string db, string display, string alternateDb = "")
+        {
+            field.Add(new ManipulationItem { DatabaseValue = db, AlternateDatabaseValue = alternateDb, DisplayValue = string.IsNullOrEmpty(display) ? db : display });
         }
     }
 
