@@ -4,7 +4,7 @@
 #   bash scripts/start-admin.sh          start (servers keep running in the background)
 #   bash scripts/start-admin.sh stop     stop the servers this script started
 # Settings (environment): AS3_DB (database, default AS3), ADMIN_PORT (http, default 8081),
-# ADMIN_SMTP=0 (no SMTP stand-in), ADMIN_FCGI_PORT (default 9081), ADMIN_HTTPS_PORT (https with a self-signed certificate, default 8443), ADMIN_RUN (scratch folder), SKIP_BUILD=1 (use the existing build).
+# ADMIN_SMTP=0 / ADMIN_BILLING=0 (no SMTP / billing stand-in), ADMIN_FCGI_PORT (default 9081), ADMIN_HTTPS_PORT (https with a self-signed certificate, default 8443), ADMIN_RUN (scratch folder), SKIP_BUILD=1 (use the existing build).
 # Seeded user: admin / Start#2026 (SHA1 as Login.aspx hashes it); a company row and one project.
 set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
@@ -16,7 +16,7 @@ RUN="${ADMIN_RUN:-/tmp/as3-admin-$PORT}"
 WEB="$ROOT/001_MelriRa/web"
 
 stop() {
-  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid"; do
+  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/billing.pid"; do
     [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
     rm -f "$f"
   done
@@ -39,6 +39,7 @@ SQL
 
 if [ "$SKIP_BUILD" != "1" ]; then
   dotnet build "$ROOT/stubs/SmtpSink/SmtpSink.csproj" > /dev/null 2>&1
+  dotnet build "$ROOT/stubs/Billing/Billing.csproj" > /dev/null 2>&1
   dotnet build "$ROOT/001_MelriRa/MelriRa.csproj" 2>&1 | grep -E " error |Build succeeded" | sort -u | head -20
   [ -f "$WEB/bin/MelriRa.dll" ] || { echo "build failed"; exit 1; }
 fi
@@ -58,6 +59,12 @@ export MONO_IOMAP=all
 if [ "$ADMIN_SMTP" != "0" ]; then
   setsid mono "$ROOT/stubs/SmtpSink/bin/Debug/net48/SmtpSink.exe" 2525 "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
   echo $! > "$RUN/smtp.pid"
+fi
+# The billing stand-in of the subscription pages (web.config CleverBridgeUrl) (ADMIN_BILLING=0: not started).
+if [ "$ADMIN_BILLING" != "0" ]; then
+  setsid mono "$ROOT/stubs/Billing/bin/Debug/net48/Billing.exe" http://127.0.0.1:48195/ "$RUN/billing.json" as3billing 'billing#local' \
+    > "$RUN/billing.log" 2>&1 &
+  echo $! > "$RUN/billing.pid"
 fi
 setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"

@@ -5,4 +5,5 @@ cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 bash scripts/db-up.sh
 dotnet build AS3.sln
-dotnet test AS3.sln --no-build
+# one test project at a time: the app tests start servers on fixed stand-in ports and share the portal folder
+dotnet test AS3.sln --no-build -m:1

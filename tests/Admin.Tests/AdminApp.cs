@@ -46,7 +46,8 @@ namespace Admin.Tests
             BaseUrl = "http://127.0.0.1:" + port + "/";
             int httpsPort = FreePort();
             env["ADMIN_HTTPS_PORT"] = httpsPort.ToString();
-            env["ADMIN_SMTP"] = "0"; // tests that read mails start the SMTP stand-in themselves
+            env["ADMIN_SMTP"] = "0"; // tests that read mails or call the billing service start the stand-ins themselves
+            env["ADMIN_BILLING"] = "0";
             HttpsUrl = "https://127.0.0.1:" + httpsPort + "/";
             string output = Script("");
             if (!output.Contains(BaseUrl + "Login.aspx"))
