@@ -55,7 +55,7 @@ namespace Admin.Tests
                 string xml = client.GetStringAsync(file).Result.Replace("\r", "").Replace("\n", "");
                 Assert.Contains("<tr><td>Key type:</td><td>Serial number</td></tr>", xml);
                 Assert.Contains("<tr><td>Key:</td><td>SN-8501</td></tr>", xml);
-                Assert.Contains("<tr><td>Locked:</td><td>Yes</td></tr>", xml);
+                Assert.Contains("<tr><td>Locked:</td><td>Locked</td></tr>", xml);
                 Assert.Equal("{\"value\":\"\",\"error\":null}", Ajax(client, "CreateXML4InfoBox", "{\"url\":\"ManageActivations.aspx\",\"browser\":\"firefox\"}"));
             }
         }

@@ -44,7 +44,7 @@ namespace Admin.Tests
                 string html = ConfForm.PostBack(client, "CompanyInformationView.aspx", "ctl00$MainContent$tbApplyKey", "ABCD-EFGH-IJKL",
                     "ctl00$MainContent$imgbtnApplyKey.x", "3", "ctl00$MainContent$imgbtnApplyKey.y", "3");
                 Assert.Equal("Invalid key applied, please try again!", ConfForm.Label(html, "lblError"));
-                Assert.Equal("This server is not activated", ConfForm.Label(html, "lblActivationStateTxtWin"));
+                Assert.Equal("not activated", ConfForm.Label(html, "lblActivationStateTxtWin"));
             }
         }
 
