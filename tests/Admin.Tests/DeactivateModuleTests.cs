@@ -28,5 +28,26 @@ namespace Admin.Tests
                 Assert.Equal("Please specify Deactivation token!", KeysApp.Text(html, "lblError"));
             }
         }
+
+        [Fact]
+        public void DeactivatesTheModuleOnTheComputerWithTheGivenCodes()
+        {
+            using (HttpClient client = keys.LoggedIn())
+            {
+                string id = CreateSerialnumberTests.CreateKey(client);
+                keys.App.Exec("INSERT INTO tblWASRequest (Projectname, ModuleID, TheKey, RequestTime, Requesttype, Result, Hostname) "
+                    + "SELECT Projectname, ModuleID, Entrykey, NOW(), 31, 0, 'PC-TWO' FROM tblWASActivation WHERE idWASActivation = @p0", id);
+                keys.App.Exec("INSERT INTO tblInstcode (idxWASRequest, Code, Instcode) SELECT MAX(idWASRequest), 1, 'ABCD1234' FROM tblWASRequest");
+                keys.App.Exec("INSERT INTO tblWASActivationSlot (idxWASActivation, idxRequestForInstcodes, idxRequestOfLastActivation, Hostname, Hosttype, NoOfActivations, Active) "
+                    + "SELECT @p0, MAX(idWASRequest), MAX(idWASRequest), 'PC-TWO', 0, 1, 1 FROM tblWASRequest", id);
+                string url = "DeactivateModule.aspx?idWasActivation=" + id;
+                KeysApp.Post(client, url, client.GetStringAsync(url).Result, new Dictionary<string, string>
+                {
+                    { "ctl00$hfBtnAction", "save" }, { "hfIdWASActivation", id }, { "tbToken", "T-1" }, { "ddmbInstCodes_DM$r0c4", "ABCD1234" }
+                });
+                Assert.Equal("False", keys.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idxWASActivation = @p0", id));
+                Assert.Equal("22", keys.Scalar("SELECT R.Requesttype FROM tblWASRequest R JOIN tblWASActivationSlot S ON S.idxRequestOfLastDeactivation = R.idWASRequest WHERE S.idxWASActivation = @p0", id));
+            }
+        }
     }
 }

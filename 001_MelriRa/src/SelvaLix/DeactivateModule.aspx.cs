@@ -76,6 +76,7 @@ namespace SelvaLix
                     service.WebProject project = service.ASConfiguration.Projects.getProjectByIdOrDesc(lblProjectTxt.Text);
                     service.LPAdvResult slr = null;
 
+                    dw.protocolAdvRequest(SelvaLix.Impl.WebFrontendHelper.GetUserIp(Context.Request), new service.LPAdvRequest { Projectname = lblProjectTxt.Text, Modulename = lblModuleIDTxt.Text, EntryKey = tbEntrykey.Text, InstCodes = GenerateInstCodeString(), Requesttype = (int)service.LPAdvRequest.EnumRequesttype.art_DeactivateModule, CallerType = "User" }, 0);
                     // The service calls below run only when the DataWorker objects were created.
                     if (dw.createObjects())
                     {
