@@ -26,7 +26,7 @@ namespace Admin.Tests
     }
 
     [Collection("admin")]
-    public class SubscriptionTests : IClassFixture<BillingStandIn>
+    public partial class SubscriptionTests : IClassFixture<BillingStandIn>
     {
         private readonly AdminApp app;
 
