@@ -49,7 +49,7 @@ public partial class VideoAdministration : ActivationServerPage
                 Session["ShowLPWASSidebar"] = "true";
                 if (!IsPostBack)
                 {
-                    AmazonS3Client s3client = new AmazonS3Client("YOUR_AWS_ACCESS_KEY", "YOUR_AWS_SECRET_KEY", RegionEndpoint.EUWest1);
+                    AmazonS3Client s3client = new AmazonS3Client("YOUR_AWS_ACCESS_KEY", "YOUR_AWS_SECRET_KEY", new AmazonS3Config { ServiceURL = System.Configuration.ConfigurationManager.AppSettings["S3ServiceUrl"], ForcePathStyle = true });
                     bool lastPage = false;
                     int TotalObjectCount = 0;
                     long TotalS3Size = 0;
