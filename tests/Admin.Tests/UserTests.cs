@@ -78,7 +78,7 @@ namespace Admin.Tests
                 string url = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
                 string html = SaveUser(client, url, client.GetStringAsync(url).Result,
                     P + "tbFirstName", "Johnny", P + "tbIPAddress", "10.0.*.*", P + "chkCreateKeys", "on");
-                Assert.Equal("The user has been saved.", AcctApp.Span(html, "lblInfo"));
+                Assert.Equal("The data has been saved.", AcctApp.Span(html, "lblInfo"));
                 Assert.Equal("Johnny|1", acct.App.Scalar("SELECT CONCAT(FirstName, '|', CreateKeys) FROM tblUser WHERE idUser = @p0", id));
                 Assert.Equal("10.0.*.*", acct.App.Scalar("SELECT i.Value FROM tblAccessListItem i JOIN tblAccessList l ON l.idAccessList = i.idxAccessList "
                     + "JOIN tblUserAccessList u ON u.idxAccessList = l.idAccessList WHERE u.idxUser = @p0 AND l.Name = 'ValidIPAddresses'", id));
