@@ -3,6 +3,9 @@
 // are those of the SOAP interface in 002 Registerserver00000000/MelreZaASPNetWebServiceSoapClient.cs
 // that a handler of the first commit does: each hands its request to WSWorker, DataWorker and the
 // SelvaLix.service Call* classes and returns their result.
+// Left out: Acknowledge and ASReq's "Acknowledge" type (the first commit stores tblToAcknowledge rows with
+// their rollback scripts and CallAcknowledge reads AckID/S, but no code loads a row by its id, marks it
+// acknowledged or runs its rollback script), Refresh and TestMethod (no code does their work).
 using System;
 using System.Reflection;
 using System.Web.Services;
