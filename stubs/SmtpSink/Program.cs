@@ -24,6 +24,7 @@ namespace SmtpSink
             Directory.CreateDirectory(folder);
             var cert = args.Length > 2 ? new X509Certificate2(args[2], args.Length > 3 ? args[3] : string.Empty) : null;
             listener.Start();
+            Console.WriteLine("listening on " + args[0]);
             while (true)
             {
                 var client = listener.AcceptTcpClient();

@@ -9,6 +9,10 @@ using System.Text.RegularExpressions;
 using MySql.Data.MySqlClient;
 using Xunit;
 
+// One collection at a time, and no thread limit: the tests block on HTTP calls, which with a limited
+// synchronization context could wait on each other for good.
+[assembly: CollectionBehavior(DisableTestParallelization = true, MaxParallelThreads = -1)]
+
 namespace Admin.Tests
 {
     /// <summary>
