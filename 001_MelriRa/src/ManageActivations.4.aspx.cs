@@ -125,6 +125,7 @@ public partial class ManageActivations
                 grid = Convert.ToString(ViewState["CurrentTabTransactions"]) == "MetricsView" ? gvMetricsTransactions
                     : Convert.ToString(ViewState["CurrentTabTransactions"]) == "LicenseFileView" ? gvLicenseTransactions : gvRequests;
                 string where = SearchCondition("R.Projectname", "R.TheKey") + (grid == gvLicenseTransactions ? " and R.LVSName is not null and R.LVSName <> ''" : string.Empty);
+                where += grid == gvMetricsTransactions ? " and R.Requesttype = 61" : string.Empty; // metrics calls (LPMData)
                 sql = lpwebfrontend.IntegrateSearchNSortInSQL(RequestsQuery, where, string.IsNullOrEmpty(sortExpression) && string.IsNullOrEmpty(lpwebfrontend.getLastSortExpression("ma_r")) ? "RequestTime" : sortExpression, pageChanged, "ma_r", "R");
                 ViewState["DataManagementRequestQuery"] = sql;
                 break;
@@ -179,7 +180,7 @@ public partial class ManageActivations
         {
             ok &= UpdateKey(Convert.ToString(id), e.Parameters == "Lock");
         }
-        gvMassLockKey.JSProperties["cpMessage"] = ok ? string.Empty : LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "save.failed", string.Empty);
+        gvMassLockKey.JSProperties["cpMessage"] = ok ? LanguageCollection.getTextForID(lpwebfrontend.Language, 3152) : LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "save.failed", string.Empty);
         ClearList();
         gvMassLockKey.Selection.UnselectAll();
         gvMassLockKey.DataBind();

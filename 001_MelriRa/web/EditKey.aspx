@@ -34,7 +34,7 @@
                         <Columns>
                             <dx:GridViewDataColumn FieldName="LVSName" /><dx:GridViewDataColumn FieldName="Code" />
                             <dx:GridViewDataColumn FieldName="projectname" /><dx:GridViewDataColumn FieldName="moduleid" />
-                            <dx:GridViewDataColumn FieldName="entrykey" /><dx:GridViewDataColumn FieldName="islocked" />
+                            <dx:GridViewDataColumn FieldName="entrykey"><DataItemTemplate><a id="lnkKey" runat="server" oninit="OnLicenseFilesKeyLinkInit"></a></DataItemTemplate></dx:GridViewDataColumn><dx:GridViewDataColumn FieldName="islocked" />
                             <dx:GridViewDataColumn FieldName="maxtries" /><dx:GridViewDataColumn FieldName="LastDownloaded" />
                             <dx:GridViewDataColumn FieldName="created" /><dx:GridViewDataColumn FieldName="modified" />
                         </Columns>
@@ -56,6 +56,7 @@
                             <dx:GridViewDataColumn FieldName="AppVersion" /><dx:GridViewDataColumn FieldName="NoOfActivations" />
                             <dx:GridViewDataColumn FieldName="Deactivate" />
                         </Columns>
+                        <ClientSideEvents EndCallback="function (s, e) { if (s.cpMessage) alert(s.cpMessage); }" />
                     </dx:ASPxGridView>
                     <dx:ASPxGridViewExporter ID="gridExport" runat="server" GridViewID="gvDeactivate" />
                 </div>

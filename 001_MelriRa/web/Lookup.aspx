@@ -30,7 +30,7 @@
                 <dx:ASPxGridView ID="gvLicenseLookUp" runat="server" OnBeforePerformDataSelect="gvLicenseLookUp_BeforePerformDataSelect" OnCustomColumnDisplayText="gvLicenseLookUp_CustomColumnDisplayText">
                     <Columns>
                         <dx:GridViewDataColumn><DataItemTemplate><a id="lnkLicense" runat="server" oninit="OnLicenseNameLinkInit"></a></DataItemTemplate></dx:GridViewDataColumn>
-                        <dx:GridViewDataColumn FieldName="Code" />
+                        <dx:GridViewDataColumn FieldName="Code" /><dx:GridViewDataColumn FieldName="EntryKey" />
                     </Columns>
                 </dx:ASPxGridView>
                 <asp:SqlDataSource ID="SqlDataSourceForLookUp" runat="server" EnableViewState="false" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" />

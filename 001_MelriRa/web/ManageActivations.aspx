@@ -20,6 +20,7 @@
             <dx:TabPage Name="MassLockKeys" Text="MassLockKeys"><ContentCollection><dx:ContentControl runat="server">
                 <dx:ASPxGridView ID="gvMassLockKey" runat="server" DataSourceID="SqlDataSourceForKeyList" KeyFieldName="idWASActivation" OnBeforePerformDataSelect="gvOnlineChecks_BeforePerformDataSelect" OnCustomColumnDisplayText="gvOnlineChecks_CustomColumnDisplayText" OnCustomCallback="gvMassLockKey_CustomCallback">
                     <Columns><dx:GridViewCommandColumn ShowSelectCheckbox="true" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey" /><dx:GridViewDataColumn FieldName="Keytype" /><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="Tries" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="Customername" /><dx:GridViewDataColumn FieldName="Created" /></Columns>
+                    <ClientSideEvents EndCallback="function (s, e) { if (s.cpMessage) alert(s.cpMessage); }" />
                 </dx:ASPxGridView>
                 <dx:ASPxButton ID="btnSelectionLock" runat="server" OnLoad="btnSelectionLock_Load" OnClientClick="ctl00_MainContent_keyListTabPage_gvMassLockKey.PerformCallback('Lock'); return false;" />
                 <dx:ASPxButton ID="btnSelectionUnLock" runat="server" OnLoad="btnSelectionUnLock_Load" OnClientClick="ctl00_MainContent_keyListTabPage_gvMassLockKey.PerformCallback('UnLock'); return false;" />
@@ -27,6 +28,7 @@
             <dx:TabPage Name="MassUpdateOnlineChecks" Text="MassUpdateOnlineChecks"><ContentCollection><dx:ContentControl runat="server">
                 <dx:ASPxGridView ID="gvOnlineChecks" runat="server" DataSourceID="SqlDataSourceForKeyList" KeyFieldName="idWASActivation" OnBeforePerformDataSelect="gvOnlineChecks_BeforePerformDataSelect" OnCustomColumnDisplayText="gvOnlineChecks_CustomColumnDisplayText" OnCustomCallback="gvOnlineChecks_CustomCallback">
                     <Columns><dx:GridViewCommandColumn ShowSelectCheckbox="true" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey" /><dx:GridViewDataColumn FieldName="Keytype" /><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="Tries" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="Customername" /><dx:GridViewDataColumn FieldName="Created" /></Columns>
+                    <ClientSideEvents EndCallback="function (s, e) { if (s.cpMessage) alert(s.cpMessage); }" />
                 </dx:ASPxGridView>
                 <dx:ASPxTextBox ID="txtOnlineCheckVal" runat="server" />
                 <dx:ASPxButton ID="btnSelectionSave" runat="server" OnLoad="btnSelectionSave_Load" OnClientClick="ctl00_MainContent_keyListTabPage_gvOnlineChecks.PerformCallback('SaveOC'); return false;" />
@@ -35,12 +37,14 @@
             <dx:TabPage Name="MassDeleteKeys" Text="MassDeleteKeys"><ContentCollection><dx:ContentControl runat="server">
                 <dx:ASPxGridView ID="gvMassDeleteKey" runat="server" DataSourceID="SqlDataSourceForKeyList" KeyFieldName="idWASActivation" OnBeforePerformDataSelect="gvOnlineChecks_BeforePerformDataSelect" OnCustomCallback="gvMassDeleteKey_CustomCallback" OnRowDeleting="gvMassDeleteKey_RowDeleting">
                     <Columns><dx:GridViewCommandColumn ShowSelectCheckbox="true" ShowDeleteButton="true" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey" /><dx:GridViewDataColumn FieldName="Keytype" /><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="Tries" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="Customername" /><dx:GridViewDataColumn FieldName="Created" /></Columns>
+                    <ClientSideEvents EndCallback="function (s, e) { if (s.cpMessage) alert(s.cpMessage); }" />
                 </dx:ASPxGridView>
                 <dx:ASPxButton ID="btnSelectionDel" runat="server" OnLoad="btnSelectionDel_Load" OnClientClick="ctl00_MainContent_keyListTabPage_gvMassDeleteKey.PerformCallback('Delete'); return false;" />
             </dx:ContentControl></ContentCollection></dx:TabPage>
             <dx:TabPage Name="KeyIdUsage" Text="KeyIdUsage"><ContentCollection><dx:ContentControl runat="server">
                 <dx:ASPxGridView ID="gvKeyIDUsage" runat="server" DataSourceID="SqlDataSourceForKeyList" KeyFieldName="idWASActivation" OnBeforePerformDataSelect="gvKeyIDUsage_BeforePerformDataSelect" OnCustomColumnDisplayText="gvKeyIDUsage_CustomColumnDisplayText" OnCustomCallback="gvKeyIDUsage_CustomCallback">
                     <Columns><dx:GridViewCommandColumn ShowSelectCheckbox="true" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey" /><dx:GridViewDataColumn FieldName="Keytype" /><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="Tries" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="Customername" /><dx:GridViewDataColumn FieldName="Created" /></Columns>
+                    <ClientSideEvents EndCallback="function (s, e) { if (s.cpMessage) alert(s.cpMessage); }" />
                 </dx:ASPxGridView>
                 <dx:ASPxTextBox ID="txtKeyIdUsageVal" runat="server" />
                 <dx:ASPxButton ID="btnKeyIdUsageSelectionSave" runat="server" OnLoad="btnKeyIdUsageSelectionSave_Load" OnClientClick="ctl00_MainContent_keyListTabPage_gvKeyIDUsage.PerformCallback('SaveMKIU'); return false;" />
@@ -53,12 +57,12 @@
         <TabPages>
             <dx:TabPage Name="LicenseFilesBasic" Text="LicenseFilesBasic"><ContentCollection><dx:ContentControl runat="server">
                 <dx:ASPxGridView ID="gvLicenseFiles" runat="server" DataSourceID="SqlDataSourceForLicenseFiles" KeyFieldName="idLicValueSet" OnBeforePerformDataSelect="gvLicenseFiles_BeforePerformDataSelect" OnCustomColumnDisplayText="gvLicenseFiles_CustomColumnDisplayText">
-                    <Columns><dx:GridViewDataColumn FieldName="LVSName" /><dx:GridViewDataColumn FieldName="Code" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey" /><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="LastDownloaded" /><dx:GridViewDataColumn FieldName="Created" /></Columns>
+                    <Columns><dx:GridViewDataColumn FieldName="LVSName" /><dx:GridViewDataColumn FieldName="Code" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey"><DataItemTemplate><a id="lnkKey" runat="server" oninit="OnLicenseFilesKeyLinkInit"></a></DataItemTemplate></dx:GridViewDataColumn><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="LastDownloaded" /><dx:GridViewDataColumn FieldName="Created" /></Columns>
                 </dx:ASPxGridView>
             </dx:ContentControl></ContentCollection></dx:TabPage>
             <dx:TabPage Name="LicenseFilesExtended" Text="LicenseFilesExtended"><ContentCollection><dx:ContentControl runat="server">
                 <dx:ASPxGridView ID="gvLicenseFilesExtended" runat="server" DataSourceID="SqlDataSourceForLicenseFiles" KeyFieldName="idLicValueSet" OnBeforePerformDataSelect="gvLicenseFilesExtended_BeforePerformDataSelect" OnCustomColumnDisplayText="gvLicenseFilesExtended_CustomColumnDisplayText">
-                    <Columns><dx:GridViewDataColumn FieldName="LVSName" /><dx:GridViewDataColumn FieldName="Code" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey" /><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="LastDownloaded" /><dx:GridViewDataColumn FieldName="Created" /><dx:GridViewDataColumn FieldName="LastUploaded" /><dx:GridViewDataColumn FieldName="modified" /></Columns>
+                    <Columns><dx:GridViewDataColumn FieldName="LVSName" /><dx:GridViewDataColumn FieldName="Code" /><dx:GridViewDataColumn FieldName="Projectname" /><dx:GridViewDataColumn FieldName="ModuleID" /><dx:GridViewDataColumn FieldName="Entrykey"><DataItemTemplate><a id="lnkKey" runat="server" oninit="OnLicenseFilesKeyLinkInit"></a></DataItemTemplate></dx:GridViewDataColumn><dx:GridViewDataColumn FieldName="IsLocked" /><dx:GridViewDataColumn FieldName="MaxTries" /><dx:GridViewDataColumn FieldName="LastDownloaded" /><dx:GridViewDataColumn FieldName="Created" /><dx:GridViewDataColumn FieldName="LastUploaded" /><dx:GridViewDataColumn FieldName="modified" /></Columns>
                 </dx:ASPxGridView>
             </dx:ContentControl></ContentCollection></dx:TabPage>
         </TabPages>

@@ -14,7 +14,20 @@ namespace DevExpress.Web
     {
         public string GridViewID { get; set; }
 
-        private ASPxGridView Grid => (NamingContainer?.FindControl(GridViewID) ?? Page?.FindControl(GridViewID)) as ASPxGridView;
+        // The grid named by GridViewID anywhere on the page (e.g. inside the tabs of a page control), as DevExpress finds it.
+        private ASPxGridView Grid => (NamingContainer?.FindControl(GridViewID) ?? FindIn(Page)) as ASPxGridView;
+
+        private Control FindIn(Control parent)
+        {
+            if (parent == null) return null;
+            foreach (Control c in parent.Controls)
+            {
+                if (c.ID == GridViewID && c is ASPxGridView) return c;
+                Control found = FindIn(c);
+                if (found != null) return found;
+            }
+            return null;
+        }
 
         // Header row of captions, then one row per grid row: display text (after CustomColumnDisplayText) for text mode, else the value.
         public void WriteXlsx(Stream stream, XlsxExportOptionsEx options)

@@ -62,7 +62,7 @@ namespace DevExpress.Web
         public GridViewDataColumn() { }
         public GridViewDataColumn(string fieldName, string caption) { FieldName = fieldName; Caption = caption; }
 
-        public string FieldName { get; set; }
+        public string FieldName { get; set; } = string.Empty;
         public bool ReadOnly { get; set; }
         [PersistenceMode(PersistenceMode.InnerProperty)]
         public GridViewDataColumnSettings Settings { get; } = new GridViewDataColumnSettings();

@@ -1,6 +1,6 @@
 // Written for this build from its callers (DeactivateModule and Lookup use the DropDownMultiBox user control but the
 // first commit does not hold it): a table of rows with label, text box, image or check box cells (ddmbColumn types);
-// typed values post back into the rows.
+// typed values post back into the rows, which the view state keeps.
 using System.Collections;
 using System.Text;
 using System.Web;
@@ -103,6 +103,38 @@ public class DropDownMultiBox : UserControl
         }
         sb.Append("</table>");
         html = sb.ToString();
+    }
+
+    // Columns and row values stay in the view state, so a postback finds the rows with the values typed into them
+    // (Lookup's save reads them without building the box again).
+    protected override object SaveViewState()
+    {
+        ArrayList cols = new ArrayList();
+        foreach (ddmbColumn c in columns)
+        {
+            cols.Add(new Triplet(new Pair(c.Name, c.HtmlWidth), c.Type, new Pair(c.Style, c.TagInfo)));
+        }
+        ArrayList values = new ArrayList();
+        foreach (ddmbRow r in rows)
+        {
+            values.Add(System.Array.ConvertAll(r.Values, v => v.Value));
+        }
+        return new Triplet(base.SaveViewState(), cols, values);
+    }
+
+    protected override void LoadViewState(object savedState)
+    {
+        Triplet state = (Triplet)savedState;
+        base.LoadViewState(state.First);
+        foreach (Triplet c in (ArrayList)state.Second)
+        {
+            AddColumn((string)((Pair)c.First).First, (string)((Pair)c.First).Second, (int)c.Second, (string)((Pair)c.Third).First, (string)((Pair)c.Third).Second);
+        }
+        foreach (string[] values in (ArrayList)state.Third)
+        {
+            AddRow(values);
+        }
+        GenerateMultiBox();
     }
 
     protected override void Render(HtmlTextWriter writer)

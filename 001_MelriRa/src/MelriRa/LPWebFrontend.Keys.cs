@@ -148,10 +148,26 @@ namespace MelriRa
 
         /// <summary>
         /// The lookup's choice for the field as "id#name", or "" when the lookup was for another field or chose nothing.
+        /// A new address saved in the lookup ("newitem") is stored first (a reseller for "Reseller…" fields) and is the choice.
         /// </summary>
         public static string HandleCustomerLookupResult(HttpSessionState session, string field)
         {
             clLookup lookup = session["LookupSettings"] as clLookup;
+            if (lookup != null && lookup.Field == field && lookup.RequestedField == "newitem")
+            {
+                ASCustomerInfo customer = new ASCustomerInfo { AddressType = field.ToLower().StartsWith("reseller") ? 2 : 1 };
+                for (int i = 0; i < lookup.SearchFields.Count; i++)
+                {
+                    typeof(ASCustomerInfo).GetProperty(lookup.SearchFields[i].Field).SetValue(customer, ((ddmbRow)lookup.Rows[i]).Values[1].Value);
+                }
+                if (!SelvaLix.Domain.Services.ASCustomerInfoService.save(ASConfiguration.ConnectionString, customer))
+                {
+                    return string.Empty;
+                }
+                lookup.RequestedField = "idCustomerInfo";
+                lookup.Result = customer.idCustomerInfo.ToString();
+                lookup.DisplayResult = lookup.DisplayField == "idCustomerInfo" ? lookup.Result : customer.CompanyName;
+            }
             if (lookup == null || lookup.Field != field || string.IsNullOrEmpty(lookup.Result))
             {
                 return string.Empty;

@@ -78,6 +78,18 @@ namespace MelriRa
                     lookup.SearchFields.Add(new DataField(name, name, System.TypeCode.String, "TextBox", new MKDataManipulation.ManipulationField(name, name)));
                 }
             }
+            if (lookup.Type == LookupType.CAR)
+            {
+                // The popup's form of a new address: a caption and a text box per search field, in their order.
+                lookup.AddText = SelvaLix.Impl.LanguageCollection.getTextForID(((LPWebFrontend)session["LPWebFrontend"]).Language, 3084);
+                lookup.Columns = new ArrayList { new ddmbColumn("caption", "150px", ddmbColumn.Type_Label, string.Empty, string.Empty),
+                    new ddmbColumn("value", "250px", ddmbColumn.Type_TextBox, string.Empty, string.Empty) };
+                lookup.Rows = new ArrayList();
+                foreach (DataField item in lookup.SearchFields)
+                {
+                    lookup.Rows.Add(new ddmbRow(new[] { item.Caption, string.Empty }));
+                }
+            }
             session["LookupSettings"] = lookup;
         }
     }
