@@ -29,7 +29,7 @@ mysql -h127.0.0.1 -uas3 -pas3 "$DB" <<SQL
 INSERT INTO tblUser (Username, Password, FirstName, LastName, Alias, eMail, IsAdministrator, ViewAndModify, Tools,
   IsActive, CreateKeys, Reports, Language, DateFormat, AllProjects, SessionTimeout, PasswordUpdatedDate, Metrics,
   CreateAddressOrReseller, DeactivateLicenseUsage)
-SELECT 'admin', '$HASH', 'Admin', 'User', 'admin', 'admin@localhost', 1, 1, 1, 1, 1, 1, 'english', 'YYYY-MM-DD', 1, 30, NOW(), 1, 1, 1
+SELECT 'admin', '$HASH', 'Admin', 'User', 'admin', 'admin@mail.local', 1, 1, 1, 1, 1, 1, 'english', 'YYYY-MM-DD', 1, 30, NOW(), 1, 1, 1
 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblUser WHERE Username = 'admin');
 INSERT INTO tblCompanyInformation (CompanyName, PasswordExpiryPeriod, TwoFactorAuth, CreatedBy)
 SELECT 'Local company', 0, 0, 'start-admin' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblCompanyInformation);

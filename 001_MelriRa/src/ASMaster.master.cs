@@ -27,6 +27,11 @@ public class ASMaster : MasterPage
     public int Theme { get; set; } = (int)Themes.Normal;
 
     /// <summary>
+    /// Whether the tabs and the menu are links (the menu script in the markup reads it).
+    /// </summary>
+    public bool TabsEnabled { get; private set; } = true;
+
+    /// <summary>
     /// The toolbar action posted back by ASMasterAction('save'|'cancel'|...) in the browser; pages reset it to "".
     /// </summary>
     public string BtnAction
@@ -61,20 +66,22 @@ public class ASMaster : MasterPage
         {
             lpwebfrontend.ReloadMenues();
         }
-        LPWASSidebar1.Initialize(lpwebfrontend.ReportsMenu, true, Theme == (int)Themes.NormalNoSidebar);
+        // ChangePassword switches the links off while a password change is required
+        TabsEnabled = Session["EnableLPWASTabs"] as string != "false";
+        LPWASSidebar1.Initialize(lpwebfrontend.ReportsMenu, Session["EnableLPWASSidebar"] as string != "false", Theme == (int)Themes.NormalNoSidebar);
 
         string page = System.IO.Path.GetFileName(Request.Path).ToLower();
         if (page.StartsWith("manage") || page.StartsWith("edit"))
         {
-            LPWASTabulators1.Initialize(LPWASTabulators.Scope_ViewAndModify);
+            LPWASTabulators1.Initialize(LPWASTabulators.Scope_ViewAndModify, TabsEnabled);
         }
         else if (page.StartsWith("tools"))
         {
-            LPWASTabulators1.Initialize(LPWASTabulators.Scope_Tools);
+            LPWASTabulators1.Initialize(LPWASTabulators.Scope_Tools, TabsEnabled);
         }
         else
         {
-            LPWASTabulators1.Initialize(LPWASTabulators.Scope_Report);
+            LPWASTabulators1.Initialize(LPWASTabulators.Scope_Report, TabsEnabled);
         }
     }
 

@@ -7,7 +7,7 @@ public class ActivationServerPage : Page
 {
     /// <summary>
     /// False when the user lacks the right ("no": any logged-in user). Without a logged-in user the
-    /// browser goes to Login; a pending two-factor setup, agreement or e-mail cleanup goes to its page first.
+    /// browser goes to Login; a pending two-factor setup or agreement goes to its page first.
     /// </summary>
     public bool IsUserValid(LPWebFrontend lpwebfrontend, string right)
     {
@@ -30,10 +30,6 @@ public class ActivationServerPage : Page
         else if (!lpwebfrontend.IsMasterSubscriptionAgreementAgreed && page != "mastersubscriptionagreement.aspx")
         {
             Response.Redirect("MasterSubscriptionAgreement.aspx");
-        }
-        else if (lpwebfrontend.IsManageEmailRequired && page != "manageemails.aspx")
-        {
-            Response.Redirect("ManageEmails.aspx");
         }
 
         SelvaLix.Domain.Entities.ASUser user = lpwebfrontend.userloggedin.User;

@@ -290,6 +290,7 @@ public partial class DisplayFields : ActivationServerPage
         chkCustomerNameAct.Checked = false;
         chkEmailAct.Checked = false;
         chkCountry.Checked = false;
+        chkEntrykey.Checked = false;
 
         //Uncheck all Requests
         chkRequestTime.Checked = false;
@@ -310,6 +311,7 @@ public partial class DisplayFields : ActivationServerPage
         chkReseller.Checked = false;
         chkVersion.Checked = false;
         chkCallerType.Checked = false;
+        chkTheKey.Checked = false;
 
         //Uncheck all Activations and Requests
         chkResellerAct.Checked = false;
@@ -411,6 +413,7 @@ public partial class DisplayFields : ActivationServerPage
             else if (sField == chkReseller.Text) { chkReseller.Checked = true; }
             else if (sField == chkVersion.Text) { chkVersion.Checked = true; }
             else if (sField == chkCallerType.Text) { chkCallerType.Checked = true; }
+            else if (sField == chkTheKey.Text) { chkTheKey.Checked = true; }
         }
     }
 
@@ -438,7 +441,6 @@ public partial class DisplayFields : ActivationServerPage
         if (!IsPostBack)
         {
             FillLabels();
-            FillCombos();
             FillLabelsActivation();
             FillLabelsRequest();
 
@@ -454,6 +456,7 @@ public partial class DisplayFields : ActivationServerPage
             }
 
             UserId = Request.Params["idUser"]; // get user to edit settings
+            FillCombos();
 
             CheckTheBoxes();
         }

@@ -127,27 +127,27 @@ public class ASMenu
                 , ""
                 , ""),
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 5
                 , LanguageCollection.getTextForID(language,320) // Create serialnumber
                 , LanguageCollection.getTextForID(language,321)
 				, "CreateSerialnumber.aspx"),
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 5
                 , LanguageCollection.getTextForID(language,322) // Create Key for Additional Codes
 				, LanguageCollection.getTextForID(language,323)
 				, "CreateAdditionalKey.aspx"),
 			
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 5
                 , LanguageCollection.getTextForID(language,276) // Add Key
 				, LanguageCollection.getTextForID(language,277)
 				, "AddKey.aspx"),	
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 5
                 , LanguageCollection.getTextForID(language,257) // Add Activation Request
 				, LanguageCollection.getTextForID(language,269)
 				, "AddActivationRequest.aspx"),
 
-            new MenuItem( iId++, 3
+            new MenuItem( iId++, 5
                 , LanguageCollection.getTextForID(language,586) // Tamper Detection
                 , LanguageCollection.getTextForID(language,587)
                 , "TamperDetection.aspx"),
@@ -157,68 +157,68 @@ public class ASMenu
                 , ""
                 , ""  ),
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 6
                 , LanguageCollection.getTextForID(language,302) // Logfile
 				, LanguageCollection.getTextForID(language,304)
 				, "Tools.aspx?action=logfile"),
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 6
                 , LanguageCollection.getTextForID(language,9)   // Data import
 				, LanguageCollection.getTextForID(language,266)
 				, "Import.aspx"),
 
-            new MenuItem( iId++, 3 // Restart Service
+            new MenuItem( iId++, 6 // Restart Service
                 , LanguageCollection.getTextForID(language, 298)
                 , LanguageCollection.getTextForID(language, 637)
                 , "RestartService.aspx"),
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 6
                 , LanguageCollection.getTextForID(language,649)  // License Shop Article
                 , LanguageCollection.getTextForID(language,650)
                 , "ShopArticle.aspx"),
 
-            new MenuItem( iId++, 3  //Compnay Config
+            new MenuItem( iId++, 6  //Compnay Config
                 , LanguageCollection.getTextForID(language,417)
                 , LanguageCollection.getTextForID(language,418)
                 , "CompanyInformationView.aspx"),
 
 
-			new MenuItem( iId++, 3
+			new MenuItem( iId++, 6
                 , LanguageCollection.getTextForID(language,349) // Email Config
 				, LanguageCollection.getTextForID(language,350)
 				, "EmailSettings.aspx"),
 
-            new MenuItem( iId++, 3 // Security Config
+            new MenuItem( iId++, 6 // Security Config
                 , LanguageCollection.getTextForID(language, 390)
                 , LanguageCollection.getTextForID(language, 394)
                 , "SecuritySettings.aspx"),
 
-            new MenuItem( iId++, 3 // User Settings
+            new MenuItem( iId++, 6 // User Settings
                 , LanguageCollection.getTextForID(language, 82)
 				, LanguageCollection.getTextForID(language,265)
 				, "UserSettings.aspx?idUser=" + user.User.idUser.ToString()),
 
-            new MenuItem( iId++, 3 // Password
+            new MenuItem( iId++, 6 // Password
                 , LanguageCollection.getTextForID(language, 22)
 				, LanguageCollection.getTextForID(language,636)
 				, "ChangePassword.aspx"),
 
-            new MenuItem( iId++, 3 // Display Configuration
+            new MenuItem( iId++, 6 // Display Configuration
                 , LanguageCollection.getTextForID(language, 84)
                 , LanguageCollection.getTextForID(language, 148)
                 , "DisplayFields.aspx"),
 
-            new MenuItem( iId++, 3 // Project Configuration
+            new MenuItem( iId++, 6 // Project Configuration
                 , LanguageCollection.getTextForID(language, 544)
                 , LanguageCollection.getTextForID(language, 545)
                 , "ProjectConfig.aspx"),
 
-            new MenuItem(iId++, 3 // Customize Product List
+            new MenuItem(iId++, 6 // Customize Product List
                 , LanguageCollection.getTextForID(language, 3046)
                 , LanguageCollection.getTextForID(language, 3047)
                 , "ProductUpload.aspx"),
 
-            new MenuItem( iId++, 3
+            new MenuItem( iId++, 6
                 , LanguageCollection.getTextForID(language, 384) // Customize Email Confirmation Template
                 , LanguageCollection.getTextForID(language, 385)
                 , SelvaLix.service.ASConfiguration.EmailConfiguratorURL, SelvaLix.service.ASConfiguration.IsHosting && !String.IsNullOrEmpty(SelvaLix.service.ASConfiguration.EmailConfiguratorURL) && !SelvaLix.service.ASConfiguration.BasicLicense)        

@@ -13,6 +13,6 @@
             <dx:GridViewCommandColumn ShowDeleteButton="true" />
         </Columns>
     </dx:ASPxGridView>
-    <asp:SqlDataSource ID="SqlDataSourceForManageUsers" runat="server" />
+    <asp:SqlDataSource ID="SqlDataSourceForManageUsers" runat="server" EnableViewState="false" />
     <asp:HiddenField ID="hfPrimaryEmail" runat="server" />
 </asp:Content>

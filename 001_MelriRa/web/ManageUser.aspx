@@ -66,7 +66,8 @@
     <asp:HiddenField ID="hfProjectError" runat="server" />
     <asp:HiddenField ID="hfReloadProjects" runat="server" />
     <script type="text/javascript">
-        function clientIdOf(id) { return 'MainContent_' + id; }
+        // the ids as the controls render them (ClientID), e.g. ctl00_MainContent_hfUserId
+        function clientIdOf(id) { return '<%= hfUserId.ClientID %>'.replace('hfUserId', id); }
         // the popup lists the projects; after its selection the projects are assigned and the page reloads its lists
         function openProjectSelection() {
             ActivationServer.ManageUser.PrepareMultipleSelection('Projects');

@@ -52,6 +52,9 @@ namespace Admin.Tests
                     Assert.Equal("ChangePassword.aspx?idUser=1&pwd=expired", url);
                     string html = res.Content.ReadAsStringAsync().Result;
                     Assert.Equal("Your password has expired. Please choose a new one.", AcctApp.Span(html, "lblInfo"));
+                    // until it is changed, the tabs, the sidebar and the menu offer no links
+                    Assert.DoesNotContain("href=\"../", html);
+                    Assert.Contains("links = false", html);
                     AcctApp.Post(client, url, html, "save",
                         P + "tbOldPassword", AdminApp.AdminPassword, P + "tbNewPassword", "New#Pass2027", P + "tbRepetition", "New#Pass2027");
                 }
@@ -92,7 +95,7 @@ namespace Admin.Tests
                     html = AcctApp.Post(client, "RecoveryCodes.aspx", html, "next");
                     Assert.Contains("<div id=\"start\">", html);
                 }
-                string mail = acct.WaitForMail("admin@localhost");
+                string mail = acct.WaitForMail("admin@mail.local");
                 Assert.Contains("Subject: Two-factor authentication enabled", mail);
 
                 // next login: a recovery code instead of the PIN, once
@@ -143,7 +146,7 @@ namespace Admin.Tests
             }
             finally
             {
-                acct.App.Exec("UPDATE tblUser SET eMail = 'admin@localhost' WHERE Username = 'admin'");
+                acct.App.Exec("UPDATE tblUser SET eMail = 'admin@mail.local' WHERE Username = 'admin'");
                 ResetAdmin();
             }
         }

@@ -24,6 +24,10 @@ namespace Admin.Tests
                 Assert.EndsWith("/Start.aspx", res.RequestMessage.RequestUri.AbsolutePath);
                 Assert.Contains("<div id=\"menuJson\">", html);
                 Assert.Contains("ManageActivations.aspx?showgrid=requests", html);
+                // the master's script shows the menu; Tools and Settings hold their own items
+                Assert.Contains("JSON.parse(json.textContent)", html);
+                Assert.Contains("\"parentId\":5,\"text\":\"Create serial number\"", html);
+                Assert.Contains("\"parentId\":6,\"text\":\"Password\"", html);
                 Assert.Contains("Logout", html);
             }
         }
@@ -63,6 +67,20 @@ namespace Admin.Tests
                 HttpResponseMessage res = AdminApp.Login(client, "jdoe", "Secret#1");
                 Assert.EndsWith("/Login.aspx", res.RequestMessage.RequestUri.AbsolutePath);
                 Assert.Contains("Access denied!", res.Content.ReadAsStringAsync().Result);
+            }
+        }
+
+        [Fact]
+        public void AUserWithoutEmailDoesNotShutTheAdminOut()
+        {
+            app.Exec("INSERT INTO tblUser (Username, Password, eMail, IsActive, ViewAndModify, Language, PasswordUpdatedDate) "
+                + "VALUES ('nomail', 'x', '', 1, 1, 'english', NOW())");
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                HttpResponseMessage res = client.GetAsync("ManageUsers.aspx").Result;
+                Assert.Equal(System.Net.HttpStatusCode.OK, res.StatusCode);
+                Assert.EndsWith("/ManageUsers.aspx", res.RequestMessage.RequestUri.AbsolutePath);
             }
         }
 

@@ -86,6 +86,67 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void IpAccessListIsShownAgainKeptWithoutDuplicatesAndChecksTheLogin()
+        {
+            string url = "ManageUser.aspx?MKWebRF_idUser=1&PI=0";
+            const string items = "SELECT COUNT(*) FROM tblAccessListItem i JOIN tblUserAccessList u ON u.idxAccessList = i.idxAccessList WHERE u.idxUser = 1";
+            try
+            {
+                using (HttpClient client = Admin())
+                {
+                    string html = client.GetStringAsync(url).Result;
+                    Assert.Equal("This is no valid e-mail address!", AcctApp.Span(SaveUser(client, url, html, P + "tbEmail", "admin@localhost"), "lblError"));
+                    // the seeded admin saves unchanged but for the list
+                    html = SaveUser(client, url, client.GetStringAsync(url).Result, P + "tbIPAddress", "10.20.30.40; 127.0.*.*");
+                    Assert.Equal("The data has been saved.", AcctApp.Span(html, "lblInfo"));
+                }
+                using (HttpClient client = Admin())
+                {
+                    string html = client.GetStringAsync(url).Result;
+                    Assert.Contains("value=\"10.20.30.40; 127.0.*.*\"", html);
+                    Assert.Equal("The data has been saved.", AcctApp.Span(SaveUser(client, url, html), "lblInfo"));
+                    Assert.Equal("2", acct.App.Scalar(items));
+                    Assert.Contains("value=\"10.20.30.40\"", SaveUser(client, url, html, P + "tbIPAddress", "10.20.30.40"));
+                }
+                using (HttpClient client = acct.App.NewClient())
+                {
+                    Assert.Contains("Access denied!", AdminApp.Login(client, "admin", AdminApp.AdminPassword).Content.ReadAsStringAsync().Result);
+                }
+            }
+            finally
+            {
+                acct.App.Exec("DELETE FROM tblUserAccessList WHERE idxUser = 1");
+            }
+        }
+
+        [Fact]
+        public void ButtonsFindTheirFieldsAndResetAndDeleteTheUser()
+        {
+            string id = NewUser("leaver");
+            acct.App.Exec("UPDATE tblUser SET SecretAccessKey = @p0 WHERE idUser = @p1", SelvaLix.Extensions.StringExtension.EncryptString("JBSWY3DPEHPK3PXP"), id);
+            using (HttpClient client = Admin())
+            {
+                string url = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
+                string html = client.GetStringAsync(url).Result;
+                // the page script finds each field by the id it renders with
+                string hfUserId = Regex.Match(html, "function clientIdOf\\(id\\) \\{ return '(\\w+)'").Groups[1].Value;
+                foreach (Match used in Regex.Matches(html, "clientIdOf\\(&#39;(\\w+)&#39;\\)|clientIdOf\\('(\\w+)'\\)"))
+                {
+                    Assert.Contains("id=\"" + hfUserId.Replace("hfUserId", used.Groups[1].Value + used.Groups[2].Value) + "\"", html);
+                }
+
+                Assert.Equal("The two-factor authentication has been reset.", AcctApp.Span(AcctApp.Post(client, url, html, "resettwofactorauth"), "lblInfo"));
+                Assert.Equal("", acct.App.Scalar("SELECT SecretAccessKey FROM tblUser WHERE idUser = @p0", id));
+                Assert.Equal("A new password has been sent to the user.", AcctApp.Span(AcctApp.Post(client, url, html, "reset"), "lblInfo"));
+                Assert.Contains("To: leaver@mail.local", acct.WaitForMail("leaver@mail.local"));
+                Assert.Equal("True", acct.App.Scalar("SELECT ChangePassword FROM tblUser WHERE idUser = @p0", id));
+
+                AcctApp.Post(client, url, html, "delete");
+                Assert.Equal("0", acct.App.Scalar("SELECT COUNT(*) FROM tblUser WHERE idUser = @p0", id));
+            }
+        }
+
+        [Fact]
         public void EmptyRequiredFieldIsRefused()
         {
             string id = NewUser("blank");
@@ -130,7 +191,7 @@ namespace Admin.Tests
         }
 
         [Fact]
-        public void PortalUserIsBlockedAndItsLinkedEmailsShown()
+        public void PortalUserIsBlockedAndItsLinkedEmailsShownAndDeleted()
         {
             acct.App.Exec("INSERT INTO AspNetUsers (Id, Email, UserName, FirstName, LastName, IsActive, EmailConfirmed) VALUES ('pu1', 'pia@mail.local', 'pia@mail.local', 'Pia', 'Portal', 1, 1)");
             acct.App.Exec("INSERT INTO tblLinkedEMailAddress (PrimaryEmail, LinkedEmail, EmailConfirmed, InvitationTime) VALUES ('pia@mail.local', 'pia2@mail.local', 1, NOW())");
@@ -146,6 +207,10 @@ namespace Admin.Tests
                 html = client.GetStringAsync("ManageLinkedEmails.aspx?MKWebRF_idUser=pia@mail.local&PI=0").Result;
                 Assert.Contains("pia@mail.local - e-mail addresses linked to this portal user", html);
                 Assert.Contains("pia2@mail.local", html);
+                html = AcctApp.Post(client, "ManageLinkedEmails.aspx?MKWebRF_idUser=pia@mail.local&PI=0", html, "",
+                    "__EVENTTARGET", P + "dxManageUsers", "__EVENTARGUMENT", "Delete|0");
+                Assert.DoesNotContain("pia2@mail.local", html);
+                Assert.Equal("0", acct.App.Scalar("SELECT COUNT(*) FROM tblLinkedEMailAddress WHERE PrimaryEmail = 'pia@mail.local'"));
             }
         }
 
@@ -155,13 +220,15 @@ namespace Admin.Tests
             string id = NewUser("columns");
             using (HttpClient client = Admin())
             {
+                // a visit with an unknown user goes back to the list and leaves the page working
+                Assert.EndsWith("/ManageUsers.aspx", client.GetAsync("DisplayFields.aspx?action=manage&idUser=999999").Result.RequestMessage.RequestUri.AbsolutePath);
                 string url = "DisplayFields.aspx?action=manage&idUser=" + id;
                 string html = AcctApp.Post(client, url, client.GetStringAsync(url).Result, "save",
-                    P + "chkEntrykey", "on", P + "chkCountry", "on", P + "chkResult", "on");
+                    P + "chkEntrykey", "on", P + "chkCountry", "on", P + "chkTheKey", "on", P + "chkResult", "on");
                 Assert.Equal("Successfully changed!", AcctApp.Span(html, "lblInfo"));
-                Assert.Equal("39;203|69", acct.App.Scalar("SELECT CONCAT(DisplayFieldsWASActivation, '|', DisplayFieldsWASRequest) FROM tblUser WHERE idUser = @p0", id));
+                Assert.Equal("39;203|69;39", acct.App.Scalar("SELECT CONCAT(DisplayFieldsWASActivation, '|', DisplayFieldsWASRequest) FROM tblUser WHERE idUser = @p0", id));
                 MatchCollection checkedBoxes = Regex.Matches(client.GetStringAsync(url).Result, "name=\"ctl00\\$MainContent\\$(\\w+)\" checked");
-                Assert.Equal(new[] { "chkEntrykey", "chkCountry", "chkResult" }, checkedBoxes.Cast<Match>().Select(m => m.Groups[1].Value));
+                Assert.Equal(new[] { "chkEntrykey", "chkCountry", "chkTheKey", "chkResult" }, checkedBoxes.Cast<Match>().Select(m => m.Groups[1].Value));
             }
         }
     }

@@ -249,7 +249,7 @@ namespace ActivationServer
 
                             lpwebfrontend.User4Settings.AccessLists.Add(acc_list_bo);
 
-                            string[] strSplit = tbIPAddress.Text.Replace(",", ";").Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] strSplit = tbIPAddress.Text.Replace(" ", "").Replace(",", ";").Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (string str in strSplit)
                             {
                                 acc_list_bo.AccessListItems.AddValue(str);
@@ -260,7 +260,7 @@ namespace ActivationServer
                             if (acc_list_bo.loadAccessListItems(ASConfiguration.ConnectionString))
                             {
                                 // check existing items, if they still exist
-                                string[] strSplit = tbIPAddress.Text.Replace(",", ";").Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                                string[] strSplit = tbIPAddress.Text.Replace(" ", "").Replace(",", ";").Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
                                 foreach (AccessListItem accItem in acc_list_bo.AccessListItems)
                                 {
                                     bool bFound = false;

@@ -58,6 +58,7 @@ WHERE UAL.idxUser = {0}",User.idUser), null);
                 AccessListBO alBO = new AccessListBO();
                 alBO.AccessList = al;
                 alBO.loadAccessListItems(alisvc);
+                AccessLists.Add(alBO);
             }
             return true;
         }
@@ -227,7 +228,8 @@ DELETE FROM tblUser WHERE idUser = {0}", User.idUser));
                                 // Items take the parent's id after the parent is saved, so newly
                                 // created lists pass their fresh id to their items.
                                 ali.idxAccessList = albo.AccessList.idAccessList;
-                                if (!alisSVC.Save(ali, trans))
+                                // items the page no longer lists are deleted, as saveProjects does
+                                if (ali.ToDelete ? !alisSVC.Delete(ali, trans) : !alisSVC.Save(ali, trans))
                                 {
                                     throw new Exception(string.Format("Error saving AccessListItem for AccessList {0}", 
                                         albo.AccessList.idAccessList));    
