@@ -24,6 +24,7 @@
             </dx:ASPxComboBox></td></tr>
     </table>
     <dx:ASPxButton ID="btnChange" runat="server" Text="Change" OnClick="btnChangeSubscription_Click" />
+    <dx:ASPxButton ID="btnGetSubscription" runat="server" Text="Get subscription details" OnClick="btnGetSubscription_Click" />
     <dx:ASPxGridView ID="gridSubscriptionDetails" runat="server" Visible="false">
         <Columns>
             <dx:GridViewDataColumn FieldName="TransactionStatus" />

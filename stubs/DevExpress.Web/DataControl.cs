@@ -1,5 +1,6 @@
 // Stand-in for DevExpress data-bound controls (not served): the shared data fetch of ASPxGridView and ASPxVerticalGrid
 // (DataSource or DataSourceID, BeforePerformDataSelect), the row values by index, custom callbacks as postbacks.
+// Rows bound from DataSource are kept in the view state (the fields of CachedFields), as the real controls keep them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,6 +23,9 @@ namespace DevExpress.Web
         public event EventHandler BeforePerformDataSelect;
 
         // Rows of the last fetch (DataRowView or objects), in visible order.
+        // The fields whose values the rows keep across postbacks.
+        protected abstract IEnumerable<string> CachedFields { get; }
+
         protected List<object> DataItems
         {
             get
@@ -50,7 +54,7 @@ namespace DevExpress.Web
                 object src = DataSource;
                 if (src is DataSet set) src = set.Tables.Count > 0 ? set.Tables[0] : null;
                 if (src is IListSource ls) src = ls.GetList();
-                data = src as IEnumerable;
+                data = src as IEnumerable ?? ViewState["rows"] as IEnumerable;
             }
             return data == null ? new List<object>() : data.Cast<object>().ToList();
         }
@@ -59,6 +63,7 @@ namespace DevExpress.Web
         {
             if (item == null || string.IsNullOrEmpty(field)) return null;
             if (item is DataRowView drv) return drv.Row.Table.Columns.Contains(field) ? drv[field] : null;
+            if (item is Hashtable kept) return kept[field];
             return DataBinder.Eval(item, field);
         }
 
@@ -74,6 +79,8 @@ namespace DevExpress.Web
         {
             OnDataBinding(EventArgs.Empty);
             rows = Fetch();
+            if (FindDataSource() == null && DataSource != null)
+                ViewState["rows"] = new ArrayList(rows.Select(r => new Hashtable(CachedFields.Distinct().ToDictionary(f => f, f => GetValue(r, f)))).ToList());
             bound = true;
             RequiresRebind = false;
             Controls.Clear();
@@ -87,13 +94,21 @@ namespace DevExpress.Web
         protected override void OnLoad(EventArgs e)
         {
             base.OnLoad(e);
-            if (!bound) DataBind();
+            if (!bound && Shown()) DataBind();
         }
 
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
-            if (!bound || RequiresRebind) DataBind();
+            if ((!bound || RequiresRebind) && Shown()) DataBind();
+        }
+
+        // Only what is rendered is bound: not a hidden control, nor one on a tab page that is not active.
+        private bool Shown()
+        {
+            for (Control c = this; c.Parent != null; c = c.Parent)
+                if (c.Parent is ASPxPageControl tabs && !tabs.ActiveContent.Contains(c)) return false;
+            return Visible;
         }
 
         public void RaisePostBackEvent(string eventArgument)

@@ -320,13 +320,23 @@ namespace DevExpress.Web
             Page?.RegisterRequiresPostBack(this);
         }
 
-        protected override object SaveViewState() => new Pair(base.SaveViewState(), Selection.Indices.ToArray());
+        protected override IEnumerable<string> CachedFields =>
+            DataColumns.Select(c => c.FieldName).Concat((KeyFieldName ?? string.Empty).Split(';')).Where(f => !string.IsNullOrEmpty(f));
+
+        // The selection, and the column captions, page size and title set in code, are kept across postbacks.
+        protected override object SaveViewState() => new Triplet(base.SaveViewState(), Selection.Indices.ToArray(),
+            new object[] { Columns.Select(c => (object)c.Caption).ToArray(), SettingsPager.PageSize, SettingsText.Title });
 
         protected override void LoadViewState(object savedState)
         {
-            var p = (Pair)savedState;
-            base.LoadViewState(p.First);
-            Selection.Indices.UnionWith((int[])p.Second);
+            var t = (Triplet)savedState;
+            base.LoadViewState(t.First);
+            Selection.Indices.UnionWith((int[])t.Second);
+            var kept = (object[])t.Third;
+            var captions = (object[])kept[0];
+            for (int i = 0; i < captions.Length && i < Columns.Count; i++) Columns[i].Caption = (string)captions[i];
+            SettingsPager.PageSize = (int)kept[1];
+            SettingsText.Title = (string)kept[2];
         }
 
         // The check boxes of the shown page replace the selection of that page.

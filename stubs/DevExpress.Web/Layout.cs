@@ -106,6 +106,19 @@ namespace DevExpress.Web
         public int ActiveTabIndex { get => (int?)ViewState["ati"] ?? 0; set => ViewState["ati"] = value; }
         public event TabControlCancelEventHandler TabClick;
 
+        internal IEnumerable<ContentControl> ActiveContent => TabPages.Skip(ActiveTabIndex).Take(1).SelectMany(t => t.ContentCollection);
+
+        // Tab texts set in code are kept across postbacks, as the real control keeps them.
+        protected override object SaveViewState() => new Pair(base.SaveViewState(), TabPages.Select(t => (object)t.Text).ToArray());
+
+        protected override void LoadViewState(object savedState)
+        {
+            var p = (Pair)savedState;
+            base.LoadViewState(p.First);
+            var texts = (object[])p.Second;
+            for (int i = 0; i < texts.Length && i < TabPages.Count; i++) TabPages[i].Text = (string)texts[i];
+        }
+
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);

@@ -67,6 +67,9 @@ namespace DevExpress.Web
         public int VisibleRecordCount => DataItems.Count;
         public event ASPxVerticalGridCustomCallbackEventHandler CustomCallback;
 
+        protected override IEnumerable<string> CachedFields =>
+            Rows.Select(r => r.FieldName).Concat(new[] { KeyFieldName }).Where(f => !string.IsNullOrEmpty(f));
+
         public object GetRecordValues(int visibleIndex, params string[] fieldNames) => GetValues(visibleIndex, fieldNames);
 
         protected override void CreateContent()
