@@ -28,8 +28,9 @@ HASH=$(printf '%s' 'Start#2026' | sha1sum | cut -d' ' -f1 | tr a-f A-F)
 mysql -h127.0.0.1 -uas3 -pas3 "$DB" <<SQL
 INSERT INTO tblUser (Username, Password, FirstName, LastName, Alias, eMail, IsAdministrator, ViewAndModify, Tools,
   IsActive, CreateKeys, Reports, Language, DateFormat, AllProjects, SessionTimeout, PasswordUpdatedDate, Metrics,
-  CreateAddressOrReseller, DeactivateLicenseUsage)
-SELECT 'admin', '$HASH', 'Admin', 'User', 'admin', 'admin@localhost', 1, 1, 1, 1, 1, 1, 'english', 'YYYY-MM-DD', 1, 30, NOW(), 1, 1, 1
+  CreateAddressOrReseller, DeactivateLicenseUsage, DisplayFieldsWASRequest, DisplayFieldsWASActivation)
+SELECT 'admin', '$HASH', 'Admin', 'User', 'admin', 'admin@localhost', 1, 1, 1, 1, 1, 1, 'english', 'YYYY-MM-DD', 1, 30, NOW(), 1, 1, 1,
+  '100;38;45;47;46;85;68;69;39;493;496;492', '39;35;37;36;46;85;70;89;492;203;38;45'
 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblUser WHERE Username = 'admin');
 INSERT INTO tblCompanyInformation (CompanyName, PasswordExpiryPeriod, TwoFactorAuth, CreatedBy)
 SELECT 'Local company', 0, 0, 'start-admin' FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblCompanyInformation);
@@ -44,17 +45,27 @@ if [ "$SKIP_BUILD" != "1" ]; then
   [ -f "$WEB/bin/MelriRa.dll" ] || { echo "build failed"; exit 1; }
 fi
 
-# The web root of this run: the app's files linked (pagecontent entry by entry, so that the
-# session folders of pagecontent/UserDirectories stay in the run folder), web.config with this run's database.
+# The web root of this run: the app's files copied (Mono's static file handler sends a symlink's own size) and its
+# folders linked; pagecontent entry by entry, so that the session folders of pagecontent/UserDirectories, the uploaded
+# logo (pagecontent/img) and the settings the app writes stay in the run folder (kept from an earlier start);
+# web.config with this run's database.
 stop
-mkdir -p "$RUN/www/pagecontent" "$RUN/tmp"
+mkdir -p "$RUN/www/pagecontent/img" "$RUN/tmp"
 for f in "$WEB"/* ; do
-  case "$(basename "$f")" in web.config|pagecontent) ;; *) ln -sfn "$f" "$RUN/www/$(basename "$f")" ;; esac
+  case "$(basename "$f")" in web.config|pagecontent) ;; *)
+    if [ -d "$f" ]; then ln -sfn "$f" "$RUN/www/$(basename "$f")"; else cp --remove-destination "$f" "$RUN/www/"; fi ;; esac
 done
-for f in "$WEB"/pagecontent/* ; do ln -sfn "$f" "$RUN/www/pagecontent/$(basename "$f")"; done
+for f in "$WEB"/pagecontent/* ; do
+  t="$RUN/www/pagecontent/$(basename "$f")"
+  if [ -d "$f" ]; then ln -sfn "$f" "$t"; elif [ -L "$t" ] || [ ! -e "$t" ]; then cp --remove-destination "$f" "$t"; fi
+done
 sed "s/Database=AS3;/Database=$DB;/" "$WEB/web.config" > "$RUN/www/web.config"
 
 export MONO_IOMAP=all
+# Mono's list of time zones lacks UTC and Etc/*: a UTC machine runs the app in Africa/Abidjan (UTC, no summer time).
+TZ="${TZ:-$(cat /etc/timezone 2>/dev/null)}"
+case "$TZ" in ""|UTC|Etc/*) TZ=Africa/Abidjan ;; esac
+export TZ
 # The SMTP stand-in of EmailSettings.xml (127.0.0.1:2525) keeps the mails in $RUN/mail (ADMIN_SMTP=0: not started).
 if [ "$ADMIN_SMTP" != "0" ]; then
   setsid mono "$ROOT/stubs/SmtpSink/bin/Debug/net48/SmtpSink.exe" 2525 "$RUN/mail" > "$RUN/smtp.log" 2>&1 &

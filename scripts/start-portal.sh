@@ -18,7 +18,7 @@ RUN="${PORTAL_RUN:-/tmp/as3-portal-$PORT}"
 WEB="$ROOT/003_BririFen/web"
 
 stop() {
-  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/register.pid"; do
+  for f in "$RUN/watch.pid" "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/register.pid"; do
     [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
     rm -f "$f"
   done
@@ -50,9 +50,11 @@ echo $! > "$RUN/smtp.pid"
 setsid mono "$ROOT/stubs/RegisterServer/bin/Debug/net48/RegisterServer.exe" "http://127.0.0.1:$REG/00000000/" > "$RUN/register.log" 2>&1 &
 echo $! > "$RUN/register.pid"
 
-# The web root of this run: the app's files linked; web.config and the mail settings with this run's database and ports.
+# The web root of this run: the app's files copied (Mono's static file handler sends a symlink's own size) and its
+# folders linked; web.config and the mail settings with this run's database and ports.
 for f in "$WEB"/* ; do
-  case "$(basename "$f")" in web.config|EmailSettings|App_Data) ;; *) ln -sfn "$f" "$RUN/www/$(basename "$f")" ;; esac
+  case "$(basename "$f")" in web.config|EmailSettings|App_Data) ;; *)
+    if [ -d "$f" ]; then ln -sfn "$f" "$RUN/www/$(basename "$f")"; else cp --remove-destination "$f" "$RUN/www/"; fi ;; esac
 done
 mkdir -p "$RUN/www/EmailSettings" "$RUN/www/App_Data"
 sed "s/<SMTPPort>[0-9]*</<SMTPPort>$SMTP</" "$WEB/EmailSettings/EmailSettings.xml" > "$RUN/www/EmailSettings/EmailSettings.xml"
@@ -60,8 +62,31 @@ sed -e "s/Database=AS3;/Database=$DB;/" -e "s#key=\"HostingIdSSO\" value=\"\"#ke
   "$WEB/web.config" > "$RUN/www/web.config"
 
 export MONO_IOMAP=all
-HOME="$RUN/home" setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" > "$RUN/fastcgi.log" 2>&1 &
-echo $! > "$RUN/fastcgi.pid"
+# Mono's list of time zones lacks UTC and Etc/*: a UTC machine runs the app in Africa/Abidjan (UTC, no summer time).
+TZ="${TZ:-$(cat /etc/timezone 2>/dev/null)}"
+case "$TZ" in ""|UTC|Etc/*) TZ=Africa/Abidjan ;; esac
+export TZ
+fastcgi() {
+  HOME="$RUN/home" setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" >> "$RUN/fastcgi.log" 2>&1 &
+  echo $! > "$RUN/fastcgi.pid"
+}
+: > "$RUN/fastcgi.log"
+fastcgi
+# The admin app restarts the portal by creating or deleting bin/restartme.txt (IIS restarts an app on any change in bin);
+# fastcgi-mono-server4 restarts only on *.dll changes, so the host is restarted here when the marker changes.
+(
+  marker() { [ -e "$WEB/bin/restartme.txt" ] && echo 1 || echo 0; }
+  last=$(marker)
+  while sleep 2; do
+    [ "$(marker)" = "$last" ] && continue
+    last=$(marker)
+    pid=$(cat "$RUN/fastcgi.pid")
+    kill "$pid" || true
+    while kill -0 "$pid" 2> /dev/null; do sleep 0.2; done
+    fastcgi
+  done
+) > /dev/null 2>&1 &
+echo $! > "$RUN/watch.pid"
 
 USERLINE=""
 [ "$(id -u)" = "0" ] && USERLINE="user root;"

@@ -151,6 +151,7 @@ public class EmailSettings : ActivationServerPage
                 lblError.Text = SelvaLix.service.LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "wrong.type", lblPort.Text.Replace(":", string.Empty), LanguageCollection.getTextForID(lpwebfrontend.Language, 61));
                 lblError.Visible = true;
                 esObj.Port = -1;
+                isvalid = false;
             }
         }
         else

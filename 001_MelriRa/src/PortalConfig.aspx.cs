@@ -630,8 +630,7 @@ public partial class PortalConfig : ActivationServerPage
             }
             else
             {
-                // When no config row exists yet, a new one is created, but PasswordExpiryPeriod is
-                // not set in this branch.
+                // When no config row exists yet, a new one is created.
                 CPConfig cpConfig = new CPConfig();
                 cpConfig.AllowAddKeysInCP = this.chkAllowAddKeys.Checked;
                 cpConfig.EnableCP = this.chkEnableCustomerPortal.Checked;
@@ -641,6 +640,7 @@ public partial class PortalConfig : ActivationServerPage
                 cpConfig.CustomerPortalLogoEmail = this.tbLogoEmail.Text;
                 cpConfig.OnlineHelp = this.tbOnlineHelp.Text;
                 cpConfig.OpenTicket = this.tbOpenTicket.Text;
+                cpConfig.PasswordExpiryPeriod = Convert.ToInt32(this.ddlPwdExpiryPeriod.SelectedItem.Value);
 
                 store = CPConfigService.save(SelvaLix.service.ASConfiguration.ConnectionString, cpConfig);
             }

@@ -4,7 +4,7 @@
     <h1><asp:Label ID="lblHeader" runat="server" /></h1>
     <h2><asp:Label ID="lblSubHeader" runat="server" /></h2>
     <p><asp:Label ID="lblInformation" runat="server" /></p>
-    <asp:Label ID="lblError" runat="server" Visible="false" />
+    <asp:Label ID="lblError" runat="server" />
     <asp:Label ID="lblInfo" runat="server" Visible="false" />
     <asp:Label ID="lblBasicHosting" runat="server" Visible="false" />
     <div>

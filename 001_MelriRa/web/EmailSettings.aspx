@@ -18,4 +18,9 @@
         <tr><td><asp:Label ID="lblRepetition" runat="server" /></td><td><asp:TextBox ID="tbRepetition" runat="server" TextMode="Password" /></td></tr>
         <tr><td><asp:Label ID="lblSender" runat="server" /></td><td><asp:TextBox ID="tbSender" runat="server" /></td></tr>
     </table>
+    <script type="text/javascript">
+        // Password boxes render empty: both get the stored password from hfTmp, so a save without retyping keeps it.
+        document.getElementById('<%= tbPassword.ClientID %>').value = document.getElementById('<%= tbRepetition.ClientID %>').value =
+            document.getElementById('<%= hfTmp.ClientID %>').value;
+    </script>
 </asp:Content>

@@ -66,7 +66,15 @@ namespace Billing
             if (path.EndsWith("/product/getproductprice"))
             {
                 string[] ids = (request.QueryString["productids"] ?? "").Split(',');
-                return new JObject { ["Products"] = new JArray(store["Products"].Where(p => ids.Contains((string)p["Id"]))), ["ResultMessage"] = "OK" };
+                string[] currencies = (request.QueryString["currencyids"] ?? "").Split(',');
+                return new JObject
+                {
+                    ["Products"] = new JArray(store["Products"].Where(p => ids.Contains((string)p["Id"])).Select(p => new JObject
+                    {
+                        ["Id"] = p["Id"], ["ProductPrices"] = new JArray(p["ProductPrices"].Where(c => currencies.Contains((string)c["CurrencyId"])))
+                    })),
+                    ["ResultMessage"] = "OK"
+                };
             }
             JObject sent = JObject.Parse(new StreamReader(request.InputStream).ReadToEnd());
             // the pages name the same values differently: the first name sent counts
@@ -77,28 +85,49 @@ namespace Billing
                 status = 400;
                 return new JObject { ["ResultMessage"] = "Subscription or item not found" };
             }
+            if ((int)sub["Subscriptionstatus"] != 1)
+            {
+                status = 400;
+                return new JObject { ["ResultMessage"] = "The subscription is not active" };
+            }
             JArray items = (JArray)sub["Items"];
+            JToken changed;
             if (path.EndsWith("/subscription/addsubscriptionitem"))
             {
-                items.Add(new JObject
+                changed = new JObject
                 {
                     ["SubscriptionId"] = sub["Id"], ["RunningNo"] = items.Count + 1, ["ProductId"] = field("productId,newProductId,newProductItemId,priceminormajorupgradeid"),
                     ["Quantity"] = field("quantity,NoOfLicenses"), ["Couponcode"] = field("discountCode,discountCouponCode,CouponCode,newDiscountsCouponCode"), ["IsCurrent"] = true, ["Version"] = 1, ["Status"] = 1
-                });
+                };
             }
             else if (path.EndsWith("/subscription/updatesubscriptionitem"))
             {
-                JToken item = items.First(i => (string)i["RunningNo"] == (string)field("runningNo"));
-                item["ProductId"] = field("productId,newProductId,newProductItemId,priceminormajorupgradeid") ?? item["ProductId"];
-                item["Quantity"] = field("quantity,NoOfLicenses") ?? item["Quantity"];
-                item["Version"] = (int)item["Version"] + 1;
+                changed = items.First(i => (string)i["RunningNo"] == (string)field("runningNo"));
+                changed["ProductId"] = field("productId,newProductId,newProductItemId,priceminormajorupgradeid") ?? changed["ProductId"];
+                changed["Quantity"] = field("quantity,NoOfLicenses") ?? changed["Quantity"];
             }
             else
             {
                 status = 404;
                 return new JObject { ["ResultMessage"] = "Unknown call" };
             }
-            return new JObject { ["TransactionStatus"] = "Success", ["ResultMessage"] = "OK" };
+            // the price of the product in the subscription's currency, times the quantity
+            string currency = (string)sub["CustomerCurrencyId"];
+            JToken price = store["Products"].Where(p => (string)p["Id"] == (string)changed["ProductId"])
+                .SelectMany(p => p["ProductPrices"]).FirstOrDefault(c => (string)c["CurrencyId"] == currency);
+            if (price == null)
+            {
+                status = 400;
+                return new JObject { ["ResultMessage"] = "The product has no price in " + currency };
+            }
+            if (changed.Parent == null) items.Add(changed); else changed["Version"] = (int)changed["Version"] + 1;
+            decimal net = (decimal)price["SinglePriceNet"] * (decimal)changed["Quantity"];
+            return new JObject
+            {
+                ["TransactionStatus"] = "Success", ["ResultMessage"] = "OK", ["PriceCurrencyId"] = currency,
+                ["AlignmentCustomerNetPrice"] = net, ["AlignmentCustomerGrossPrice"] = net, ["AlignmentCustomerVatPrice"] = 0,
+                ["NextBillingCustomerNetPrice"] = net, ["NextBillingCustomerGrossPrice"] = net, ["NextBillingCustomerVatPrice"] = 0
+            };
         }
 
         private static JObject Found(System.Collections.Generic.IEnumerable<JToken> subscriptions, ref int status)

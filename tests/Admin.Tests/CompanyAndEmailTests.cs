@@ -45,19 +45,23 @@ namespace Admin.Tests
                     "ctl00$MainContent$imgbtnApplyKey.x", "3", "ctl00$MainContent$imgbtnApplyKey.y", "3");
                 Assert.Equal("Invalid key applied, please try again!", ConfForm.Label(html, "lblError"));
                 Assert.Equal("not activated", ConfForm.Label(html, "lblActivationStateTxtWin"));
+                html = ConfForm.PostBack(client, "CompanyInformationView.aspx", "ctl00$MainContent$imgbtnApplyKey.x", "3", "ctl00$MainContent$imgbtnApplyKey.y", "3");
+                Assert.StartsWith("Please specify", ConfForm.Label(html, "lblError"));
             }
         }
 
         [Fact]
         public void EmailSettingsAreWrittenToTheSettingsFile()
         {
-            string file = Path.Combine(ConfForm.Root(), "001_MelriRa", "web", "pagecontent", "EmailSettings.xml");
+            string file = Path.Combine(app.WebRoot, "pagecontent", "EmailSettings.xml");
             string before = File.ReadAllText(file);
             try
             {
                 using (HttpClient client = LoggedIn())
                 {
-                    string html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
+                    string html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save", "ctl00$MainContent$tbPort", "25x");
+                    Assert.Contains("wrong type", ConfForm.Label(html, "lblError"));
+                    html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
                         "ctl00$MainContent$tbServer", "smtp.localhost", "ctl00$MainContent$tbPort", "2626",
                         "ctl00$MainContent$tbSender", "noreply@localhost");
                     Assert.Equal("The e-mail settings are saved.", ConfForm.Label(html, "lblError"));
@@ -65,6 +69,37 @@ namespace Admin.Tests
                     Assert.Contains("<SMTPServer>smtp.localhost</SMTPServer>", xml);
                     Assert.Contains("<SMTPPort>2626</SMTPPort>", xml);
                     Assert.Contains("<ResponseSenderAddress>noreply@localhost</ResponseSenderAddress>", xml);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(file, before);
+            }
+        }
+
+        [Fact]
+        public void TheEmailPasswordIsKeptByASaveWithoutRetyping()
+        {
+            string file = Path.Combine(app.WebRoot, "pagecontent", "EmailSettings.xml");
+            string before = File.ReadAllText(file);
+            try
+            {
+                using (HttpClient client = LoggedIn())
+                {
+                    ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
+                        "ctl00$MainContent$tbPassword", "mail#pass", "ctl00$MainContent$tbRepetition", "mail#pass");
+                }
+                using (HttpClient client = LoggedIn())
+                {
+                    string html = client.GetStringAsync("EmailSettings.aspx").Result;
+                    // the page's script fills both (empty) password boxes from hfTmp, as the browser runs it
+                    Assert.Matches(@"getElementById\('ctl00_MainContent_tbPassword'\).value = document.getElementById\('ctl00_MainContent_tbRepetition'\).value =\s*"
+                        + @"document.getElementById\('ctl00_MainContent_hfTmp'\).value;", html);
+                    string stored = ConfForm.Fields(html)["ctl00$MainContent$hfTmp"];
+                    html = ConfForm.PostBackFrom(client, "EmailSettings.aspx", html, "ctl00$hfBtnAction", "save",
+                        "ctl00$MainContent$tbPassword", stored, "ctl00$MainContent$tbRepetition", stored);
+                    Assert.Equal("The e-mail settings are saved.", ConfForm.Label(html, "lblError"));
+                    Assert.Contains("<SMTPPassword>mail#pass</SMTPPassword>", File.ReadAllText(file));
                 }
             }
             finally

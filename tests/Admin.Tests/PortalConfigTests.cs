@@ -38,6 +38,17 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void TheFirstSaveStoresThePasswordExpiry()
+        {
+            app.Exec("DELETE FROM tblCPConfig");
+            using (HttpClient client = LoggedIn())
+            {
+                ConfForm.PostBack(client, "PortalConfig.aspx", "ctl00$hfBtnAction", "saveappconfig", "ctl00$MainContent$portalConfigTabs$ddlPwdExpiryPeriod", "90");
+                Assert.Equal("90", app.Scalar("SELECT PasswordExpiryPeriod FROM tblCPConfig"));
+            }
+        }
+
+        [Fact]
         public void AnInvalidLogoAddressIsNotSaved()
         {
             using (HttpClient client = LoggedIn())

@@ -43,6 +43,17 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void ADeactivatedSubscriptionIsNotChanged()
+        {
+            using (HttpClient client = Supervisor())
+            {
+                string html = ConfForm.PostBack(client, "UpdateSubscription.aspx?subscriptionid=5004&productid=112776&runningno=1&cid=EUR",
+                    "ctl00$MainContent$productIdComboBox", "1", "ctl00$MainContent$btnChange", "Change");
+                Assert.Contains("(400) Bad Request", html);
+            }
+        }
+
+        [Fact]
         public void TheSupervisorChangesTheHostingProductOfAnItem()
         {
             Change("UpdateSubscription.aspx", "112776", "167179");

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -19,8 +21,10 @@ namespace Admin.Tests
                 + "\"Items\":[{\"SubscriptionId\":5001,\"RunningNo\":1,\"Quantity\":3,\"ProductId\":300,\"ProductName\":\"AS Standard\",\"IsCurrent\":true,\"Version\":1,"
                 + "\"SubscriptionPurchaseItems\":[{\"PurchaseId\":900100,\"PurchaseItemRunningNo\":1,\"SubscriptionIntervalNo\":12}]}]},"
                 + "{\"Id\":5002,\"Subscriptionstatus\":1,\"CustomerId\":78,\"CustomerCurrencyId\":\"EUR\",\"Items\":[{\"SubscriptionId\":5002,\"RunningNo\":1,"
-                + "\"Quantity\":1,\"ProductId\":112776,\"ProductName\":\"Hosting monthly\",\"IsCurrent\":true,\"Version\":1}]}],\"Products\":[{\"Id\":112776,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":20}]},"
-                + "{\"Id\":167179,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":18}]},{\"Id\":301,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"Quantity\":1,\"SinglePriceNet\":49.5}]}]}");
+                + "\"Quantity\":1,\"ProductId\":112776,\"ProductName\":\"Hosting monthly\",\"IsCurrent\":true,\"Version\":1}]},"
+                + "{\"Id\":5004,\"Subscriptionstatus\":2,\"CustomerCurrencyId\":\"EUR\",\"Items\":[{\"SubscriptionId\":5004,\"RunningNo\":1,\"Quantity\":1,\"ProductId\":112776,\"Version\":1}]}],\"Products\":[{\"Id\":112776,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":20}]},"
+                + "{\"Id\":167179,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":18}]},{\"Id\":301,\"ProductPrices\":[{\"CurrencyId\":\"USD\",\"SinglePriceNet\":55},{\"CurrencyId\":\"EUR\",\"Quantity\":1,\"SinglePriceNet\":49.5}]},"
+                + "{\"Id\":302,\"ProductPrices\":[{\"CurrencyId\":\"EUR\",\"SinglePriceNet\":99}]}]}");
             new Thread(() => Billing.Program.Main(new[] { "http://127.0.0.1:48195/", Store, "as3billing", "billing#local" })) { IsBackground = true }.Start();
         }
     }
@@ -59,6 +63,28 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void TheAddActionsOfAFoundSubscriptionOpenTheirPages()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string html = ConfForm.PostBack(client, "ManageSubscriptions.aspx", "ctl00$MainContent$searchTypeComboBox", "0",
+                    "ctl00$MainContent$subscriptionIDTextBox", "900100", "ctl00$MainContent$btnGetSubscription", "Get");
+                html = ConfForm.PostBackFrom(client, "ManageSubscriptions.aspx", html); // the grids keep rows and captions
+                Assert.Matches("(?s)<th[^>]*>Subscription ID</th>.*<td>5001</td><td>77</td><td>EUR</td>", html);
+                Func<string[], string> landing = nameValues =>
+                {
+                    Dictionary<string, string> fields = ConfForm.Fields(html);
+                    for (int i = 0; i < nameValues.Length; i += 2) fields[nameValues[i]] = nameValues[i + 1];
+                    return client.PostAsync("ManageSubscriptions.aspx", new FormUrlEncodedContent(fields)).Result.RequestMessage.RequestUri.PathAndQuery;
+                };
+                Assert.Equal("/AddSubscription.aspx?subscriptionid=5001&cid=EUR&ctype=admin", landing(new[] { "ctl00$MainContent$btnAddSubscription", "Add" }));
+                Assert.Equal("/AddSubscription.aspx?subscriptionid=5001&ctype=admin",
+                    landing(new[] { "__EVENTTARGET", "ctl00$MainContent$gridSubscriptionDetails", "__EVENTARGUMENT", "New" }));
+            }
+        }
+
+        [Fact]
         public void AnUnknownOrderShowsTheAnswerOfTheService()
         {
             Assert.Equal("Error Message : The remote server returned an error: (404) Not Found.", ConfForm.Label(Search("0", "123"), "ErrorMessage"));
@@ -75,7 +101,7 @@ namespace Admin.Tests
                 Assert.Contains("Activation server (49.5EUR per month )", html);
                 html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$chkConfirmOrder", "on", "__EVENTTARGET", "ctl00$MainContent$chkConfirmOrder");
                 html = ConfForm.PostBackFrom(client, url, html, "ctl00$MainContent$btnAddSubscription", "Add");
-                Assert.Contains("<td>Success</td>", html);
+                Assert.Contains("<td>Success</td><td>148.5</td><td>0</td><td>148.5</td>", html); // 3 x 49.5 EUR
                 Assert.Contains("\"ProductId\": 301", File.ReadAllText(billing.Store));
             }
         }
