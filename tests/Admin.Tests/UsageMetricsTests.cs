@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
 using Xunit;
@@ -18,6 +19,11 @@ namespace Admin.Tests
                 + "SELECT idProject, 1, Projectname, 'MOD01', 'Test-PSK-0123456789' FROM tblProject WHERE Projectname = 'DemoProject'");
             App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, ModuleType) SELECT MAX(idPLicence), 'MOD01', 'Main module', 1 FROM tblPLicence");
             App.Exec("INSERT INTO tblWASRequest (Projectname, RequestTime, AppVersion) VALUES ('DemoProject', NOW(), '1.0'), ('DemoProject', NOW(), '2.0'), ('Other', NOW(), '3.0')");
+            App.Exec("INSERT INTO tblProject (Projectname, Projectdesc, Active) VALUES ('PlainProject', 'Plain project', 1)"); // no licence definition
+            App.Exec("INSERT INTO tblMDataSection (idMDataSection, Projectname, ModuleID, MDSection, MDEntry, DType) VALUES "
+                + "(9201,'DemoProject','','lpsys0','winver',0), (9202,'DemoProject','','lpsys0','winsp',0)");
+            App.Exec("INSERT INTO tblMDataHead (idMDataHead, MDKey, Occurred) VALUES (9201,'mk1',NOW() - INTERVAL 1 DAY)");
+            App.Exec("INSERT INTO tblMData (idxMDataHead, idxMDataSection, Occurred, sValue) VALUES (9201,9201,NOW() - INTERVAL 1 DAY,'Windows 10'), (9201,9202,NOW() - INTERVAL 1 DAY,'SP1')");
         }
     }
 
@@ -59,6 +65,27 @@ namespace Admin.Tests
                 Assert.Contains("\\\"default\\\":\\\"MOD01\\\"", PageMethod(client, "DetermineModules", "{\"project\":\"DemoProject\"}"));
                 page = client.GetStringAsync("UsageMetrics.aspx").Result;
                 Assert.Matches("<option (selected=\"selected\" value=\"lastyear\"|value=\"lastyear\" selected=\"selected\")", page);
+            }
+        }
+
+        [Fact]
+        public void ThePageDrawsTheMetricsOfItsSelectionFromTheChartService()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                string page = client.GetStringAsync("UsageMetrics.aspx").Result;
+                foreach (string call in new[] { "'ASChartData.asmx/' + method", "umChart('GeneralAnalytics', e, 'chart_' + e)", "umChart('GeneralSignals'", "umChart('GeneralCustomeMetrics'" })
+                {
+                    Assert.Contains(call, page);
+                }
+                // what the script posts for the operating-system chart: the page's project, all modules and versions
+                Dictionary<string, string> fields = ConfForm.Fields(page), chart = new Dictionary<string, string> { ["durationType"] = "all", ["entry"] = "os",
+                    ["project"] = fields["ctl00$MainContent$ddlProject"], ["module"] = "%", ["version"] = "%", ["language"] = fields["ctl00$MainContent$hfLanguage"] };
+                Assert.Equal("{\"total\":0,\"data\":[{\"Value\":\"1\",\"Text\":\"Windows 10 SP1\"}]}",
+                    client.PostAsync("ASChartData.asmx/GeneralAnalytics", new FormUrlEncodedContent(chart)).Result.Content.ReadAsStringAsync().Result);
+                Assert.StartsWith("{\"d\":\"{\\\"modules\\\":[{\\\"text\\\":\\\"All\\\",\\\"value\\\":\\\"%\\\"}],",
+                    PageMethod(client, "DetermineModules", "{\"project\":\"PlainProject\"}"));
             }
         }
 

@@ -101,7 +101,8 @@ namespace MelriRa
             {
                 ddl.SelectedValue = selectedModule;
             }
-            return sb.ToString();
+            // An empty list is answered as one separator: callers split it into no modules.
+            return sb.Length > 0 ? sb.ToString() : ";";
         }
 
         private static string ModuleText(LPModule mod, bool withId)
