@@ -43,7 +43,6 @@ namespace Admin.Tests
         [Fact]
         public void TheInfoBoxOfAnActivationIsWrittenToTheUserDirectory()
         {
-            app.Exec("UPDATE tblUser SET DisplayFieldsWASRequest = '' WHERE Username = 'admin'");
             app.Exec("INSERT INTO tblWASActivation (idWASActivation, Projectname, ModuleId, KeyType, EntryKey, IsLocked, Tries, MaxTries) "
                 + "VALUES (8501, 'DemoProject', 'MOD01', 2, 'SN-8501', 1, 1, 3)");
             using (HttpClient client = app.NewClient())

@@ -37,6 +37,25 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void AnUploadedLogoIsStoredAndShown()
+        {
+            using (HttpClient client = LoggedIn())
+            {
+                var fields = ConfForm.Fields(client.GetStringAsync("CompanyInformationView.aspx").Result);
+                fields["ctl00$hfBtnAction"] = "save";
+                MultipartFormDataContent form = new MultipartFormDataContent();
+                foreach (var field in fields)
+                {
+                    form.Add(new StringContent(field.Value), field.Key);
+                }
+                form.Add(new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), "ctl00$MainContent$uploadLogo", "upload.png");
+                string html = client.PostAsync("CompanyInformationView.aspx", form).Result.Content.ReadAsStringAsync().Result;
+                Assert.Contains("id=\"ctl00_MainContent_imgCompanyLogo\" src=\"pagecontent/img/Mirage_AS6_Logo.png\"", html);
+                Assert.True(File.Exists(Path.Combine(app.WebRoot, "pagecontent", "img", "upload.png")));
+            }
+        }
+
+        [Fact]
         public void AppliedLicenceKeyIsRefused()
         {
             using (HttpClient client = LoggedIn())
