@@ -586,7 +586,7 @@ namespace DevExpress.Web
                 object value = GetValue(item, data.FieldName);
                 if (data.DataItemTemplate != null)
                 {
-                    var container = new GridViewDataItemTemplateContainer(grid, data, index, item) { ID = "c" };
+                    var container = new GridViewDataItemTemplateContainer(grid, data, index, item) { ID = "c" + grid.Columns.IndexOf(data) };
                     data.DataItemTemplate.InstantiateIn(container);
                     cell.Controls.Add(container);
                 }
