@@ -91,7 +91,7 @@ namespace Billing
                 return new JObject { ["ResultMessage"] = "The subscription is not active" };
             }
             JArray items = (JArray)sub["Items"];
-            JToken changed;
+            JToken changed, item = null;
             if (path.EndsWith("/subscription/addsubscriptionitem"))
             {
                 changed = new JObject
@@ -102,7 +102,8 @@ namespace Billing
             }
             else if (path.EndsWith("/subscription/updatesubscriptionitem"))
             {
-                changed = items.First(i => (string)i["RunningNo"] == (string)field("runningNo"));
+                item = items.First(i => (string)i["RunningNo"] == (string)field("runningNo"));
+                changed = item.DeepClone();
                 changed["ProductId"] = field("productId,newProductId,newProductItemId,priceminormajorupgradeid") ?? changed["ProductId"];
                 changed["Quantity"] = field("quantity,NoOfLicenses") ?? changed["Quantity"];
             }
@@ -120,7 +121,12 @@ namespace Billing
                 status = 400;
                 return new JObject { ["ResultMessage"] = "The product has no price in " + currency };
             }
-            if (changed.Parent == null) items.Add(changed); else changed["Version"] = (int)changed["Version"] + 1;
+            if (item == null) items.Add(changed);
+            else
+            {
+                changed["Version"] = (int)changed["Version"] + 1;
+                item.Replace(changed);
+            }
             decimal net = (decimal)price["SinglePriceNet"] * (decimal)changed["Quantity"];
             return new JObject
             {

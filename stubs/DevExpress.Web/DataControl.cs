@@ -22,10 +22,10 @@ namespace DevExpress.Web
         public string DataSourceID { get; set; }
         public event EventHandler BeforePerformDataSelect;
 
-        // Rows of the last fetch (DataRowView or objects), in visible order.
         // The fields whose values the rows keep across postbacks.
         protected abstract IEnumerable<string> CachedFields { get; }
 
+        // Rows of the last fetch (DataRowView, objects, or the rows kept in the view state), in visible order.
         protected List<object> DataItems
         {
             get
