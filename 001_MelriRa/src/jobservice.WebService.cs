@@ -3,10 +3,9 @@
 // are those of the SOAP interface in 002 Registerserver00000000/MelreZaASPNetWebServiceSoapClient.cs
 // that a handler of the first commit does: each hands its request to WSWorker, DataWorker and the
 // SelvaLix.service Call* classes and returns their result.
-// Left out: Acknowledge and ASReq's "Acknowledge" type (the first commit stores tblToAcknowledge rows with
-// their rollback scripts and CallAcknowledge reads AckID/S, but no code loads a row by its id, marks it
-// acknowledged or runs its rollback script), Refresh and TestMethod (no code does their work).
+// Left out: TestMethod (no code does its work).
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Web.Services;
 using log4net;
@@ -15,6 +14,7 @@ using Newtonsoft.Json.Linq;
 using MySql.Data.MySqlClient;
 using PelteLinMySQL.NET;
 using SelvaLix.Domain.Aggregates;
+using SelvaLix.Domain.Entities;
 using SelvaLix.Domain.Services;
 using SelvaLix.Impl;
 using SelvaLix.service;
@@ -58,8 +58,9 @@ namespace LpWeb
         }
 
         /// <summary>
-        /// Activation of a module for the licence entry of the key: the entry is checked (or made)
-        /// and the keys for the module and the system id come back, with the id to acknowledge.
+        /// Activation of a module for the key's module entry of that module, or else its licence
+        /// entry: the entry is checked (or made) and the keys for the module and the system id
+        /// come back, with the id to acknowledge.
         /// </summary>
         [WebMethod]
         public LPResult ActivateModule(LPRequest request)
@@ -70,8 +71,8 @@ namespace LpWeb
         }
 
         /// <summary>
-        /// Check of the licence entry of the key for a module; answers the next and end of
-        /// validation.
+        /// Check of the key's entry for a module (as in ActivateModule); answers the next and end
+        /// of validation.
         /// </summary>
         [WebMethod]
         public LPAdvResult CheckModule(LPAdvRequest request)
@@ -82,8 +83,8 @@ namespace LpWeb
         }
 
         /// <summary>
-        /// Frees the computer of the request from the key's licence entry (no module, or module
-        /// "Licence") or module entry.
+        /// Frees the computer of the request from the key's module entry of the named module or,
+        /// when the key has none, from its licence entry.
         /// </summary>
         [WebMethod]
         public LPAdvResult DeactivateModule(LPAdvRequest request)
@@ -136,6 +137,33 @@ namespace LpWeb
             }
             string psk = "";
             return proj.doSimpleProduct(proj.GeneratorPath, proj.GeneratorConfig, moduleID, ref psk).ToString();
+        }
+
+        /// <summary>
+        /// Redeems the id to acknowledge that an activation handed out: ok marks the answers of
+        /// its request acknowledged, otherwise its rollback script undoes the activation. 0, 3014
+        /// for an invalid ticket, 3015 for an unknown id.
+        /// </summary>
+        [WebMethod]
+        public int Acknowledge(string ticket, int ackID, bool ok)
+        {
+            return acknowledge(ackID, ok, ticket);
+        }
+
+        /// <summary>
+        /// Reads the projects anew (ASConfiguration.RefreshProjects), so projects and modules
+        /// added since the start are known. 0, or 3014 for an invalid ticket.
+        /// </summary>
+        [WebMethod]
+        public int Refresh(string ticket)
+        {
+            if (!ASConfiguration.Projects.Cast<WebProject>().Any(p => isTicketValid(ticket, p)))
+            {
+                log.Warn("Ticket in Refresh is invalid");
+                return 3014;
+            }
+            ASConfiguration.RefreshProjects();
+            return 0;
         }
 
         [WebMethod]
@@ -230,6 +258,11 @@ namespace LpWeb
                         LPCustomerinfo cust = new LPCustomerinfo();
                         call.fillCustomerinfo(cust);
                         return answer(call, new LPResult { Returncode = sendCustomerinfo(cust, false) });
+                    }
+                case "Acknowledge":
+                    {
+                        CallAcknowledge call = new CallAcknowledge(asrps);
+                        return answer(call, new LPResult { Returncode = acknowledge(call.AckID, call.Success, null) });
                     }
                 case "SendMData":
                     {
@@ -401,6 +434,70 @@ namespace LpWeb
             }
         }
 
+        // A client's ticket, checked as SendCustomerinfo checks it, in the ticket time of the project.
+        private static bool isTicketValid(string ticket, WebProject proj)
+        {
+            return proj != null && SWUtil.isTicketValid(ticket, "CHANGE_ME_TICKET_KEY", proj.TicketValidMinutes);
+        }
+
+        // Redeems the tblToAcknowledge row ackID; ticket (null when the packed call was checked
+        // already) is checked in the project of the row's request.
+        private static int acknowledge(int ackID, bool ok, string ticket)
+        {
+            using (MySqlConnection conn = new MySqlConnection(ASConfiguration.ConnectionString))
+            {
+                conn.Open();
+                ToAcknowledgeService svc = new ToAcknowledgeService(conn);
+                ToAcknowledge ack = svc.LoadByQuery("SELECT * FROM tblToAcknowledge WHERE idToAcknowledge = @id", null, new { id = ackID }).FirstOrDefault();
+                if (ack == null)
+                {
+                    log.Warn(string.Format("Acknowledge of unknown id {0}", ackID));
+                    return 3015;
+                }
+                if (ticket != null)
+                {
+                    ASRequest req = new ASRequestService(conn).LoadByQuery("SELECT * FROM tblWASRequest WHERE idWASRequest = @id", null, new { id = ack.idxWASRequest }).FirstOrDefault();
+                    if (req == null || !isTicketValid(ticket, ASConfiguration.Projects.getProject(req.Projectname ?? "")))
+                    {
+                        log.Warn("Ticket in Acknowledge is invalid");
+                        return 3014;
+                    }
+                }
+                MySqlTransaction trans = conn.BeginTransaction();
+                try
+                {
+                    ASAnswerService answers = new ASAnswerService(conn);
+                    foreach (ASAnswer answ in answers.LoadByQuery("SELECT * FROM tblAnswer WHERE idxWASRequest = @id", trans, new { id = ack.idxWASRequest }))
+                    {
+                        answ.IsAcknowledged = true;
+                        // Rolled back, the request's answers are deleted with it (as DataWorker's
+                        // rollback scripts expect).
+                        if (!(ok ? answers.Save(answ, trans) : answers.Delete(answ, trans)))
+                        {
+                            throw new Exception("Storing the answer failed.");
+                        }
+                    }
+                    if (!ok && !string.IsNullOrEmpty(ack.RollbackScript) && SWUtilMySql.execQuery(conn, trans, ack.RollbackScript) < 0)
+                    {
+                        throw new Exception("The rollback script failed.");
+                    }
+                    if (!svc.Delete(ack, trans))
+                    {
+                        throw new Exception("Removing the acknowledge failed.");
+                    }
+                    trans.Commit();
+                }
+                catch (Exception ex)
+                {
+                    trans.Rollback();
+                    log.Error(string.Format("Acknowledge of id {0} failed", ackID), ex);
+                    return 3008;
+                }
+                log.Info(string.Format("Id {0} acknowledged {1}", ackID, ok ? "ok" : "not ok: rolled back"));
+                return 0;
+            }
+        }
+
         private LPAdvResult deactivate(LPAdvRequest request, int systemtype)
         {
             WebProject proj = ASConfiguration.Projects.getProject(request.Projectname ?? "");
@@ -418,7 +515,10 @@ namespace LpWeb
                 res.Returncode = 3008;
                 return res;
             }
-            if (string.IsNullOrEmpty(request.Modulename) || request.Modulename == "Licence")
+            // The entry that holds the activation: the module entry (Keytype 2) of the named
+            // module, otherwise the licence entry, as in the licence check.
+            if (string.IsNullOrEmpty(request.Modulename) || request.Modulename == "Licence"
+                || dw.getNumberOfActivations(proj.Projectname, request.Modulename, request.EntryKey, 2) == 0)
             {
                 return Worker.doDeactivateLicence(proj.Projectname, request.EntryKey, dw, proj, "");
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -73,10 +74,32 @@ namespace Admin.Tests
             }
         }
 
-        private XElement Request(string op, string project, string key, string module)
+        private XElement Request(string op, string project, string key, string module, string host = "pc-1", string sysid = "1A2B3C4D")
         {
             return Soap(op, new[] { new XElement(Ns + "request", new XElement(Ns + "Projectname", project), new XElement(Ns + "Modulename", module),
-                new XElement(Ns + "EntryKey", key), new XElement(Ns + "SystemID", "1A2B3C4D"), new XElement(Ns + "Hostname", "pc-1")) });
+                new XElement(Ns + "EntryKey", key), new XElement(Ns + "SystemID", sysid), new XElement(Ns + "Hostname", host)) });
+        }
+
+        // A serial of module MOD1 made on CreateSerialnumber.aspx; its key.
+        private string Serial(string maxTries, bool locked)
+        {
+            using (HttpClient http = client.App.NewClient())
+            {
+                AdminApp.Login(http, "admin", AdminApp.AdminPassword);
+                Dictionary<string, string> form = new Dictionary<string, string> { { "ctl00$hfBtnAction", "save" }, { "ddlProjects", "DemoProject" },
+                    { "ddlModules", "MOD1" }, { "tbNumberOfSNs", "1" }, { "tbAmount", "1" }, { "tbMaxTries", maxTries } };
+                if (locked)
+                {
+                    form["chkIsLocked"] = "on";
+                }
+                return KeysApp.Text(KeysApp.Post(http, "CreateSerialnumber.aspx", http.GetStringAsync("CreateSerialnumber.aspx").Result, form), "lblKeys");
+            }
+        }
+
+        // A client's ticket: the time scrambled with the ticket key.
+        private static XElement Ticket(string key = "CHANGE_ME_TICKET_KEY")
+        {
+            return new XElement(Ns + "ticket", SWUtil.scrambleTimestamp(DateTime.Now, key, 5));
         }
 
         private static string Field(XElement result, string name)
@@ -118,6 +141,64 @@ namespace Admin.Tests
             Assert.Equal("3015", Field(Request("DeactivateModule", "DemoProject", "NEVER-USED", ""), "Returncode"));
             XElement sysid = Request("ActivateModule", "DemoProject", "KEY-2", "NOMOD");
             Assert.Equal("3101", Field(sysid, "Returncode"));
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'KEY-2'")));
+        }
+
+        [Fact]
+        public void OneTrySerialRunsOnOneComputerUntilDeactivatedByItsModule()
+        {
+            string key = Serial("1", false);
+            Assert.Equal("0", Field(Request("ActivateModule", "DemoProject", key, "MOD1"), "Returncode"));
+            Assert.Equal("3010", Field(Request("ActivateModule", "DemoProject", key, "MOD1", "pc-2"), "Returncode"));
+            Assert.Equal("0", Field(Request("DeactivateModule", "DemoProject", key, "MOD1"), "Returncode"));
+            Assert.Equal("0", Field(Request("CheckModule", "DemoProject", key, "MOD1", "pc-2"), "Returncode"));
+            Assert.Equal(1L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = @p0", key)));
+            Assert.Equal("3018", Field(Request("CheckModule", "DemoProject", Serial("1", true), "MOD1"), "Returncode"));
+        }
+
+        [Fact]
+        public void DeactivatingWithTheModuleNameFreesTheLicenceEntry()
+        {
+            Request("ActivateModule", "DemoProject", "KEY-DM", "MOD1");
+            Assert.Equal("0", Field(Request("DeactivateModule", "DemoProject", "KEY-DM", "MOD1"), "Returncode"));
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON a.idWASActivation = s.idxWASActivation "
+                + "WHERE a.Entrykey = 'KEY-DM' AND s.Active <> 0")));
+        }
+
+        [Fact]
+        public void ActivationRefusedForABadSystemIdGivesTheTryBack()
+        {
+            string key = Serial("1", false);
+            Assert.Equal("3998", Field(Request("ActivateModule", "DemoProject", key, "MOD1", "pc-1", "NO-HEX"), "Returncode"));
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT Tries FROM tblWASActivation WHERE Entrykey = @p0", key)));
+            Assert.Equal("0", Field(Request("ActivateModule", "DemoProject", key, "MOD1"), "Returncode"));
+        }
+
+        [Fact]
+        public void AcknowledgedActivationMarksItsAnswerAndARejectedOneIsRolledBack()
+        {
+            string ack = Field(Request("ActivateModule", "DemoProject", "KEY-A1", "MOD1"), "Ack");
+            Assert.Equal("0", (string)Soap("Acknowledge", new[] { Ticket(), new XElement(Ns + "ackID", ack), new XElement(Ns + "ok", "true") }));
+            Assert.Equal(true, client.Scalar("SELECT a.IsAcknowledged FROM tblAnswer a JOIN tblWASRequest r ON r.idWASRequest = a.idxWASRequest WHERE r.TheKey = 'KEY-A1'"));
+
+            string rejected = Field(Request("ActivateModule", "DemoProject", "KEY-A2", "MOD1"), "Ack");
+            Assert.Equal("3014", (string)Soap("Acknowledge", new[] { Ticket("other"), new XElement(Ns + "ackID", rejected), new XElement(Ns + "ok", "false") }));
+            Assert.Equal(0, Unpack((string)ASReq(Pack(ClientApp.Password, "Acknowledge", "ACK", rejected, "S", "0"))).Returncode);
+            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'KEY-A2'")));
+            Assert.Equal("3015", (string)Soap("Acknowledge", new[] { Ticket(), new XElement(Ns + "ackID", rejected), new XElement(Ns + "ok", "true") }));
+        }
+
+        [Fact]
+        public void ModuleAddedToTheDatabaseIsKnownAfterRefresh()
+        {
+            Func<string> test = () => (string)Soap("TestConfiguration", new[] { new XElement(Ns + "project", "DemoProject"), new XElement(Ns + "moduleID", "MOD2") });
+            Assert.Equal("3101", test());
+            client.App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName) SELECT idPLicence, 'MOD2', 'Module two' FROM tblPLicence");
+            client.App.Exec("INSERT INTO tblPKeyGenConf (idxProject, idxPLicence, ModuleID, KeyForModuleID) SELECT idxProject, idPLicence, 'MOD2', 0 FROM tblPLicence");
+            Assert.Equal("3014", (string)Soap("Refresh", new[] { Ticket("other") }));
+            Assert.Equal("3101", test());
+            Assert.Equal("0", (string)Soap("Refresh", new[] { Ticket() }));
+            Assert.Equal("0", test());
         }
 
         [Fact]

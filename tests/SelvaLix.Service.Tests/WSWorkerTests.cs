@@ -28,6 +28,9 @@ namespace SelvaLix.Service.Tests
             Assert.Equal(0, (int)answer["ChkLicError"]);
             Assert.Equal("1", db.Scalar("SELECT Tries FROM tblWASActivation WHERE Entrykey = 'NEW-KEY-1' AND Keytype = 3").ToString());
             Assert.Equal("1", db.Scalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON s.idxWASActivation = a.idWASActivation WHERE a.Entrykey = 'NEW-KEY-1' AND s.Active").ToString());
+            // Unset dates are stored as NULL.
+            Assert.Equal(System.DBNull.Value, db.Scalar("SELECT ExpiresAt FROM tblWASActivation WHERE Entrykey = 'NEW-KEY-1'"));
+            Assert.Equal(System.DBNull.Value, db.Scalar("SELECT Deactivated FROM tblWASRequest WHERE TheKey = 'NEW-KEY-1'"));
         }
 
         [Fact]

@@ -691,7 +691,13 @@ namespace SelvaLix.service
 
 			try
 			{
-				int iNoForResult = getNumberOfActivationsForCheckLicence(project, entrykey);
+				// The module entry (Keytype 2) of the requested module is the one to check; the
+				// licence entry (Keytype 3) only when the key has none.
+				int iNoForResult = string.IsNullOrEmpty(req_bo.request.ModuleID) ? 0 : getNumberOfActivations(project, req_bo.request.ModuleID, entrykey, 2);
+				if (iNoForResult == 0)
+				{
+					iNoForResult = getNumberOfActivationsForCheckLicence(project, entrykey);
+				}
 				if (iNoForResult >= 0)
 				{
 					if (iNoForResult == 0)
@@ -850,6 +856,11 @@ namespace SelvaLix.service
 							log.Error(String.Format("createActivationKeys for product {0} failed", product));
 							iRet = iErrCode;
 							errormessage = String.Format("Creating keys failed with error {0}", iErrCode);
+						}
+						// The client gets no keys: the try entered above is given back.
+						if (iRet != 0)
+						{
+							invalidateTry(0, itIsAReactivation);
 						}
 					}
 					else

@@ -54,7 +54,7 @@ namespace PelteLin.NET.Dapper.DataAccess.Impl
 
                     if (!string.IsNullOrEmpty(values))
                         values += ", ";
-                    values += "@" + pi.Name;
+                    values += valueOf(obj, pi);
                 }
             }
 
@@ -109,7 +109,7 @@ namespace PelteLin.NET.Dapper.DataAccess.Impl
 
                     if (!string.IsNullOrEmpty(statement))
                         statement += ", ";
-                    statement += pi.Name + " = @" + pi.Name;
+                    statement += pi.Name + " = " + valueOf(obj, pi);
                 }
             }
 
@@ -133,6 +133,15 @@ namespace PelteLin.NET.Dapper.DataAccess.Impl
                 log.Debug("The update statement for " + type.FullName + " is: " + retUpdateStmt);
                 return retUpdateStmt;
             }
+        }
+
+        /// <summary>
+        /// The value of a property in a statement: "@" plus its name, or NULL for an unset date
+        /// (DateTime.MinValue, which the entities return for a null column).
+        /// </summary>
+        private static string valueOf<T>(T obj, PropertyInfo pi) where T : Entity
+        {
+            return pi.PropertyType == typeof(DateTime) && (DateTime)pi.GetValue(obj, null) == DateTime.MinValue ? "NULL" : "@" + pi.Name;
         }
 
         /// <summary>
