@@ -152,7 +152,8 @@ namespace LpWeb
 
         /// <summary>
         /// Reads the projects anew (ASConfiguration.RefreshProjects), so projects and modules
-        /// added since the start are known. 0, or 3014 for an invalid ticket.
+        /// added since the start are known. 0, or 3014 for a ticket that is valid in the ticket
+        /// time of no project.
         /// </summary>
         [WebMethod]
         public int Refresh(string ticket)
@@ -469,9 +470,9 @@ namespace LpWeb
                     ASAnswerService answers = new ASAnswerService(conn);
                     foreach (ASAnswer answ in answers.LoadByQuery("SELECT * FROM tblAnswer WHERE idxWASRequest = @id", trans, new { id = ack.idxWASRequest }))
                     {
-                        answ.IsAcknowledged = true;
-                        // Rolled back, the request's answers are deleted with it (as DataWorker's
-                        // rollback scripts expect).
+                        // Rolled back, the request's answers are deleted with it (the rollback
+                        // scripts of DataWorker.createWASActivation leave them to this).
+                        answ.IsAcknowledged = ok;
                         if (!(ok ? answers.Save(answ, trans) : answers.Delete(answ, trans)))
                         {
                             throw new Exception("Storing the answer failed.");
