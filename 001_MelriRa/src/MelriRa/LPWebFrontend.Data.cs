@@ -136,6 +136,28 @@ namespace MelriRa
             }
         }
 
+        /// <summary>The fields of the address list (tblCustomerInfo).</summary>
+        public DataFields AddressListFields
+        {
+            get
+            {
+                return new DataFields
+                {
+                    Field("CompanyName", 192, TypeCode.String), Field("FirstName", 193, TypeCode.String), Field("LastName", 194, TypeCode.String),
+                    Field("Salutation", 0, TypeCode.String), Field("AcademicTitle", 0, TypeCode.String), Field("JobTitle", 0, TypeCode.String),
+                    Field("StreetAddress1", 0, TypeCode.String), Field("StreetAddress2", 0, TypeCode.String), Field("ZIP", 0, TypeCode.String),
+                    Field("City", 0, TypeCode.String), Field("State", 0, TypeCode.String), Field("Country", 203, TypeCode.String),
+                    Field("Phone1", 0, TypeCode.String), Field("Phone2", 0, TypeCode.String), Field("Language", 206, TypeCode.String),
+                    Field("WebAddress", 0, TypeCode.String), Field("Newsletter1", 0, TypeCode.Boolean), Field("Newsletter2", 0, TypeCode.Boolean),
+                    Field("Newsletter3", 0, TypeCode.Boolean), Field("Newsletter4", 0, TypeCode.Boolean), Field("Customer1", 0, TypeCode.String),
+                    Field("Customer2", 0, TypeCode.String), Field("Projectname", 85, TypeCode.String, DataManipulation.Projectname),
+                    Field("eMail", 45, TypeCode.String), Field("EntryKey", 39, TypeCode.String), Field("CustomerNumber", 0, TypeCode.String),
+                    Field("Created", 89, TypeCode.DateTime), Field("CreatedBy", 90, TypeCode.String), Field("Modified", 91, TypeCode.DateTime),
+                    Field("ModifiedBy", 92, TypeCode.String)
+                };
+            }
+        }
+
         /// <summary>
         /// The requests linked to the activation or made with its key (alias R).
         /// </summary>
