@@ -77,7 +77,7 @@ namespace DevExpress.Web
             {
                 var tr = new TableRow();
                 table.Rows.Add(tr);
-                tr.Cells.Add(new TableHeaderCell { Text = HttpUtility.HtmlEncode(row.Caption ?? row.FieldName) });
+                tr.Cells.Add(new CaptionCell { Row = row });
                 for (int i = 0; i < DataItems.Count; i++)
                 {
                     var cell = new TableCell();
@@ -94,6 +94,13 @@ namespace DevExpress.Web
                     container.DataBind();
                 }
             }
+        }
+
+        // The caption is read when the row renders: pages set it after DataBind.
+        private class CaptionCell : TableHeaderCell
+        {
+            public VerticalGridDataRow Row;
+            protected override void RenderContents(HtmlTextWriter writer) => writer.Write(HttpUtility.HtmlEncode(Row.Caption ?? Row.FieldName));
         }
 
         protected override void HandlePostBack(string command, string argument)
