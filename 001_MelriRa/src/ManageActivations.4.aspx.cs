@@ -90,18 +90,19 @@ public partial class ManageActivations
     }
 
     /// <summary>
-    /// Condition on the search values; they are validated and escaped before they go into the query text.
+    /// Condition on the search values; the grids' data sources pass them as the parameters searchProject and searchKey
+    /// (their session values).
     /// </summary>
     private string SearchCondition(string projectField, string keyField)
     {
         string where = string.Empty;
         if (!string.IsNullOrEmpty(searchProject))
         {
-            where += " and " + projectField + " = '" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(LPWebFrontend.ValidateString(searchProject)) + "'";
+            where += " and " + projectField + " = @searchProject";
         }
         if (!string.IsNullOrEmpty(searchKey))
         {
-            where += " and " + keyField + " like '%" + MySql.Data.MySqlClient.MySqlHelper.EscapeString(LPWebFrontend.ValidateString(searchKey)) + "%'";
+            where += " and " + keyField + " like CONCAT('%', @searchKey, '%')";
         }
         return where;
     }

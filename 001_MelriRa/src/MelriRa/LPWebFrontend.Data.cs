@@ -159,15 +159,15 @@ namespace MelriRa
         }
 
         /// <summary>
-        /// The requests linked to the activation or made with its key (alias R).
+        /// The requests linked to the activation or made with its key (alias R); the page's data source passes the
+        /// activation's id as the parameter idWASActivation.
         /// </summary>
         public string RequestsMySQL_KeyDetailsTransaction(string idWASActivation, string key)
         {
-            int id = Convert.ToInt32(idWASActivation);
             return "SELECT R.idWASRequest, R.RequestTime, R.Requesttype, R.Result, R.Projectname, R.ModuleID, R.TheKey, R.LicenceID, R.Hostname,"
                 + " R.IPAddress, R.eMail, R.Customername, R.AppVersion, R.FileVersion, R.RunNo, R.NextCheckLicence FROM tblWASRequest R"
-                + " WHERE R.idWASRequest IN (SELECT idxWASRequest FROM tblWASRequestActivationLink WHERE idxWASActivation = " + id + ")"
-                + " OR R.TheKey = (SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = " + id + ")";
+                + " WHERE R.idWASRequest IN (SELECT idxWASRequest FROM tblWASRequestActivationLink WHERE idxWASActivation = @idWASActivation)"
+                + " OR R.TheKey = (SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @idWASActivation)";
         }
 
         /// <summary>
@@ -185,14 +185,15 @@ namespace MelriRa
         }
 
         /// <summary>
-        /// The active installations (slots) of one key with the request of their last activation (alias vR).
+        /// The active installations (slots) of one key with the request of their last activation (alias vR); the page's
+        /// data source passes the activation's id as the parameter idWASActivation.
         /// </summary>
         public string LicenseUsageMySQL_KeyDetails(string idWASActivation)
         {
             return "SELECT * FROM (SELECT S.idWASActivationSlot, S.idxWASActivation AS idWASActivation, R.idWASRequest, R.RequestTime, S.Hostname,"
                 + " S.Hosttype, R.IPAddress, R.Username, R.OS, R.AppVersion, S.NoOfActivations, S.NoOfReactivations, '' AS Deactivate"
                 + " FROM tblWASActivationSlot S LEFT JOIN tblWASRequest R ON R.idWASRequest = S.idxRequestOfLastActivation"
-                + " WHERE S.idxWASActivation = " + Convert.ToInt32(idWASActivation) + " AND S.Active = 1) vR";
+                + " WHERE S.idxWASActivation = @idWASActivation AND S.Active = 1) vR";
         }
 
         /// <summary>

@@ -102,10 +102,10 @@ namespace SelvaLix.service
                 using (MySqlConnection conn = new MySqlConnection(ASConfiguration.ConnectionString))
                 {
                     conn.Open();
-                    ASActivationAggregate acts = new ASActivationService(conn).LoadByQuery(
-                        string.Format("SELECT * FROM tblWASActivation WHERE idWASActivation = {0}", idWASActivation), null);
-                    ASActivationSlotAggregate slots = new ASActivationSlotService(conn).LoadByQuery(
-                        string.Format("SELECT * FROM tblWASActivationSlot WHERE idWASActivationSlot = {0} AND idxWASActivation = {1}", idWASActivationSlot, idWASActivation), null);
+                    ASActivationAggregate acts = new ASActivationAggregate(new ASActivationService(conn).LoadByQuery(
+                        "SELECT * FROM tblWASActivation WHERE idWASActivation = @id", null, new { id = idWASActivation }));
+                    ASActivationSlotAggregate slots = new ASActivationSlotAggregate(new ASActivationSlotService(conn).LoadByQuery(
+                        "SELECT * FROM tblWASActivationSlot WHERE idWASActivationSlot = @slot AND idxWASActivation = @id", null, new { slot = idWASActivationSlot, id = idWASActivation }));
                     if (acts.Count == 0 || slots.Count == 0)
                     {
                         log.Warn(string.Format("Slot {0} of activation {1} not found", idWASActivationSlot, idWASActivation));

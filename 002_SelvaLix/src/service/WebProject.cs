@@ -250,11 +250,11 @@ namespace SelvaLix.service
                 {
                     conn.Open();
                     ProjectXMLs = new ProjectXMLs();
-                    PLicenceAggregate licences = new PLicenceService(conn).LoadByQuery(string.Format("SELECT * FROM tblPLicence WHERE idxProject = {0} ORDER BY IsMain DESC, idPLicence", idProject));
+                    PLicenceAggregate licences = new PLicenceAggregate(new PLicenceService(conn).LoadByQuery("SELECT * FROM tblPLicence WHERE idxProject = @id ORDER BY IsMain DESC, idPLicence", null, new { id = idProject }));
                     foreach (PLicence pl in licences)
                     {
-                        PModuleAggregate modules = new PModuleService(conn).LoadByQuery(string.Format("SELECT * FROM tblPModule WHERE idxPLicence = {0} ORDER BY idPModule", pl.idPLicence));
-                        PConfigAggregate configs = new PConfigService(conn).LoadByQuery(string.Format("SELECT * FROM tblPConfig WHERE idxPLicence = {0} ORDER BY idPConfig", pl.idPLicence));
+                        PModuleAggregate modules = new PModuleAggregate(new PModuleService(conn).LoadByQuery("SELECT * FROM tblPModule WHERE idxPLicence = @id ORDER BY idPModule", null, new { id = pl.idPLicence }));
+                        PConfigAggregate configs = new PConfigAggregate(new PConfigService(conn).LoadByQuery("SELECT * FROM tblPConfig WHERE idxPLicence = @id ORDER BY idPConfig", null, new { id = pl.idPLicence }));
                         ProjectXML px = new ProjectXML();
                         if (Impl.LPXMLImport.takeOverLicence(px, pl, modules, configs) != 0)
                         {
@@ -263,7 +263,7 @@ namespace SelvaLix.service
                         px.SourceFile = pl.SourceFile ?? "";
                         ProjectXMLs.Add(px);
                     }
-                    ProductList = new PKeyGenConfService(conn).LoadByQuery(string.Format("SELECT * FROM tblPKeyGenConf WHERE idxProject = {0}", idProject));
+                    ProductList = new PKeyGenConfAggregate(new PKeyGenConfService(conn).LoadByQuery("SELECT * FROM tblPKeyGenConf WHERE idxProject = @id", null, new { id = idProject }));
                 }
             }
             catch (Exception ex)
