@@ -95,11 +95,11 @@
             <dx:TabPage Name="Back" />
         </TabPages>
     </dx:ASPxPageControl>
-    <asp:SqlDataSource ID="TransactionsSqlDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false">
+    <asp:SqlDataSource ID="TransactionsSqlDataSource" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false" CancelSelectOnNullParameter="false">
         <SelectParameters><asp:ControlParameter Name="idWASActivation" ControlID="hfIdWASActivation" PropertyName="Value" /></SelectParameters>
     </asp:SqlDataSource>
     <asp:SqlDataSource ID="SqlDataSourceForLicenseFiles" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" />
-    <asp:SqlDataSource ID="SqlDataSourceForDeactivate" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false">
+    <asp:SqlDataSource ID="SqlDataSourceForDeactivate" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false" CancelSelectOnNullParameter="false">
         <SelectParameters><asp:ControlParameter Name="idWASActivation" ControlID="hfIdWASActivation" PropertyName="Value" /></SelectParameters>
     </asp:SqlDataSource>
     <asp:HiddenField ID="hfPageCount" runat="server" />

@@ -86,13 +86,13 @@
         </dx:ASPxPageControl>
     </div>
     <dx:ASPxGridViewExporter ID="gridExport" runat="server" />
-    <asp:SqlDataSource ID="SqlDataSourceForKeyList" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false">
+    <asp:SqlDataSource ID="SqlDataSourceForKeyList" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false" CancelSelectOnNullParameter="false">
         <SelectParameters><asp:SessionParameter Name="searchProject" SessionField="ma_a_Projectname_sv" /><asp:SessionParameter Name="searchKey" SessionField="ma_a_Entrykey_sv" /></SelectParameters>
     </asp:SqlDataSource>
-    <asp:SqlDataSource ID="SqlDataSourceForLicenseFiles" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false">
+    <asp:SqlDataSource ID="SqlDataSourceForLicenseFiles" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false" CancelSelectOnNullParameter="false">
         <SelectParameters><asp:SessionParameter Name="searchProject" SessionField="ma_l_Projectname_sv" /><asp:SessionParameter Name="searchKey" SessionField="ma_l_Entrykey_sv" /></SelectParameters>
     </asp:SqlDataSource>
-    <asp:SqlDataSource ID="SqlDataSourceForRequests" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false">
+    <asp:SqlDataSource ID="SqlDataSourceForRequests" runat="server" ConnectionString="<%$ ConnectionStrings:AS3 %>" ProviderName="MySql.Data.MySqlClient" SelectCommand="SELECT NULL AS Nothing FROM DUAL WHERE 1 = 0" EnableViewState="false" CancelSelectOnNullParameter="false">
         <SelectParameters><asp:SessionParameter Name="searchProject" SessionField="ma_r_Projectname_sv" /><asp:SessionParameter Name="searchKey" SessionField="ma_r_Entrykey_sv" /></SelectParameters>
     </asp:SqlDataSource>
     <asp:HiddenField ID="hfUserName" runat="server" />
