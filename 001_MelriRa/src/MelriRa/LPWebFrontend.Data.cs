@@ -136,16 +136,38 @@ namespace MelriRa
             }
         }
 
+        /// <summary>The fields of the address list (tblCustomerInfo).</summary>
+        public DataFields AddressListFields
+        {
+            get
+            {
+                return new DataFields
+                {
+                    Field("CompanyName", 192, TypeCode.String), Field("FirstName", 193, TypeCode.String), Field("LastName", 194, TypeCode.String),
+                    Field("Salutation", 0, TypeCode.String), Field("AcademicTitle", 0, TypeCode.String), Field("JobTitle", 0, TypeCode.String),
+                    Field("StreetAddress1", 0, TypeCode.String), Field("StreetAddress2", 0, TypeCode.String), Field("ZIP", 0, TypeCode.String),
+                    Field("City", 0, TypeCode.String), Field("State", 0, TypeCode.String), Field("Country", 203, TypeCode.String),
+                    Field("Phone1", 0, TypeCode.String), Field("Phone2", 0, TypeCode.String), Field("Language", 206, TypeCode.String),
+                    Field("WebAddress", 0, TypeCode.String), Field("Newsletter1", 0, TypeCode.Boolean), Field("Newsletter2", 0, TypeCode.Boolean),
+                    Field("Newsletter3", 0, TypeCode.Boolean), Field("Newsletter4", 0, TypeCode.Boolean), Field("Customer1", 0, TypeCode.String),
+                    Field("Customer2", 0, TypeCode.String), Field("Projectname", 85, TypeCode.String, DataManipulation.Projectname),
+                    Field("eMail", 45, TypeCode.String), Field("EntryKey", 39, TypeCode.String), Field("CustomerNumber", 0, TypeCode.String),
+                    Field("Created", 89, TypeCode.DateTime), Field("CreatedBy", 90, TypeCode.String), Field("Modified", 91, TypeCode.DateTime),
+                    Field("ModifiedBy", 92, TypeCode.String)
+                };
+            }
+        }
+
         /// <summary>
-        /// The requests linked to the activation or made with its key (alias R).
+        /// The requests linked to the activation or made with its key (alias R); the page's data source passes the
+        /// activation's id as the parameter idWASActivation.
         /// </summary>
         public string RequestsMySQL_KeyDetailsTransaction(string idWASActivation, string key)
         {
-            int id = Convert.ToInt32(idWASActivation);
             return "SELECT R.idWASRequest, R.RequestTime, R.Requesttype, R.Result, R.Projectname, R.ModuleID, R.TheKey, R.LicenceID, R.Hostname,"
                 + " R.IPAddress, R.eMail, R.Customername, R.AppVersion, R.FileVersion, R.RunNo, R.NextCheckLicence FROM tblWASRequest R"
-                + " WHERE R.idWASRequest IN (SELECT idxWASRequest FROM tblWASRequestActivationLink WHERE idxWASActivation = " + id + ")"
-                + " OR R.TheKey = (SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = " + id + ")";
+                + " WHERE R.idWASRequest IN (SELECT idxWASRequest FROM tblWASRequestActivationLink WHERE idxWASActivation = @idWASActivation)"
+                + " OR R.TheKey = (SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @idWASActivation)";
         }
 
         /// <summary>
@@ -163,14 +185,15 @@ namespace MelriRa
         }
 
         /// <summary>
-        /// The active installations (slots) of one key with the request of their last activation (alias vR).
+        /// The active installations (slots) of one key with the request of their last activation (alias vR); the page's
+        /// data source passes the activation's id as the parameter idWASActivation.
         /// </summary>
         public string LicenseUsageMySQL_KeyDetails(string idWASActivation)
         {
             return "SELECT * FROM (SELECT S.idWASActivationSlot, S.idxWASActivation AS idWASActivation, R.idWASRequest, R.RequestTime, S.Hostname,"
                 + " S.Hosttype, R.IPAddress, R.Username, R.OS, R.AppVersion, S.NoOfActivations, S.NoOfReactivations, '' AS Deactivate"
                 + " FROM tblWASActivationSlot S LEFT JOIN tblWASRequest R ON R.idWASRequest = S.idxRequestOfLastActivation"
-                + " WHERE S.idxWASActivation = " + Convert.ToInt32(idWASActivation) + " AND S.Active = 1) vR";
+                + " WHERE S.idxWASActivation = @idWASActivation AND S.Active = 1) vR";
         }
 
         /// <summary>
