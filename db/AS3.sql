@@ -704,6 +704,12 @@ CREATE TABLE tblLVSCtrl (
   ModifiedBy VARCHAR(40) NULL
 ) ENGINE=InnoDB DEFAULT CHARSET=utf8mb4;
 
+-- The values ModuleView and DataView show for every project ('*'): module values (group 1, part 1, tokens of ModuleView)
+-- and data values (group 2, part 2, token 1).
+INSERT INTO tblLVSCtrl (Projectname, Grouptype, Parttype, Token, IsVisible, Sortorder) VALUES
+  ('*', 1, 1, 1, 1, 1), ('*', 1, 1, 2, 1, 2), ('*', 1, 1, 3, 1, 3), ('*', 1, 1, 4, 1, 4), ('*', 1, 1, 5, 1, 5),
+  ('*', 1, 1, 6, 1, 6), ('*', 1, 1, 7, 1, 7), ('*', 1, 1, 9, 1, 9), ('*', 1, 1, 10, 1, 10), ('*', 2, 2, 1, 1, 1);
+
 CREATE TABLE tblLicValueGroup (
   idLicValueGroup INT AUTO_INCREMENT PRIMARY KEY,
   idxLicValueSet INT NULL,

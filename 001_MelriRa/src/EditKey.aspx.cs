@@ -671,6 +671,11 @@ WHERE Modified IS NULL AND idWASActivation = {0}", ActivationIdForSql());
                 Response.Redirect("Start.aspx?access=denied");
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            // the redirect to Login or Start ends the request
+            throw;
+        }
         catch (Exception errInfo)
         {
             log.Error("EditKey.Page_Load causes an exception: ", errInfo);

@@ -684,6 +684,11 @@ public class Lookup : ActivationServerPage
                 this.txtStatus.Text = "done";
             }
         }
+        catch (System.Threading.ThreadAbortException)
+        {
+            // the redirect to Login or Start ends the request
+            throw;
+        }
         catch (Exception ex)
         {
             log.Error("LookUp.Page_Load causes an exception: ", ex);

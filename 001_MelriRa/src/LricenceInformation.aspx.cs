@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Web.Security;
 
 using System.Data.SqlClient;
@@ -65,6 +66,25 @@ public class LicenceInformation : ActivationServerPage
         // Click handlers run after Page_Load, which hides and clears the result on every request,
         // so the result area shows only on the postback of this click.
         lblResult.Visible = true;
+        // The key is read with the secure key of each configured project until one project reads it.
+        List<string> errors = new List<string>();
+        foreach (WebProject project in ASConfiguration.Projects)
+        {
+            Dictionary<string, string> analysis = KeyGeneration.analyzeKeyForProject(project.Projectname, tbKey.Text.Trim(), lpwebfrontend.Language);
+            if (analysis.ContainsKey("**ERROR**"))
+            {
+                errors.Add(analysis["**ERROR**"]);
+                continue;
+            }
+            foreach (KeyValuePair<string, string> line in analysis)
+            {
+                lblResult.Text += line.Key + ": " + line.Value + "<br />";
+            }
+            return;
+        }
+        lblResult.Visible = false;
+        lblError.Text = string.Join("<br />", errors);
+        lblError.Visible = true;
     }
 
     protected void Page_Load(object sender, EventArgs e)
@@ -107,6 +127,11 @@ public class LicenceInformation : ActivationServerPage
                 log.Debug("Access Denied!");
                 Response.Redirect("Start.aspx?access=denied");
             }
+        }
+        catch (System.Threading.ThreadAbortException)
+        {
+            // the redirect to Login or Start ends the request
+            throw;
         }
         catch (Exception ex)
         {

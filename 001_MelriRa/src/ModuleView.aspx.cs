@@ -142,6 +142,7 @@ public class ModuleView : ActivationServerPage
                         {
                             tbModuleName.Text = project.MainProjectXML[0].ModuleName;
                             tbModuleType.Text = lpwebfrontend.DataManipulation.ModuleType.DB2DisplayValue(project.MainProjectXML[0].ModuleType.ToString(), string.Empty);
+                            hfModuleType.Value = project.MainProjectXML[0].ModuleType == 4 ? "yn" : "std";
                             if (project.MainProjectXML[0].ModuleType == 4)
                             {
                                 lblNumberOfLicenses.Text = SelvaLix.Impl.LanguageCollection.getTextForID(lpwebfrontend.Language, 379); // Value
@@ -831,6 +832,11 @@ public class ModuleView : ActivationServerPage
                 log.Debug("Access Denied!");
                 Response.Redirect("Start.aspx?access=denied");
             }
+        }
+        catch (System.Threading.ThreadAbortException)
+        {
+            // the redirect to Login or Start ends the request
+            throw;
         }
         catch (Exception ex)
         {

@@ -18,6 +18,11 @@ public partial class SearchHelpInfo : ActivationServerPage
     protected void Page_Load(object sender, EventArgs e)
     {
         lpwebfrontend = (LPWebFrontend) Session["LPWebFrontend"];
+        if (lpwebfrontend == null)
+        {
+            Response.Redirect("Login.aspx?timeout=true");
+            return;
+        }
         lblHead.Text         = LanguageCollection.getTextForID(lpwebfrontend.Language, (int)CI.Enumerations.LTextPool.ltpInfo);
         lblBody.Text         = LanguageCollection.getTextForID(lpwebfrontend.Language, (int)CI.Enumerations.LTextPool.ltpSearchHelpInfo);
         lblBody1.Text        = LanguageCollection.getTextForID(lpwebfrontend.Language, (int)CI.Enumerations.LTextPool.ltpSearchHelpInfoNotice);

@@ -1,4 +1,4 @@
-<%@ Page Language="C#" MasterPageFile="~/ASMaster.master" AutoEventWireup="true" Inherits="CreateSerialnumber" Title="Create serial numbers" %>
+<%@ Page Language="C#" MasterPageFile="~/ASMaster.master" AutoEventWireup="true" EnableEventValidation="false" Inherits="CreateSerialnumber" Title="Create serial numbers" %>
 <%@ Register Assembly="AjaxControlToolkit" Namespace="AjaxControlToolkit" TagPrefix="ajaxToolkit" %>
 <asp:Content ID="CreateSerialnumberContent" ContentPlaceHolderID="MainContent" runat="server">
     <asp:Image ID="imgHeader" runat="server" />

@@ -33,6 +33,7 @@
                 var f = res.value.split('#_#');
                 document.getElementById('<%= tbModuleName.ClientID %>').value = f[0];
                 document.getElementById('<%= tbModuleType.ClientID %>').value = f[1];
+                document.getElementById('<%= hfModuleType.ClientID %>').value = f[2];
                 document.getElementById('<%= ddlValue.ClientID %>').style.display = f[2] === 'yn' ? '' : 'none';
                 document.getElementById('<%= tbNumberOfLicenses.ClientID %>').style.display = f[2] === 'yn' ? 'none' : '';
                 document.getElementById('<%= lblNumberOfLicenses.ClientID %>').innerHTML = f[3];

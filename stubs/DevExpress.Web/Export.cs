@@ -48,6 +48,8 @@ namespace DevExpress.Web
             response.ContentType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
             response.AddHeader("Content-Disposition", (saveAsFile ? "attachment" : "inline") + "; filename=\"" + fileName + ".xlsx\"");
             response.BinaryWrite(ms.ToArray());
+            response.Flush();
+            response.SuppressContent = true;
             response.End();
         }
     }

@@ -33,6 +33,12 @@ namespace MelriRa
             Add(IsLocked, "1", LanguageCollection.getTextForID(language, 533), "True");
             Add(KeyType, "1", LanguageCollection.getTextForID(language, 7403));
             Add(KeyType, "2", LanguageCollection.getTextForID(language, 7404));
+            // tblPModule.ModuleType and the character a licence file stores for it (LPModule.ModuleTypeChar, upper case).
+            string[] moduleTypes = { "User", "Computer", "Counter", "Yes/No", "Item", "Concurrent", "Usage", "Countdown" };
+            for (int i = 0; i < moduleTypes.Length; i++)
+            {
+                Add(ModuleType, (i + 1).ToString(), moduleTypes[i], new LPModule { ModuleType = i + 1 }.ModuleTypeChar.ToUpper());
+            }
             // tblWASRequest.Result: the licence result codes with the texts CompanyInformationView shows for them.
             for (int i = 0; i < ResultTexts.GetLength(0); i++)
             {

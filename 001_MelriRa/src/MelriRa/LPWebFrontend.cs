@@ -344,6 +344,7 @@ namespace MelriRa
             response.AddHeader("Content-Disposition", "attachment; filename=\"" + name + "\"");
             response.WriteFile(path);
             response.Flush();
+            response.SuppressContent = true;
             response.End();
         }
 
