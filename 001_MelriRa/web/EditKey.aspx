@@ -78,11 +78,11 @@
                     <dx:LayoutGroup Name="UserData" runat="server">
                         <dx:LayoutItem Name="ProjectName" runat="server"><dx:ASPxTextBox ID="projectNameTextBox" runat="server" ReadOnly="true" /></dx:LayoutItem>
                         <dx:LayoutItem Name="SerialNumber" runat="server"><dx:ASPxTextBox ID="serialNumberTextBox" runat="server" ReadOnly="true" /></dx:LayoutItem>
-                        <dx:LayoutItem Name="CustomerName" runat="server"><dx:ASPxTextBox ID="customerNameTextBox" runat="server" /></dx:LayoutItem>
-                        <dx:LayoutItem Name="Email" runat="server"><dx:ASPxTextBox ID="EmailTextBox" runat="server" /></dx:LayoutItem>
-                        <dx:LayoutItem Name="SystemID" runat="server"><dx:ASPxTextBox ID="SystemIDTextBox" runat="server" />
+                        <dx:LayoutItem Name="CustomerName" runat="server"><dx:ASPxTextBox ID="customerNameTextBox" runat="server"><ValidationSettings ValidationGroup="UnlockKey"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
+                        <dx:LayoutItem Name="Email" runat="server"><dx:ASPxTextBox ID="EmailTextBox" runat="server"><ValidationSettings ValidationGroup="UnlockKey"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
+                        <dx:LayoutItem Name="SystemID" runat="server"><dx:ASPxTextBox ID="SystemIDTextBox" runat="server"><ValidationSettings ValidationGroup="UnlockKey"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox>
                             <dx:ASPxButton ID="btnAltInstCode" runat="server" OnClick="btnAltInstCode_Click" /></dx:LayoutItem>
-                        <dx:LayoutItem Name="Save" runat="server"><dx:ASPxButton ID="btnSave" runat="server" OnClick="ActivateLicense_Click" /></dx:LayoutItem>
+                        <dx:LayoutItem Name="Save" runat="server"><dx:ASPxButton ID="btnSave" runat="server" OnClick="ActivateLicense_Click" ValidationGroup="UnlockKey" /></dx:LayoutItem>
                         <dx:LayoutItem Name="InfoMessageItem" runat="server"><dx:ASPxLabel ID="InfoKeyMessage" runat="server" />
                             <dx:ASPxButton ID="RemoveLicense" runat="server" OnClick="LoadLicenseUsageGrid" />
                             <dx:ASPxButton ID="IncreaseMaxIdUsage" runat="server" OnClick="LoadKeyDetails" /></dx:LayoutItem>

@@ -61,6 +61,12 @@ namespace DevExpress.Web
             IsValid = ErrorMessage == null;
         }
 
+        // Page.Validate() checks the boxes without a validation group; a button checks the boxes of its own group.
+        void IValidator.Validate()
+        {
+            if (string.IsNullOrEmpty(ValidationSettings.ValidationGroup)) Validate();
+        }
+
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
@@ -74,9 +80,24 @@ namespace DevExpress.Web
         }
     }
 
+    // Raises its click only when the text boxes of its validation group are valid (the library checks them in the browser before it posts).
     public class ASPxButton : Button
     {
         public string Theme { get; set; }
+
+        protected override void RaisePostBackEvent(string eventArgument)
+        {
+            bool valid = true;
+            if (CausesValidation)
+            {
+                foreach (ASPxTextBox editor in Page.Validators.OfType<ASPxTextBox>().Where(t => (t.ValidationSettings.ValidationGroup ?? "") == ValidationGroup))
+                {
+                    editor.Validate();
+                    valid &= editor.IsValid;
+                }
+            }
+            if (valid) base.RaisePostBackEvent(eventArgument);
+        }
     }
 
     public class ASPxLabel : Label

@@ -1,5 +1,5 @@
 // Written for this build from its callers (EditKey and ManageActivations use the LPWASEditKey user control but the
-// first commit does not hold it): shows one key's fields on the "key" tab and writes the automated notices.
+// first commit does not hold it): shows one key's fields and notices on the "key" tab and writes the automated notices.
 using System;
 using System.Web;
 using System.Web.UI;
@@ -60,6 +60,20 @@ namespace MelriRa
                     }
                     writer.Write("</table>");
                 }
+                // The notices of the key, each linked to Notice.aspx, which returns to this page (its referer) after a change.
+                string language = (Session["LPWebFrontend"] as LPWebFrontend)?.Language;
+                writer.Write("<h3>" + SelvaLix.Impl.LanguageCollection.getTextForID(language, 735) + "</h3><ul id=\"notices\">");
+                cmd = new MySqlCommand("select idNotice, Text, Created, CreatedBy from tblNotice where idxWASActivation = @id order by Created, idNotice", conn);
+                cmd.Parameters.AddWithValue("@id", id);
+                using (MySqlDataReader r = cmd.ExecuteReader())
+                {
+                    while (r.Read())
+                    {
+                        writer.Write("<li><a href=\"Notice.aspx?MKWebRF_idNotice=" + r["idNotice"] + "&amp;idWASActivation=" + id + "\">"
+                            + HttpUtility.HtmlEncode(Convert.ToString(r["Text"])) + "</a> (" + HttpUtility.HtmlEncode(Convert.ToString(r["Created"]) + ", " + Convert.ToString(r["CreatedBy"])) + ")</li>");
+                    }
+                }
+                writer.Write("</ul><a href=\"Notice.aspx?MKWebRF_idNotice=-1&amp;idWASActivation=" + id + "\">" + SelvaLix.Impl.LanguageCollection.getTextForID(language, 4115) + "</a>");
             }
         }
     }
