@@ -67,6 +67,19 @@ namespace DevExpress.Web
             if (string.IsNullOrEmpty(ValidationSettings.ValidationGroup)) Validate();
         }
 
+        // The required-field text set in code is kept across postbacks, as the library keeps its settings in view state.
+        protected override object SaveViewState()
+        {
+            return new Pair(base.SaveViewState(), ValidationSettings.RequiredField.ErrorText);
+        }
+
+        protected override void LoadViewState(object savedState)
+        {
+            Pair state = (Pair)savedState;
+            base.LoadViewState(state.First);
+            ValidationSettings.RequiredField.ErrorText = ValidationSettings.RequiredField.ErrorText ?? (string)state.Second;
+        }
+
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
@@ -80,7 +93,7 @@ namespace DevExpress.Web
         }
     }
 
-    // Raises its click only when the text boxes of its validation group are valid (the library checks them in the browser before it posts).
+    // Raises its click only when the shown text boxes of its validation group are valid (the library checks them in the browser before it posts).
     public class ASPxButton : Button
     {
         public string Theme { get; set; }
@@ -90,7 +103,7 @@ namespace DevExpress.Web
             bool valid = true;
             if (CausesValidation)
             {
-                foreach (ASPxTextBox editor in Page.Validators.OfType<ASPxTextBox>().Where(t => (t.ValidationSettings.ValidationGroup ?? "") == ValidationGroup))
+                foreach (ASPxTextBox editor in Page.Validators.OfType<ASPxTextBox>().Where(t => t.Visible && (t.ValidationSettings.ValidationGroup ?? "") == ValidationGroup))
                 {
                     editor.Validate();
                     valid &= editor.IsValid;

@@ -41,6 +41,39 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void LicenceInformationAnalysesAKeyOfAnyProject()
+        {
+            using (HttpClient client = keys.LoggedIn())
+            {
+                string key = keys.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", CreateSerialnumberTests.CreateKey(client, "SecondProject", "MOD02"));
+                string page = client.GetStringAsync("LricenceInformation.aspx").Result;
+                string result = KeysApp.Post(client, "LricenceInformation.aspx", page, new Dictionary<string, string> { { "tbKey", key }, { "btnAnalyseKey", "Analyse key" } });
+                Assert.Contains("Module: MOD02 - Switch<br />", KeysApp.Text(result, "lblResult"));
+                string error = KeysApp.Post(client, "LricenceInformation.aspx", page, new Dictionary<string, string> { { "tbKey", "NO-KEY" }, { "btnAnalyseKey", "Analyse key" } });
+                Assert.Contains("The key is no valid key of project SecondProject.", KeysApp.Text(error, "lblError"));
+            }
+        }
+
+        [Fact]
+        public void UnlockKeyNeedsTheSystemId()
+        {
+            using (HttpClient client = keys.LoggedIn())
+            {
+                string url = "EditKey.aspx?MKWebRF_idWASActivation=" + CreateSerialnumberTests.CreateKey(client) + "&PI=0";
+                string form = Click(client, url, client.GetStringAsync(url).Result, Tabs, "6");
+                Dictionary<string, string> fields = new Dictionary<string, string>
+                {
+                    { "editKeyTabPage$customerNameTextBox", "ACME" }, { "editKeyTabPage$EmailTextBox", "it@acme.test" }, { "editKeyTabPage$btnSave", "Save" }
+                };
+                string refused = KeysApp.Post(client, url, form, fields);
+                Assert.Contains("System ID is a required field!", refused);
+                Assert.DoesNotContain("Activation key:", refused);
+                fields["editKeyTabPage$SystemIDTextBox"] = "1A2B3C4D";
+                Assert.Matches("Activation key:</span> <span id=\"[^\"]*lblKeys\">[0-9A-Za-z]{5}(-[0-9A-Za-z]{5})+<", KeysApp.Post(client, url, form, fields));
+            }
+        }
+
+        [Fact]
         public void DeactivatingASlotFreesItAndWritesANotice()
         {
             using (HttpClient client = keys.LoggedIn())
@@ -52,7 +85,7 @@ namespace Admin.Tests
                     + "SELECT @p0, MAX(idWASRequest), 'PC-ONE', 0, 1, 1 FROM tblWASRequest", id);
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
                 string usage = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
-                Assert.Contains("PC-ONE 10.0.0.1", Grid(usage, "gvDeactivate"));
+                Assert.Contains("PC-ONE Windows 10.0.0.1", Grid(usage, "gvDeactivate"));
                 Dictionary<string, string> export = new Dictionary<string, string>();
                 foreach (Match m in Regex.Matches(usage, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
                 {

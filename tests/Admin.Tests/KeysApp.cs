@@ -8,7 +8,7 @@ using Xunit;
 namespace Admin.Tests
 {
     /// <summary>
-    /// The admin app whose seeded project has a licence definition with one module (MOD01), and a second project with
+    /// The admin app whose seeded project has a licence definition with one module (MOD01, configured for unlock keys), and a second project with
     /// a yes/no module (MOD02), read before the app first loads its projects; plus form helpers for the key and activation pages.
     /// </summary>
     public sealed class KeysApp
@@ -20,6 +20,7 @@ namespace Admin.Tests
             App.Exec("INSERT INTO tblPLicence (idxProject, IsMain, ProjectName, MainModuleID, ProjectSecureKey) "
                 + "SELECT idProject, 1, Projectname, 'MOD01', 'Test-PSK-0123456789' FROM tblProject WHERE Projectname = 'DemoProject'");
             App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, ModuleType) SELECT MAX(idPLicence), 'MOD01', 'Main module', 1 FROM tblPLicence");
+            App.Exec("INSERT INTO tblPKeyGenConf (idxProject, idxPLicence, ModuleID, KeyForModuleID) SELECT idxProject, idPLicence, 'MOD01', 0 FROM tblPLicence");
             // A second project whose one module is a yes/no module.
             App.Exec("INSERT INTO tblProject (Projectname, Projectdesc, Active) VALUES ('SecondProject', 'Second project', 1)");
             App.Exec("INSERT INTO tblPLicence (idxProject, IsMain, ProjectName, MainModuleID, ProjectSecureKey) "

@@ -67,6 +67,19 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void KeyPagesSendVisitorsWithoutLoginToLogin()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                foreach (string page in new[] { "LricenceInformation.aspx", "EditKey.aspx", "ModuleView.aspx", "Lookup.aspx", "SearchHelpInfo.aspx" })
+                {
+                    HttpResponseMessage res = client.GetAsync(page).Result;
+                    Assert.EndsWith("/Login.aspx", res.RequestMessage.RequestUri.AbsolutePath);
+                }
+            }
+        }
+
+        [Fact]
         public void MenuJsonOnlyAfterLogin()
         {
             using (HttpClient client = app.NewClient())
