@@ -7,7 +7,7 @@
     <Columns>
       <dx:GridViewDataColumn FieldName="DownloadDesc" />
       <dx:GridViewDataColumn FieldName="DownloadURL">
-        <DataItemTemplate><dx:ASPxHyperLink ID="lnkDownload" runat="server" OnInit="OnDownloadLinkInit" /></DataItemTemplate>
+        <DataItemTemplate><a id="lnkDownload" runat="server" OnInit="OnDownloadLinkInit"></a></DataItemTemplate>
       </dx:GridViewDataColumn>
     </Columns>
   </dx:ASPxGridView>

@@ -3,7 +3,7 @@
   <h1><dx:ASPxLabel ID="lblHeader" runat="server" /></h1>
   <p><asp:Literal ID="ErrorMessage" runat="server" /></p>
   <p><asp:Literal ID="InfoMessage" runat="server" /></p>
-  <asp:SqlDataSource ID="SqlDataSourceForManageUsers" runat="server" />
+  <asp:SqlDataSource ID="SqlDataSourceForManageUsers" runat="server" EnableViewState="false" />
   <dx:ASPxGridView ID="dxManageUsers" runat="server" KeyFieldName="idLinkedEMailAddress" DataSourceID="SqlDataSourceForManageUsers"
       OnBeforePerformDataSelect="dxManageUsers_BeforePerformDataSelect" OnRowInserting="dxManageUsers_RowInserting" OnInitNewRow="dxManageUsers_InitNewRow"
       OnRowDeleting="dxManageUsers_RowDeleting" OnRowUpdating="dxManageUsers_RowUpdating" OnCustomButtonInitialize="dxManageUsers_CustomButtonInitialize"
