@@ -110,6 +110,7 @@ SELECT l.idCPLanguage, t.Token, 'en', t.Txt, 'seed' FROM tblCPLanguage l JOIN (
   UNION ALL SELECT 'download_link_btn', 'Download'
   UNION ALL SELECT 'edit_btn', 'Edit'
   UNION ALL SELECT 'email_confirmed', 'Confirmed'
+  UNION ALL SELECT 'email_link_confirmed_msg', 'Thank you, your e-mail address is now linked to the customer portal account.'
   UNION ALL SELECT 'email_link_new_btn', 'Link an e-mail address'
   UNION ALL SELECT 'email_link_send_btn', 'Send invitation'
   UNION ALL SELECT 'email_link_success_msg', 'The invitation was sent.'

@@ -97,9 +97,7 @@ namespace BririFen
         public static string GetUserEmailLinkRedirectUrl(string primaryEmail, string linkedEmail, string userId, HttpRequest request)
         {
             var returnUrl = "EmailLinkConfirm?pemail=" + HttpUtility.UrlEncode(primaryEmail) + "&lemail=" + HttpUtility.UrlEncode(linkedEmail) + "&userId=" + HttpUtility.UrlEncode(userId);
-            // Only works when the request came from the ManageLinkedEmails page; otherwise the raw
-            // URL is returned unchanged and the link targets the current page.
-            returnUrl = request.RawUrl.Replace("ManageLinkedEmails", returnUrl).ToString();
+            // Relative to the current request URL: the confirmation page sits beside the inviting page.
             var absoluteUri = new Uri(request.Url, returnUrl).AbsoluteUri;
             return absoluteUri.ToString();
         }

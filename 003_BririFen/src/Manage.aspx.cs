@@ -78,7 +78,7 @@ namespace BririFen
                     {
                         // Points the form at the path without the query string, so a later
                         // postback does not carry "m" and repeat the banner.
-                        Form.Action = ResolveUrl("~/Account/Manage");
+                        Form.Action = ResolveUrl("~/Manage");
                         SuccessMessage =
                             message == "ChangePwdSuccess" ? SelvaLix.service.CPConfiguration.getText(ResourceConfig.LanguageToken, "change_password_success_msg")
                             : message == "SetPwdSuccess" ? "Your password has been set."
@@ -125,7 +125,7 @@ namespace BririFen
             if (user != null)
             {
                 signInManager.SignIn(user, isPersistent: false, rememberBrowser: false);
-                Response.Redirect("/Account/Manage?m=RemovePhoneNumberSuccess");
+                Response.Redirect("~/Manage?m=RemovePhoneNumberSuccess");
             }
         }
         // DisableTwoFactorAuthentication
@@ -135,14 +135,14 @@ namespace BririFen
             // The result of the update is not read, so the redirect happens either way.
             manager.SetTwoFactorEnabled(User.Identity.GetUserId(), false);
 
-            Response.Redirect("/Account/Manage");
+            Response.Redirect("~/Manage");
         }
         //EnableTwoFactorAuthentication
         protected void TwoFactorEnable_Click(object sender, EventArgs e)
         {
             var manager = Context.GetOwinContext().GetUserManager<ApplicationUserManager>();
             manager.SetTwoFactorEnabled(User.Identity.GetUserId(), true);
-            Response.Redirect("/Account/Manage");
+            Response.Redirect("~/Manage");
         }
         /// <summary>
         /// Label text comes from the localized resource store for the current language token.

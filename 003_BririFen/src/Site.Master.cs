@@ -17,6 +17,7 @@ using MySql.Data.MySqlClient;
 using MySql.Data.Types;
 using System.Data;
 using System.Web.UI.WebControls;
+using System.Threading;
 using service = SelvaLix.service;
 
 namespace BririFen
@@ -128,15 +129,15 @@ namespace BririFen
                      (!Request.Url.AbsoluteUri.ToLower().Contains("resetpassword")) && (!Request.Url.AbsoluteUri.ToLower().Contains("twofactorauthenticationsignin")))
                 {
                     // Redirect ends the response with a ThreadAbortException, which the catch
-                    // below logs.
-                    Response.Redirect("Login.aspx");
+                    // below lets through.
+                    Response.Redirect("~/Login.aspx");
                 }
+                // Both checks hit configuration on every load, postbacks included, even for
+                // anonymous pages.
+                if (!ValidCPLicense() || !IsCPEnabled())
+                    Response.Redirect("~/Login.aspx");
                 if (!IsPostBack)
                 {
-                    // Both checks hit configuration on every first load, even for anonymous pages.
-                    if (!ValidCPLicense() || !IsCPEnabled())
-                        Response.Redirect("Login.aspx");
-
                     FillLabels();
                     //Disable menu in reset password screen
                     if (Request.Url.AbsoluteUri.ToLower().Contains("resetpassword") || Request.Url.AbsoluteUri.ToLower().Contains("twofactorauthenticationsignin"))
@@ -162,6 +163,9 @@ namespace BririFen
                     }
                     version.Text = VersionString;
                 }
+            }
+            catch (ThreadAbortException) {
+                throw;
             }
             catch (Exception ex) {
                 log.Error("Error occured in master page page load : " + ex);

@@ -33,5 +33,8 @@ namespace SelvaLix.Domain.Entities
 
         private DateTime? _InvitationTime;
         public DateTime? InvitationTime { get { return _InvitationTime; } set { if (_InvitationTime != value) { _InvitationTime = value; ChangedAttributes.Add("InvitationTime"); } } }
+
+        private DateTime? _ConfirmationTime;
+        public DateTime? ConfirmationTime { get { return _ConfirmationTime; } set { if (_ConfirmationTime != value) { _ConfirmationTime = value; ChangedAttributes.Add("ConfirmationTime"); } } }
     }
 }
