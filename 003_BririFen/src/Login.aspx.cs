@@ -225,8 +225,9 @@ namespace BririFen
         {
             try
             {
-                // The captcha is checked first; nothing is looked up or created unless it passes.
-                if (captcha.IsValid)
+                // The captcha and the sign-up fields (required, matching passwords) are checked
+                // first; nothing is looked up or created unless they pass.
+                if (captcha.IsValid && ASPxEdit.ValidateEditorsInContainer(ccRegister, "SignUp") && passwordTextBox.Text == confirmPasswordTextBox.Text)
                 {
                     if (CommonFunctions.CheckUniqueEmailLinkedToZeroAccount(constring, eMailTextBox.Text))
                     {

@@ -76,10 +76,10 @@ namespace BririFen
         {
             try
             {
-                // Without a code in the request, only the general error is shown and nothing is
-                // changed.
+                // Without a code in the request, with an empty field or with passwords that differ,
+                // only the general error is shown and nothing is changed.
                 var code = IdentityHelper.GetCodeFromRequest(Request);
-                if (code != null)
+                if (code != null && IsValid && passwordTextBox.Text == confirmPasswordTextBox.Text)
                 {
                     var manager = Context.GetOwinContext().GetUserManager<ApplicationUserManager>();
                     // The typed e-mail address is looked up as the user name.

@@ -25,23 +25,23 @@
       <dx:TabPage Name="SignUp"><ContentCollection><dx:ContentControl ID="ccRegister" runat="server">
         <dx:ASPxFormLayout ID="FormLayout" runat="server" OnLoad="FormLayout_Load">
           <dx:LayoutGroup Name="RegistrationData" runat="server">
-            <dx:LayoutItem Name="RegFirstName" runat="server"><dx:ASPxTextBox ID="firstNameTextBox" runat="server" /></dx:LayoutItem>
-            <dx:LayoutItem Name="RegLastName" runat="server"><dx:ASPxTextBox ID="lastNameTextBox" runat="server" /></dx:LayoutItem>
-            <dx:LayoutItem Name="RegCompanyName" runat="server"><dx:ASPxTextBox ID="companyNameTextBox" runat="server" /></dx:LayoutItem>
+            <dx:LayoutItem Name="RegFirstName" runat="server"><dx:ASPxTextBox ID="firstNameTextBox" runat="server"><ValidationSettings ValidationGroup="SignUp"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
+            <dx:LayoutItem Name="RegLastName" runat="server"><dx:ASPxTextBox ID="lastNameTextBox" runat="server"><ValidationSettings ValidationGroup="SignUp"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
+            <dx:LayoutItem Name="RegCompanyName" runat="server"><dx:ASPxTextBox ID="companyNameTextBox" runat="server"><ValidationSettings ValidationGroup="SignUp"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
             <dx:LayoutItem Name="RegLanguage" runat="server"><dx:ASPxComboBox ID="languageComboBox" runat="server" /></dx:LayoutItem>
             <dx:LayoutItem Name="RegTimezone" runat="server"><dx:ASPxComboBox ID="timezoneComboBox" runat="server" /></dx:LayoutItem>
             <dx:LayoutItem Name="RegDateFormat" runat="server"><dx:ASPxComboBox ID="dateFormatComboBox" runat="server" /></dx:LayoutItem>
           </dx:LayoutGroup>
           <dx:LayoutGroup Name="AuthorizationData" runat="server">
-            <dx:LayoutItem Name="RegEmail" runat="server"><dx:ASPxTextBox ID="eMailTextBox" runat="server"><ValidationSettings><RegularExpression ValidationExpression="\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
-            <dx:LayoutItem Name="RegPwd" runat="server"><dx:ASPxTextBox ID="passwordTextBox" runat="server" TextMode="Password" />
+            <dx:LayoutItem Name="RegEmail" runat="server"><dx:ASPxTextBox ID="eMailTextBox" runat="server"><ValidationSettings ValidationGroup="SignUp"><RequiredField IsRequired="true" /><RegularExpression ValidationExpression="\w+([-+.']\w+)*@\w+([-.]\w+)*\.\w+([-.]\w+)*" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
+            <dx:LayoutItem Name="RegPwd" runat="server"><dx:ASPxTextBox ID="passwordTextBox" runat="server" TextMode="Password"><ValidationSettings ValidationGroup="SignUp"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox>
               <dx:ASPxRatingControl ID="ratingControl" runat="server" ReadOnly="true" /> <dx:ASPxLabel ID="ratingLabel" runat="server" /></dx:LayoutItem>
-            <dx:LayoutItem Name="RegCnfrmPwd" runat="server"><dx:ASPxTextBox ID="confirmPasswordTextBox" runat="server" TextMode="Password" /></dx:LayoutItem>
+            <dx:LayoutItem Name="RegCnfrmPwd" runat="server"><dx:ASPxTextBox ID="confirmPasswordTextBox" runat="server" TextMode="Password"><ValidationSettings ValidationGroup="SignUp"><RequiredField IsRequired="true" /></ValidationSettings></dx:ASPxTextBox></dx:LayoutItem>
             <dx:LayoutItem Name="RegTFA" runat="server"><dx:ASPxCheckBox ID="chkTFA" runat="server" /></dx:LayoutItem>
           </dx:LayoutGroup>
         </dx:ASPxFormLayout>
         <dx:ASPxCaptcha ID="captcha" runat="server" />
-        <dx:ASPxButton ID="btnRegister" runat="server" OnClick="CreateUser_Click" />
+        <dx:ASPxButton ID="btnRegister" runat="server" OnClick="CreateUser_Click" ValidationGroup="SignUp" />
       </dx:ContentControl></ContentCollection></dx:TabPage>
       <dx:TabPage Name="ForgotPassword"><ContentCollection><dx:ContentControl ID="ccForgot" runat="server">
         <dx:ASPxFormLayout ID="ForgotFormLayout" runat="server" OnLoad="ForgotFormLayout_Load">

@@ -37,7 +37,26 @@ namespace DevExpress.Web
         public string ValidationGroup { get; set; }
     }
 
-    // A text box that checks its own ValidationSettings on Page.Validate() and shows the error text after itself.
+    // Validation of the editors of one validation group (the page's validation takes only editors without a group).
+    public static class ASPxEdit
+    {
+        public static bool ValidateEditorsInContainer(Control container, string validationGroup)
+        {
+            bool valid = true;
+            foreach (Control c in container.Controls)
+            {
+                if (c is ASPxTextBox box && (box.ValidationSettings.ValidationGroup ?? "") == (validationGroup ?? ""))
+                {
+                    box.Validate();
+                    valid &= box.IsValid;
+                }
+                valid &= ValidateEditorsInContainer(c, validationGroup);
+            }
+            return valid;
+        }
+    }
+
+    // A text box that checks its own ValidationSettings on Page.Validate() (or ASPxEdit's for its group) and shows the error text after itself.
     [ParseChildren(true), ControlBuilder(typeof(ControlBuilder))]
     public class ASPxTextBox : TextBox, IValidator
     {
@@ -64,7 +83,7 @@ namespace DevExpress.Web
         protected override void OnInit(EventArgs e)
         {
             base.OnInit(e);
-            Page?.Validators.Add(this);
+            if (string.IsNullOrEmpty(ValidationSettings.ValidationGroup)) Page?.Validators.Add(this);
         }
 
         protected override void Render(HtmlTextWriter writer)

@@ -1,4 +1,5 @@
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -16,9 +17,9 @@ namespace Portal.Tests
             this.app = app;
         }
 
-        private HttpResponseMessage Register(HttpClient client, string email, string password) =>
-            PortalApp.Post(client, "Login.aspx", "btnRegister", "firstNameTextBox", "Jane", "lastNameTextBox", "Doe", "companyNameTextBox", "Doe Ltd",
-                "eMailTextBox", email, "passwordTextBox", password, "confirmPasswordTextBox", password);
+        private HttpResponseMessage Register(HttpClient client, string email, string password, string confirm = null, string firstName = "Jane") =>
+            PortalApp.Post(client, "Login.aspx", "btnRegister", "firstNameTextBox", firstName, "lastNameTextBox", "Doe", "companyNameTextBox", "Doe Ltd",
+                "eMailTextBox", email, "passwordTextBox", password, "confirmPasswordTextBox", confirm ?? password);
 
         private HttpResponseMessage SignIn(HttpClient client, string email, string password) =>
             PortalApp.Post(client, "Login.aspx", "btnLogin", "txtEmail", email, "txtPassword", password);
@@ -77,6 +78,7 @@ namespace Portal.Tests
                     PortalApp.Text(PortalApp.Post(client, "Login.aspx", "btnForgotPwd", "txtForgotEmail", email)));
                 string link = PortalApp.Link(app.Mail(email, start));
                 Assert.Contains("/ResetPassword?code=", link);
+                Assert.Contains("An error occurred.", PortalApp.Text(PortalApp.Post(client, link, "btnSave", "passwordTextBox", "Changed#2026b", "confirmPasswordTextBox", "Changed#2026c")));
                 HttpResponseMessage res = PortalApp.Post(client, link, "btnSave", "passwordTextBox", "Changed#2026b", "confirmPasswordTextBox", "Changed#2026b");
                 Assert.Contains("Your password has been reset.", PortalApp.Text(res));
                 Assert.Contains("not licensed", PortalApp.Text(SignIn(client, email, "Changed#2026b")));
@@ -103,6 +105,32 @@ namespace Portal.Tests
                 Assert.Contains("The account could not be created.", empty);
                 string weak = PortalApp.Text(Register(client, "weak." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com", "abc"));
                 Assert.Matches("The account could not be created. Passwords must be at least 8 characters", weak);
+                string other = "other." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+                Assert.Contains("The account could not be created.", PortalApp.Text(Register(client, other, Password, "Other#2026a")));
+                Assert.Contains("The account could not be created.", PortalApp.Text(Register(client, other, Password, firstName: "")));
+                Assert.Null(app.Scalar("SELECT Id FROM AspNetUsers WHERE UserName = @p0", other));
+            }
+        }
+
+        [Fact]
+        public void GatedPagesOnlyRedirectASignedInUserToLogin()
+        {
+            string email = "gate." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            var cookies = new CookieContainer();
+            using (HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = cookies }) { BaseAddress = new Uri(app.BaseUrl) })
+            using (HttpClient noRedirect = new HttpClient(new HttpClientHandler { CookieContainer = cookies, AllowAutoRedirect = false }) { BaseAddress = new Uri(app.BaseUrl) })
+            {
+                RegisterAndConfirm(client, email);
+                SignIn(client, email, Password);
+                // the first requests of these pages since the start, where the redirect's abort used to be swallowed
+                foreach (string page in new[] { "Manage.aspx", "UserProfile.aspx", "ManagePassword.aspx", "AddSerialNumber.aspx", "EditKey.aspx", "ActivateLicense.aspx",
+                    "ManageKeys.aspx", "ManageLinkedEmails.aspx", "LinkEmailAddress.aspx", "DownloadLinks.aspx", "Default.aspx", "Account/AddPhoneNumber.aspx" })
+                {
+                    HttpResponseMessage res = noRedirect.GetAsync(page).Result;
+                    Assert.Equal(HttpStatusCode.Found, res.StatusCode);
+                    Assert.Equal("/Login.aspx", new Uri(new Uri(app.BaseUrl), res.Headers.Location).AbsolutePath);
+                    Assert.DoesNotContain("<form", PortalApp.Text(res));
+                }
             }
         }
 

@@ -39,6 +39,7 @@ namespace Portal.Tests
         {
             if (application != null) return;
             KeepClientConfiguration();
+            AppDomain.CurrentDomain.SetData(".appVPath", "/"); // the application's root, for the pages' "~/" redirects
             ConnectionStringSettings cs = ConfigurationManager.ConnectionStrings["AS3"];
             foreach (FieldInfo f in typeof(ConfigurationElement).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
                 if (f.FieldType == typeof(bool) && f.Name.ToLower().Contains("readonly")) f.SetValue(cs, false);

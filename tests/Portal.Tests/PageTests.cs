@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Specialized;
+using System.Security.Claims;
+using System.Threading.Tasks;
+using System.Web;
 using System.Web.UI.WebControls;
 using BririFen;
 using DevExpress.Web;
@@ -7,7 +10,9 @@ using DevExpress.Web.Data;
 using SelvaLix.Domain.Aggregates;
 using SelvaLix.Domain.Entities;
 using SelvaLix.Domain.Services;
+using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
+using Microsoft.Owin.Security;
 using Xunit;
 
 namespace Portal.Tests
@@ -103,19 +108,107 @@ namespace Portal.Tests
         public void LinkedEmailIsInvitedAndDeleted()
         {
             string email = NewEmail("owner"), linked = NewEmail("linked");
-            PageCall.SignedIn(app, email, "http://127.0.0.1/ManageLinkedEmails.aspx");
+            var user = PageCall.SignedIn(app, email, "http://127.0.0.1/ManageLinkedEmails.aspx");
             var page = PageCall.New<ManageLinkedEmails>();
             Messages(page);
             var grid = PageCall.Set(page, "dxManageUsers", new ASPxGridView());
             PageCall.Call(page, "dxManageUsers_RowInserting", grid, new ASPxDataInsertingEventArgs(new OrderedDictionary { { "LinkedEmail", linked } }));
             LinkedEMailAddress link = LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked);
             Assert.False(link.EmailConfirmed);
+            // the mailed link leads to the portal's confirmation page
+            string confirmLink = IdentityHelper.GetUserEmailLinkRedirectUrl(email, linked, user.Id, HttpContext.Current.Request);
+            Assert.Contains("now linked", app.NewClient().GetStringAsync(new Uri(confirmLink).PathAndQuery).Result);
+            LinkedEMailAddress confirmed = LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked);
+            Assert.True(confirmed.EmailConfirmed && confirmed.ConfirmationTime != null);
 
             grid.DataSource = new[] { new { idLinkedEMailAddress = link.idLinkedEMailAddress, LinkedEmail = linked } };
             grid.KeyFieldName = "idLinkedEMailAddress";
             grid.DataBind();
             PageCall.Call(page, "dxManageUsers_RowDeleting", grid, new ASPxDataDeletingEventArgs(new OrderedDictionary { { "idLinkedEMailAddress", link.idLinkedEMailAddress } }, new OrderedDictionary()));
             Assert.Null(LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked));
+        }
+
+        [Fact]
+        public void AddressIsInvitedFromTheLinkFormOnce()
+        {
+            string email = NewEmail("inviter"), linked = NewEmail("invited");
+            PageCall.SignedIn(app, email, "http://127.0.0.1/LinkEmailAddress.aspx");
+            var page = PageCall.New<LinkEmailAddress>();
+            Literal error = Messages(page);
+            PageCall.Set(page, "txtLinkEmail", new ASPxTextBox { Text = linked });
+            PageCall.Call(page, "SendLinkEmailNotification", null, EventArgs.Empty);
+            Assert.NotNull(LinkedEMailAddressService.getLinkedEMail(app.ConnStr, email, linked));
+            PageCall.Call(page, "SendLinkEmailNotification", null, EventArgs.Empty);
+            Assert.Equal("This e-mail address is already linked to another account.", error.Text);
+        }
+
+        [Fact]
+        public void TwoFactorIsSwitchedOnAndOffOnManage()
+        {
+            string email = NewEmail("manage");
+            foreach (var (handler, enabled) in new[] { ("TwoFactorEnable_Click", 1), ("TwoFactorDisable_Click", 0) })
+            {
+                PageCall.SignedIn(app, email, "http://127.0.0.1/Manage.aspx");
+                PageCall.Call(PageCall.New<Manage>(), handler, null, EventArgs.Empty);
+                Assert.Equal("/Manage", HttpContext.Current.Response.RedirectLocation);
+                Assert.Equal(enabled, Convert.ToInt32(app.Scalar("SELECT TwoFactorEnabled FROM AspNetUsers WHERE UserName = @p0", email)));
+            }
+        }
+
+        /// <summary>The cookies of the two-factor sign-in as the browser holds them: the verified user id, then the sign-in.</summary>
+        private class TwoFactorCookies : IAuthenticationManager
+        {
+            public ClaimsIdentity TwoFactor, SignedIn;
+            public void SignIn(params ClaimsIdentity[] identities) => SignIn(null, identities);
+            public void SignIn(AuthenticationProperties properties, params ClaimsIdentity[] identities)
+            {
+                if (identities[0].AuthenticationType == DefaultAuthenticationTypes.TwoFactorCookie) TwoFactor = identities[0]; else SignedIn = identities[0];
+            }
+            public void SignOut(params string[] authenticationTypes) => TwoFactor = null;
+            public Task<AuthenticateResult> AuthenticateAsync(string authenticationType) =>
+                Task.FromResult(authenticationType == DefaultAuthenticationTypes.TwoFactorCookie && TwoFactor != null ? new AuthenticateResult(TwoFactor, new AuthenticationProperties()) : null);
+        }
+
+        [Fact]
+        public void TwoFactorCodeIsResentAndVerified()
+        {
+            string email = NewEmail("tfa");
+            var user = PageCall.SignedIn(app, email, "http://127.0.0.1/TwoFactorAuthenticationSignIn.aspx");
+            app.Scalar("UPDATE AspNetUsers SET TwoFactorEnabled = 1 WHERE UserName = @p0", email);
+            var manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
+            var cookies = new TwoFactorCookies();
+            var signIn = new ApplicationSignInManager(manager, cookies);
+            Assert.Equal(SignInStatus.RequiresVerification, signIn.PasswordSignIn(email, "Secret#2026a", false, false));
+            var page = PageCall.New<TwoFactorAuthenticationSignIn>();
+            Literal error = Messages(page), info = PageCall.Set(page, "InfoMessage", new Literal());
+            PageCall.Set(page, "manager", manager);
+            PageCall.Set(page, "signinManager", signIn);
+            PageCall.Call(page, "ResendCode", null, EventArgs.Empty);
+            Assert.Equal("A new code was sent to you.", info.Text);
+            var code = PageCall.Set(page, "txtTFACode", new ASPxTextBox { Text = "000000" });
+            PageCall.Call(page, "VerifyTFA", null, EventArgs.Empty);
+            Assert.Equal("Invalid code", error.Text);
+            code.Text = manager.GenerateTwoFactorToken(user.Id, "Email Code");
+            PageCall.Call(page, "VerifyTFA", null, EventArgs.Empty);
+            Assert.Equal(user.Id, cookies.SignedIn.GetUserId());
+            Assert.Equal("/", HttpContext.Current.Response.RedirectLocation);
+        }
+
+        [Fact]
+        public void DownloadLinksOfTheProjectAreLinked()
+        {
+            app.Scalar("INSERT INTO tblProject (Projectname, Projectdesc, Active) SELECT 'DlPrj', 'Download project', 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblProject WHERE Projectname = 'DlPrj')");
+            int project = Convert.ToInt32(app.Scalar("SELECT idProject FROM tblProject WHERE Projectname = 'DlPrj'"));
+            Assert.True(ProjectDownloadService.save(app.ConnStr, new ProjectDownload { idxProject = project, DownloadDesc = "Setup", DownloadURL = "http://127.0.0.1/setup.exe" }));
+            SelvaLix.service.ASConfiguration.RefreshProjects();
+            PageCall.SignedIn(app, NewEmail("download"), "http://127.0.0.1/DownloadLinks.aspx", "pname=DlPrj");
+            var page = PageCall.New<DownloadLinks>();
+            var grid = PageCall.Set(page, "dxDownloadLinks", new ASPxGridView());
+            PageCall.Call(page, "dxDownloadLinks_BeforePerformDataSelect", grid, EventArgs.Empty);
+            var link = new System.Web.UI.HtmlControls.HtmlAnchor();
+            new GridViewDataItemTemplateContainer(grid, new GridViewDataColumn { FieldName = "DownloadURL" }, 0, null).Controls.Add(link);
+            PageCall.Call(page, "OnDownloadLinkInit", link, EventArgs.Empty);
+            Assert.Equal("http://127.0.0.1/setup.exe", link.HRef);
         }
 
         [Fact]
