@@ -37,7 +37,7 @@ namespace DevExpress.Web
         public string ValidationGroup { get; set; }
     }
 
-    // Validation of the editors of one validation group (the page's validation takes only editors without a group).
+    // Validation of the shown editors of one validation group (the page's validation takes only editors without a group).
     public static class ASPxEdit
     {
         public static bool ValidateEditorsInContainer(Control container, string validationGroup)
@@ -45,7 +45,7 @@ namespace DevExpress.Web
             bool valid = true;
             foreach (Control c in container.Controls)
             {
-                if (c is ASPxTextBox box && (box.ValidationSettings.ValidationGroup ?? "") == (validationGroup ?? ""))
+                if (c is ASPxTextBox box && box.Visible && (box.ValidationSettings.ValidationGroup ?? "") == (validationGroup ?? ""))
                 {
                     box.Validate();
                     valid &= box.IsValid;
@@ -78,12 +78,6 @@ namespace DevExpress.Web
                      && !Regex.IsMatch(Text, "^(?:" + v.RegularExpression.ValidationExpression + ")$"))
                 ErrorMessage = v.RegularExpression.ErrorText ?? "*";
             IsValid = ErrorMessage == null;
-        }
-
-        // Page.Validate() checks the boxes without a validation group; a button checks the boxes of its own group.
-        void IValidator.Validate()
-        {
-            if (string.IsNullOrEmpty(ValidationSettings.ValidationGroup)) Validate();
         }
 
         // The required-field text set in code is kept across postbacks, as the library keeps its settings in view state.
@@ -119,16 +113,7 @@ namespace DevExpress.Web
 
         protected override void RaisePostBackEvent(string eventArgument)
         {
-            bool valid = true;
-            if (CausesValidation)
-            {
-                foreach (ASPxTextBox editor in Page.Validators.OfType<ASPxTextBox>().Where(t => t.Visible && (t.ValidationSettings.ValidationGroup ?? "") == ValidationGroup))
-                {
-                    editor.Validate();
-                    valid &= editor.IsValid;
-                }
-            }
-            if (valid) base.RaisePostBackEvent(eventArgument);
+            if (!CausesValidation || ASPxEdit.ValidateEditorsInContainer(Page, ValidationGroup)) base.RaisePostBackEvent(eventArgument);
         }
     }
 

@@ -101,13 +101,13 @@ namespace Portal.Tests
         {
             using (HttpClient client = app.NewClient())
             {
-                string empty = PortalApp.Text(Register(client, "", Password));
-                Assert.Contains("The account could not be created.", empty);
+                // empty required fields stop the button (the library checks them in the browser) and show "Required"
+                Assert.Contains("Required", PortalApp.Text(Register(client, "", Password)));
                 string weak = PortalApp.Text(Register(client, "weak." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com", "abc"));
                 Assert.Matches("The account could not be created. Passwords must be at least 8 characters", weak);
                 string other = "other." + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
                 Assert.Contains("The account could not be created.", PortalApp.Text(Register(client, other, Password, "Other#2026a")));
-                Assert.Contains("The account could not be created.", PortalApp.Text(Register(client, other, Password, firstName: "")));
+                Assert.Contains("Required", PortalApp.Text(Register(client, other, Password, firstName: "")));
                 Assert.Null(app.Scalar("SELECT Id FROM AspNetUsers WHERE UserName = @p0", other));
             }
         }
