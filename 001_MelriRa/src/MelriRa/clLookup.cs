@@ -64,11 +64,12 @@ namespace MelriRa
             }
             else
             {
-                int addressType = f.StartsWith("reseller") ? 2 : 1;
                 lookup.RequestedField = "idCustomerInfo";
                 lookup.DisplayField = result == (int)resultInfo.CustomerInfo_id ? "idCustomerInfo" : "CompanyName";
-                lookup.SQLStatement = "select idCustomerInfo, CompanyName, FirstName, LastName, City, eMail from tblCustomerInfo where AddressType = " + addressType
-                    + " and (CompanyName like @Lookup or LastName like @Lookup or eMail like @Lookup) ORDER BY CompanyName";
+                // resellers are address type 2, customers 1
+                lookup.SQLStatement = f.StartsWith("reseller")
+                    ? "select idCustomerInfo, CompanyName, FirstName, LastName, City, eMail from tblCustomerInfo where AddressType = 2 and (CompanyName like @Lookup or LastName like @Lookup or eMail like @Lookup) ORDER BY CompanyName"
+                    : "select idCustomerInfo, CompanyName, FirstName, LastName, City, eMail from tblCustomerInfo where AddressType = 1 and (CompanyName like @Lookup or LastName like @Lookup or eMail like @Lookup) ORDER BY CompanyName";
             }
             foreach (string column in lookup.SQLStatement.Substring(7, lookup.SQLStatement.IndexOf(" from ") - 7).Split(','))
             {
