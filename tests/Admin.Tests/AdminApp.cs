@@ -5,8 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Text.RegularExpressions;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -161,32 +159,6 @@ namespace Admin.Tests
                 }
             }
             catch (MySqlException) { }
-        }
-    }
-
-    /// <summary>
-    /// Sends a request once more when the host answers it with Mono's "Unable to reset abort because no abort was requested"
-    /// (a race of fastcgi-mono-server4, about 1 request in 40 after a redirect); after a followed redirect, the GET that met it.
-    /// </summary>
-    public class HostRaceRetry : DelegatingHandler
-    {
-        public HostRaceRetry() : base(new HttpClientHandler { CookieContainer = new CookieContainer() }) { }
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Uri sent = request.RequestUri;
-            HttpResponseMessage response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-            if (response.StatusCode != HttpStatusCode.InternalServerError
-                || !(await response.Content.ReadAsStringAsync().ConfigureAwait(false)).Contains("Unable to reset abort because no abort was requested"))
-            {
-                return response;
-            }
-            if (request.RequestUri != sent)
-            {
-                request.Method = HttpMethod.Get;
-                request.Content = null;
-            }
-            return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }
 

@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using MySql.Data.MySqlClient;
 using Xunit;
 
@@ -91,7 +90,7 @@ namespace Portal.Tests
 
         public HttpClient NewClient()
         {
-            HttpClient client = new HttpClient(new HostRaceRetry()) { BaseAddress = new Uri(BaseUrl) };
+            HttpClient client = new HttpClient(new Admin.Tests.HostRaceRetry()) { BaseAddress = new Uri(BaseUrl) };
             client.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.9");
             return client;
         }
@@ -154,32 +153,6 @@ namespace Portal.Tests
                 }
             }
             catch (MySqlException) { }
-        }
-    }
-
-    /// <summary>
-    /// Sends a request once more when the host answers it with Mono's "Unable to reset abort because no abort was requested"
-    /// (a race of fastcgi-mono-server4, about 1 request in 40 after a redirect); after a followed redirect, the GET that met it.
-    /// </summary>
-    public class HostRaceRetry : DelegatingHandler
-    {
-        public HostRaceRetry() : base(new HttpClientHandler { CookieContainer = new CookieContainer() }) { }
-
-        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
-        {
-            Uri sent = request.RequestUri;
-            HttpResponseMessage response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-            if (response.StatusCode != HttpStatusCode.InternalServerError
-                || !(await response.Content.ReadAsStringAsync().ConfigureAwait(false)).Contains("Unable to reset abort because no abort was requested"))
-            {
-                return response;
-            }
-            if (request.RequestUri != sent)
-            {
-                request.Method = HttpMethod.Get;
-                request.Content = null;
-            }
-            return await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
         }
     }
 
