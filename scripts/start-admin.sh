@@ -14,13 +14,9 @@ FCGI="${ADMIN_FCGI_PORT:-9081}"
 HTTPS_PORT="${ADMIN_HTTPS_PORT:-8443}"
 RUN="${ADMIN_RUN:-/tmp/as3-admin-$PORT}"
 WEB="$ROOT/001_MelriRa/web"
+. "$ROOT/scripts/host.sh"
 
-stop() {
-  for f in "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/billing.pid"; do
-    [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
-    rm -f "$f"
-  done
-}
+stop() { stop_pids "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/billing.pid"; }
 if [ "$1" = "stop" ]; then stop; exit 0; fi
 
 bash "$ROOT/scripts/db-up.sh" "$DB"
@@ -45,27 +41,19 @@ if [ "$SKIP_BUILD" != "1" ]; then
   [ -f "$WEB/bin/MelriRa.dll" ] || { echo "build failed"; exit 1; }
 fi
 
-# The web root of this run: the app's files copied (Mono's static file handler sends a symlink's own size) and its
-# folders linked; pagecontent entry by entry, so that the session folders of pagecontent/UserDirectories, the uploaded
-# logo (pagecontent/img) and the settings the app writes stay in the run folder (kept from an earlier start);
+# The web root of this run (host.sh); pagecontent entry by entry, so that the session folders of pagecontent/UserDirectories,
+# the uploaded logo (pagecontent/img) and the settings the app writes stay in the run folder (kept from an earlier start);
 # web.config with this run's database.
 stop
 mkdir -p "$RUN/www/pagecontent/img" "$RUN/tmp"
-for f in "$WEB"/* ; do
-  case "$(basename "$f")" in web.config|pagecontent) ;; *)
-    if [ -d "$f" ]; then ln -sfn "$f" "$RUN/www/$(basename "$f")"; else cp --remove-destination "$f" "$RUN/www/"; fi ;; esac
-done
+fill_web_root web.config pagecontent
 for f in "$WEB"/pagecontent/* ; do
   t="$RUN/www/pagecontent/$(basename "$f")"
   if [ -d "$f" ]; then ln -sfn "$f" "$t"; elif [ -L "$t" ] || [ ! -e "$t" ]; then cp --remove-destination "$f" "$t"; fi
 done
 sed "s/Database=AS3;/Database=$DB;/" "$WEB/web.config" > "$RUN/www/web.config"
 
-export MONO_IOMAP=all
-# Mono's list of time zones lacks UTC and Etc/*: a UTC machine runs the app in Africa/Abidjan (UTC, no summer time).
-TZ="${TZ:-$(cat /etc/timezone 2>/dev/null)}"
-case "$TZ" in ""|UTC|Etc/*) TZ=Africa/Abidjan ;; esac
-export TZ
+set_mono_environment
 # The SMTP stand-in of EmailSettings.xml (127.0.0.1:2525) keeps the mails in $RUN/mail (ADMIN_SMTP=0: not started).
 if [ "$ADMIN_SMTP" != "0" ]; then
   setsid mono "$ROOT/stubs/SmtpSink/bin/Debug/net48/SmtpSink.exe" 2525 "$RUN/mail" > "$RUN/smtp.log" 2>&1 &
@@ -83,44 +71,4 @@ echo $! > "$RUN/fastcgi.pid"
 # ChkLic.aspx answers client software only over HTTPS.
 [ -f "$RUN/cert.pem" ] || openssl req -x509 -newkey rsa:2048 -nodes -keyout "$RUN/key.pem" -out "$RUN/cert.pem" \
   -days 30 -subj /CN=127.0.0.1 > /dev/null 2>&1
-USERLINE=""
-[ "$(id -u)" = "0" ] && USERLINE="user root;"
-cat > "$RUN/nginx.conf" <<CONF
-$USERLINE
-daemon off;
-worker_processes 1;
-pid $RUN/nginx.pid;
-error_log $RUN/nginx-error.log;
-events { worker_connections 64; }
-http {
-  access_log $RUN/access.log;
-  client_body_temp_path $RUN/tmp/body;
-  fastcgi_temp_path $RUN/tmp/fastcgi;
-  proxy_temp_path $RUN/tmp/proxy;
-  uwsgi_temp_path $RUN/tmp/uwsgi;
-  scgi_temp_path $RUN/tmp/scgi;
-  server {
-    listen 127.0.0.1:$PORT;
-    listen 127.0.0.1:$HTTPS_PORT ssl;
-    ssl_certificate $RUN/cert.pem;
-    ssl_certificate_key $RUN/key.pem;
-    root $RUN/www;
-    index Login.aspx;
-    location / {
-      include /etc/nginx/fastcgi_params;
-      fastcgi_param PATH_INFO "";
-      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_pass 127.0.0.1:$FCGI;
-    }
-  }
-}
-CONF
-setsid nginx -c "$RUN/nginx.conf" -p "$RUN" > "$RUN/nginx.log" 2>&1 &
-
-URL="http://127.0.0.1:$PORT/Login.aspx"
-for i in $(seq 1 120); do
-  curl -s -o /dev/null -f "$URL" && break
-  sleep 1
-done
-curl -s -o /dev/null -f "$URL" || { echo "the app does not answer; see $RUN/fastcgi.log"; exit 1; }
-echo "$URL"
+serve "listen 127.0.0.1:$HTTPS_PORT ssl; ssl_certificate $RUN/cert.pem; ssl_certificate_key $RUN/key.pem;" ""

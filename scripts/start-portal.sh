@@ -17,12 +17,9 @@ REG="${PORTAL_REG_PORT:-8095}"
 RUN="${PORTAL_RUN:-/tmp/as3-portal-$PORT}"
 WEB="$ROOT/003_BririFen/web"
 
-stop() {
-  for f in "$RUN/watch.pid" "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/register.pid"; do
-    [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
-    rm -f "$f"
-  done
-}
+. "$ROOT/scripts/host.sh"
+
+stop() { stop_pids "$RUN/watch.pid" "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/register.pid"; }
 if [ "$1" = "stop" ]; then stop; exit 0; fi
 
 bash "$ROOT/scripts/db-up.sh" "$DB"
@@ -50,22 +47,14 @@ echo $! > "$RUN/smtp.pid"
 setsid mono "$ROOT/stubs/RegisterServer/bin/Debug/net48/RegisterServer.exe" "http://127.0.0.1:$REG/00000000/" > "$RUN/register.log" 2>&1 &
 echo $! > "$RUN/register.pid"
 
-# The web root of this run: the app's files copied (Mono's static file handler sends a symlink's own size) and its
-# folders linked; web.config and the mail settings with this run's database and ports.
-for f in "$WEB"/* ; do
-  case "$(basename "$f")" in web.config|EmailSettings|App_Data) ;; *)
-    if [ -d "$f" ]; then ln -sfn "$f" "$RUN/www/$(basename "$f")"; else cp --remove-destination "$f" "$RUN/www/"; fi ;; esac
-done
+# The web root of this run (host.sh); web.config and the mail settings with this run's database and ports.
+fill_web_root web.config EmailSettings App_Data
 mkdir -p "$RUN/www/EmailSettings" "$RUN/www/App_Data"
 sed "s/<SMTPPort>[0-9]*</<SMTPPort>$SMTP</" "$WEB/EmailSettings/EmailSettings.xml" > "$RUN/www/EmailSettings/EmailSettings.xml"
 sed -e "s/Database=AS3;/Database=$DB;/" -e "s#key=\"HostingIdSSO\" value=\"\"#key=\"HostingIdSSO\" value=\"${PORTAL_SSO_HOST:-}\"#" -e "s#http://127.0.0.1:8093/#http://127.0.0.1:$REG/#" -e "s#127.0.0.1:8082/#127.0.0.1:$PORT/#" \
   "$WEB/web.config" > "$RUN/www/web.config"
 
-export MONO_IOMAP=all
-# Mono's list of time zones lacks UTC and Etc/*: a UTC machine runs the app in Africa/Abidjan (UTC, no summer time).
-TZ="${TZ:-$(cat /etc/timezone 2>/dev/null)}"
-case "$TZ" in ""|UTC|Etc/*) TZ=Africa/Abidjan ;; esac
-export TZ
+set_mono_environment
 fastcgi() {
   HOME="$RUN/home" setsid fastcgi-mono-server4 /applications=/:"$RUN/www" /socket=tcp:127.0.0.1:"$FCGI" >> "$RUN/fastcgi.log" 2>&1 &
   echo $! > "$RUN/fastcgi.pid"
@@ -88,43 +77,5 @@ fastcgi
 ) > /dev/null 2>&1 &
 echo $! > "$RUN/watch.pid"
 
-USERLINE=""
-[ "$(id -u)" = "0" ] && USERLINE="user root;"
 # Extensionless URLs (the code redirects to "Login", "ResetPassword?..", "AccountConfirm?..") are served by their .aspx page.
-cat > "$RUN/nginx.conf" <<CONF
-$USERLINE
-daemon off;
-worker_processes 1;
-pid $RUN/nginx.pid;
-error_log $RUN/nginx-error.log;
-events { worker_connections 64; }
-http {
-  access_log $RUN/access.log;
-  client_body_temp_path $RUN/tmp/body;
-  fastcgi_temp_path $RUN/tmp/fastcgi;
-  proxy_temp_path $RUN/tmp/proxy;
-  uwsgi_temp_path $RUN/tmp/uwsgi;
-  scgi_temp_path $RUN/tmp/scgi;
-  server {
-    listen 127.0.0.1:$PORT;
-    root $RUN/www;
-    index Login.aspx;
-    location / {
-      if (-f \$request_filename.aspx) { rewrite ^(.*)\$ \$1.aspx last; }
-      include /etc/nginx/fastcgi_params;
-      fastcgi_param PATH_INFO "";
-      fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
-      fastcgi_pass 127.0.0.1:$FCGI;
-    }
-  }
-}
-CONF
-setsid nginx -c "$RUN/nginx.conf" -p "$RUN" > "$RUN/nginx.log" 2>&1 &
-
-URL="http://127.0.0.1:$PORT/Login.aspx"
-for i in $(seq 1 120); do
-  curl -s -o /dev/null -f "$URL" && break
-  sleep 1
-done
-curl -s -o /dev/null -f "$URL" || { echo "the app does not answer; see $RUN/fastcgi.log"; exit 1; }
-echo "$URL"
+serve "" 'if (-f $request_filename.aspx) { rewrite ^(.*)$ $1.aspx last; }'
