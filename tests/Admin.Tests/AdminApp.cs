@@ -1,12 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
-using MySql.Data.MySqlClient;
 using Xunit;
 
 // One collection at a time, and no thread limit: the tests block on HTTP calls, which with a limited
@@ -18,31 +14,19 @@ namespace Admin.Tests
     /// <summary>
     /// The admin app started by scripts/start-admin.sh on a database of its own, stopped and dropped afterwards.
     /// </summary>
-    public sealed class AdminApp : IDisposable
+    public sealed class AdminApp : ScriptedApp
     {
-        private const string Server = "Server=127.0.0.1;Port=3306;Uid=as3;Pwd=as3;SslMode=None;"
-            + "CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;";
         public const string AdminPassword = "Start#2026";
 
-        private readonly Dictionary<string, string> env = new Dictionary<string, string>();
-        private readonly string root;
-        public string Db { get; } = "admintest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
-        public string BaseUrl { get; }
         public string HttpsUrl { get; }
         /// <summary>
         /// The web root of this run (the app's files linked into the scratch folder).
         /// </summary>
         public string WebRoot => Path.Combine(env["ADMIN_RUN"], "www");
 
-        public AdminApp()
+        public AdminApp() : base("start-admin.sh", "admintest_")
         {
-            root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "AS3.sln")))
-            {
-                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
-            }
             int port = FreePort();
-            env["AS3_DB"] = Db;
             env["ADMIN_PORT"] = port.ToString();
             env["ADMIN_FCGI_PORT"] = FreePort().ToString();
             env["ADMIN_RUN"] = Path.Combine(Path.GetTempPath(), "as3-admin-test-" + port);
@@ -53,80 +37,21 @@ namespace Admin.Tests
             env["ADMIN_SMTP"] = "0"; // tests that read mails or call the billing service start the stand-ins themselves
             env["ADMIN_BILLING"] = "0";
             HttpsUrl = "https://127.0.0.1:" + httpsPort + "/";
-            string output = Script("");
-            if (!output.Contains(BaseUrl + "Login.aspx"))
-            {
-                Dispose();
-                throw new InvalidOperationException("start-admin.sh failed: " + output);
-            }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        private string Script(string args)
-        {
-            ProcessStartInfo psi = new ProcessStartInfo("bash", "scripts/start-admin.sh " + args)
-            {
-                WorkingDirectory = root,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            foreach (KeyValuePair<string, string> kv in env)
-            {
-                psi.EnvironmentVariables[kv.Key] = kv.Value;
-            }
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEndAsync().Result;
-                string output = p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                return output + err;
-            }
-        }
-
-        public void Exec(string sql, params object[] values)
-        {
-            using (MySqlConnection c = new MySqlConnection(Server + "Database=" + Db + ";"))
-            {
-                c.Open();
-                MySqlCommand cmd = new MySqlCommand(sql, c);
-                for (int i = 0; i < values.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                cmd.ExecuteNonQuery();
-            }
+            Start();
         }
 
         public string Scalar(string sql, params object[] values)
         {
-            using (MySqlConnection c = new MySqlConnection(Server + "Database=" + Db + ";"))
-            {
-                c.Open();
-                MySqlCommand cmd = new MySqlCommand(sql, c);
-                for (int i = 0; i < values.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return System.Convert.ToString(cmd.ExecuteScalar());
-            }
+            return System.Convert.ToString(ExecuteScalar(sql, values));
         }
 
         /// <summary>
-        /// A browser with its own session cookie and languages.
+        /// A browser logged in as the admin.
         /// </summary>
-        public HttpClient NewClient()
+        public HttpClient LoggedIn()
         {
-            HttpClient client = new HttpClient(new HostRaceRetry()) { BaseAddress = new Uri(BaseUrl) };
-            client.DefaultRequestHeaders.Add("Accept-Language", "en-US,en;q=0.9");
+            HttpClient client = NewClient();
+            Login(client, "admin", AdminPassword);
             return client;
         }
 
@@ -145,20 +70,6 @@ namespace Admin.Tests
             fields["tbPassword"] = password;
             fields["Login"] = "Login";
             return client.PostAsync("Login.aspx", new FormUrlEncodedContent(fields)).Result;
-        }
-
-        public void Dispose()
-        {
-            Script("stop");
-            try
-            {
-                using (MySqlConnection c = new MySqlConnection(Server))
-                {
-                    c.Open();
-                    new MySqlCommand("DROP DATABASE IF EXISTS " + Db, c).ExecuteNonQuery();
-                }
-            }
-            catch (MySqlException) { }
         }
     }
 

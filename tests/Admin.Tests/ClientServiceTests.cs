@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Xml.Linq;
-using MySql.Data.MySqlClient;
 using PelteLinMySQL.NET;
 using SelvaLix.service;
 using Xunit;
@@ -27,21 +26,6 @@ namespace Admin.Tests
             App.Exec("INSERT INTO tblPLicence (idxProject, IsMain, ProjectName, ProjectSecureKey) SELECT idProject, 1, Projectname, '0123456789ABCDEF0123' FROM tblProject");
             App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, Value, WebActivation) SELECT idPLicence, 'MOD1', 'Module one', '1', 3 FROM tblPLicence");
             App.Exec("INSERT INTO tblPKeyGenConf (idxProject, idxPLicence, ModuleID, KeyForModuleID) SELECT idxProject, idPLicence, 'MOD1', 0 FROM tblPLicence");
-        }
-
-        public object Scalar(string sql, params object[] values)
-        {
-            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=as3;Pwd=as3;SslMode=None;Database=" + App.Db
-                + ";CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;"))
-            {
-                c.Open();
-                MySqlCommand cmd = new MySqlCommand(sql, c);
-                for (int i = 0; i < values.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return cmd.ExecuteScalar();
-            }
         }
 
         public void Dispose()
@@ -112,7 +96,7 @@ namespace Admin.Tests
         {
             string json = (string)Soap("ChkLic", new[] { new XElement(Ns + "reqjson", "{\"Projectname\":\"DemoProject\",\"EntryKey\":\"CHK-1\",\"SysId\":\"1A2B3C4D\"}") });
             Assert.StartsWith("{\"ChkLicError\":0,\"NextCheck\":\"20", json);
-            Assert.Equal(1L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'CHK-1' AND Keytype = 3")));
+            Assert.Equal(1L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'CHK-1' AND Keytype = 3")));
             Assert.StartsWith("{\"ChkLicError\":3063,", (string)Soap("ChkLic", new[] { new XElement(Ns + "reqjson", "{\"Projectname\":\"Nope\",\"EntryKey\":\"CHK-1\"}") }));
             Assert.Equal("{\"ChkLicError\":3061}", (string)Soap("ChkLic", new[] { new XElement(Ns + "reqjson", "no json") }));
         }
@@ -130,7 +114,7 @@ namespace Admin.Tests
             Assert.StartsWith(DateTime.Now.AddDays(30).ToString("yyyy-MM-dd"), Field(check, "NextValidation"));
 
             Assert.Equal("0", Field(Request("DeactivateModule", "DemoProject", "KEY-1", ""), "Returncode"));
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON a.idWASActivation = s.idxWASActivation "
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON a.idWASActivation = s.idxWASActivation "
                 + "WHERE a.Entrykey = 'KEY-1' AND s.Active <> 0")));
         }
 
@@ -141,7 +125,7 @@ namespace Admin.Tests
             Assert.Equal("3015", Field(Request("DeactivateModule", "DemoProject", "NEVER-USED", ""), "Returncode"));
             XElement sysid = Request("ActivateModule", "DemoProject", "KEY-2", "NOMOD");
             Assert.Equal("3101", Field(sysid, "Returncode"));
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'KEY-2'")));
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'KEY-2'")));
         }
 
         [Fact]
@@ -152,7 +136,7 @@ namespace Admin.Tests
             Assert.Equal("3010", Field(Request("ActivateModule", "DemoProject", key, "MOD1", "pc-2"), "Returncode"));
             Assert.Equal("0", Field(Request("DeactivateModule", "DemoProject", key, "MOD1"), "Returncode"));
             Assert.Equal("0", Field(Request("CheckModule", "DemoProject", key, "MOD1", "pc-2"), "Returncode"));
-            Assert.Equal(1L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = @p0", key)));
+            Assert.Equal(1L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = @p0", key)));
             Assert.Equal("3018", Field(Request("CheckModule", "DemoProject", Serial("1", true), "MOD1"), "Returncode"));
         }
 
@@ -161,7 +145,7 @@ namespace Admin.Tests
         {
             Request("ActivateModule", "DemoProject", "KEY-DM", "MOD1");
             Assert.Equal("0", Field(Request("DeactivateModule", "DemoProject", "KEY-DM", "MOD1"), "Returncode"));
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON a.idWASActivation = s.idxWASActivation "
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASActivationSlot s JOIN tblWASActivation a ON a.idWASActivation = s.idxWASActivation "
                 + "WHERE a.Entrykey = 'KEY-DM' AND s.Active <> 0")));
         }
 
@@ -170,7 +154,7 @@ namespace Admin.Tests
         {
             string key = Serial("1", false);
             Assert.Equal("3998", Field(Request("ActivateModule", "DemoProject", key, "MOD1", "pc-1", "NO-HEX"), "Returncode"));
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT Tries FROM tblWASActivation WHERE Entrykey = @p0", key)));
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT Tries FROM tblWASActivation WHERE Entrykey = @p0", key)));
             Assert.Equal("0", Field(Request("ActivateModule", "DemoProject", key, "MOD1"), "Returncode"));
         }
 
@@ -179,12 +163,12 @@ namespace Admin.Tests
         {
             string ack = Field(Request("ActivateModule", "DemoProject", "KEY-A1", "MOD1"), "Ack");
             Assert.Equal("0", (string)Soap("Acknowledge", new[] { Ticket(), new XElement(Ns + "ackID", ack), new XElement(Ns + "ok", "true") }));
-            Assert.Equal(true, client.Scalar("SELECT a.IsAcknowledged FROM tblAnswer a JOIN tblWASRequest r ON r.idWASRequest = a.idxWASRequest WHERE r.TheKey = 'KEY-A1'"));
+            Assert.Equal(true, client.App.ExecuteScalar("SELECT a.IsAcknowledged FROM tblAnswer a JOIN tblWASRequest r ON r.idWASRequest = a.idxWASRequest WHERE r.TheKey = 'KEY-A1'"));
 
             string rejected = Field(Request("ActivateModule", "DemoProject", "KEY-A2", "MOD1"), "Ack");
             Assert.Equal("3014", (string)Soap("Acknowledge", new[] { Ticket("other"), new XElement(Ns + "ackID", rejected), new XElement(Ns + "ok", "false") }));
             Assert.Equal(0, Unpack((string)ASReq(Pack(ClientApp.Password, "Acknowledge", "ACK", rejected, "S", "0"))).Returncode);
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'KEY-A2'")));
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey = 'KEY-A2'")));
             Assert.Equal("3015", (string)Soap("Acknowledge", new[] { Ticket(), new XElement(Ns + "ackID", rejected), new XElement(Ns + "ok", "true") }));
         }
 
@@ -269,7 +253,7 @@ namespace Admin.Tests
             ASRRs rrs = Unpack((string)ASReq(PackWithSid(ClientApp.Password, "InitLicence", "5E6F7A8B", "PN", "DemoProject", "MID", "MOD1", "ST", "1", "CN", "ACME")));
             Assert.Equal(0, rrs.Returncode);
             Assert.Matches("^20[0-9-]+T[0-9:]+;[0-9A-Za-z]{5}(-[0-9A-Za-z]{5})+;$", rrs.getParam("KY"));
-            Assert.Equal("ACME", client.Scalar("SELECT r.Customername FROM tblWASActivation a JOIN tblWASRequestActivationLink l ON l.idxWASActivation = a.idWASActivation "
+            Assert.Equal("ACME", client.App.ExecuteScalar("SELECT r.Customername FROM tblWASActivation a JOIN tblWASRequestActivationLink l ON l.idxWASActivation = a.idWASActivation "
                 + "JOIN tblWASRequest r ON r.idWASRequest = l.idxWASRequest WHERE a.Entrykey = '5E6F7A8B' AND a.Keytype = 3"));
         }
 
@@ -306,7 +290,7 @@ namespace Admin.Tests
         public void CustomerInfoIsStoredFromAPackedCallOnly()
         {
             Assert.Equal(0, Unpack((string)ASReq(Pack(ClientApp.Password, "SendCustomerinfo", "PN", "DemoProject", "EK", "KEY-C", "CN", "ACME Ltd", "LAN", "Doe", "EMA", "doe@acme.test"))).Returncode);
-            Assert.Equal("doe@acme.test", client.Scalar("SELECT eMail FROM tblCustomerInfo WHERE EntryKey = 'KEY-C' AND CompanyName = 'ACME Ltd' AND LastName = 'Doe'"));
+            Assert.Equal("doe@acme.test", client.App.ExecuteScalar("SELECT eMail FROM tblCustomerInfo WHERE EntryKey = 'KEY-C' AND CompanyName = 'ACME Ltd' AND LastName = 'Doe'"));
             // Sent directly, customer data needs the client's ticket.
             Assert.Equal("3014", (string)Soap("SendCustomerinfo", new[] { new XElement(Ns + "cust", new XElement(Ns + "Projectname", "DemoProject"),
                 new XElement(Ns + "EntryKey", "KEY-D"), new XElement(Ns + "CompanyName", "Other")) }));
@@ -317,7 +301,7 @@ namespace Admin.Tests
         {
             string mdata = "<MDs><MD t=\"i\" sec=\"Usage\" et=\"Starts\">7</MD></MDs>";
             Assert.Equal(0, Unpack((string)ASReq(Pack(ClientApp.Password, "SendMData", "PRJ", "DemoProject", "MID", "MOD1", "SN", "KEY-M", "ANO", "0", "MDATA", mdata))).Returncode);
-            Assert.Equal(7L, Convert.ToInt64(client.Scalar("SELECT d.iValue FROM tblMData d JOIN tblMDataHead h ON h.idMDataHead = d.idxMDataHead WHERE h.Serial = 'KEY-M'")));
+            Assert.Equal(7L, Convert.ToInt64(client.App.ExecuteScalar("SELECT d.iValue FROM tblMData d JOIN tblMDataHead h ON h.idMDataHead = d.idxMDataHead WHERE h.Serial = 'KEY-M'")));
             Assert.Equal(3061, Unpack((string)ASReq(Pack(ClientApp.Password, "SendMData", "PRJ", "DemoProject", "MDATA", "<Other/>"))).Returncode);
         }
 
@@ -325,9 +309,9 @@ namespace Admin.Tests
         public void TestJoinCustomerJoinsTheGivenCustomersIntoANewOne()
         {
             client.App.Exec("INSERT INTO tblCustomerInfo (CompanyName, Projectname, AddressType) VALUES ('Join A', 'DemoProject', 1), ('Join B', 'DemoProject', 1)");
-            string ids = Convert.ToString(client.Scalar("SELECT GROUP_CONCAT(idCustomerInfo) FROM tblCustomerInfo WHERE CompanyName LIKE 'Join %'"));
+            string ids = Convert.ToString(client.App.ExecuteScalar("SELECT GROUP_CONCAT(idCustomerInfo) FROM tblCustomerInfo WHERE CompanyName LIKE 'Join %'"));
             Assert.Equal("0", (string)Soap("TestJoinCustomer", new[] { new XElement(Ns + "listWithComma", ids) }));
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblCustomerInfo WHERE CompanyName LIKE 'Join %'")));
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblCustomerInfo WHERE CompanyName LIKE 'Join %'")));
         }
 
         [Fact]
@@ -345,7 +329,7 @@ namespace Admin.Tests
                 Assert.Equal("This service answers only over a secure connection (HTTPS).",
                     http.GetStringAsync("ChkLic.aspx?projectname=DemoProject&entrykey=CHK-2").Result.Trim());
             }
-            Assert.Equal(0L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-2'")));
+            Assert.Equal(0L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-2'")));
 
             // Over HTTPS (self-signed certificate of the start script) the licence check runs: a new entry.
             HttpClientHandler trustAll = new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true };
@@ -354,7 +338,7 @@ namespace Admin.Tests
                 string answer = https.GetStringAsync("ChkLic.aspx?projectname=DemoProject&entrykey=CHK-3").Result;
                 Assert.Contains("\"ChkLicError\":0", answer.Replace(" ", ""));
             }
-            Assert.Equal(1L, Convert.ToInt64(client.Scalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-3'")));
+            Assert.Equal(1L, Convert.ToInt64(client.App.ExecuteScalar("SELECT COUNT(*) FROM tblWASRequest WHERE TheKey = 'CHK-3'")));
         }
     }
 }

@@ -15,17 +15,10 @@ namespace Admin.Tests
             this.app = app;
         }
 
-        private HttpClient LoggedIn()
-        {
-            HttpClient client = app.NewClient();
-            AdminApp.Login(client, "admin", AdminApp.AdminPassword);
-            return client;
-        }
-
         [Fact]
         public void CompanyDataIsSavedAndReloaded()
         {
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 string html = ConfForm.PostBack(client, "CompanyInformationView.aspx", "ctl00$hfBtnAction", "save",
                     "ctl00$MainContent$tbCompanyName", "Saved Corp", "ctl00$MainContent$ddlPwdExpiryPeriod", "90");
@@ -39,7 +32,7 @@ namespace Admin.Tests
         [Fact]
         public void AnUploadedLogoIsStoredAndShown()
         {
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 var fields = ConfForm.Fields(client.GetStringAsync("CompanyInformationView.aspx").Result);
                 fields["ctl00$hfBtnAction"] = "save";
@@ -58,7 +51,7 @@ namespace Admin.Tests
         [Fact]
         public void AppliedLicenceKeyIsRefused()
         {
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 string html = ConfForm.PostBack(client, "CompanyInformationView.aspx", "ctl00$MainContent$tbApplyKey", "ABCD-EFGH-IJKL",
                     "ctl00$MainContent$imgbtnApplyKey.x", "3", "ctl00$MainContent$imgbtnApplyKey.y", "3");
@@ -76,7 +69,7 @@ namespace Admin.Tests
             string before = File.ReadAllText(file);
             try
             {
-                using (HttpClient client = LoggedIn())
+                using (HttpClient client = app.LoggedIn())
                 {
                     string html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save", "ctl00$MainContent$tbPort", "25x");
                     Assert.Contains("wrong type", ConfForm.Label(html, "lblError"));
@@ -103,12 +96,12 @@ namespace Admin.Tests
             string before = File.ReadAllText(file);
             try
             {
-                using (HttpClient client = LoggedIn())
+                using (HttpClient client = app.LoggedIn())
                 {
                     ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
                         "ctl00$MainContent$tbPassword", "mail#pass", "ctl00$MainContent$tbRepetition", "mail#pass");
                 }
-                using (HttpClient client = LoggedIn())
+                using (HttpClient client = app.LoggedIn())
                 {
                     string html = client.GetStringAsync("EmailSettings.aspx").Result;
                     // the page's script fills both (empty) password boxes from hfTmp, as the browser runs it
@@ -130,7 +123,7 @@ namespace Admin.Tests
         [Fact]
         public void EmailPasswordAndRepetitionMustMatch()
         {
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 string html = ConfForm.PostBack(client, "EmailSettings.aspx", "ctl00$hfBtnAction", "save",
                     "ctl00$MainContent$tbPassword", "one", "ctl00$MainContent$tbRepetition", "two");
@@ -144,7 +137,7 @@ namespace Admin.Tests
             string marker = Path.Combine(ConfForm.Root(), "003_BririFen", "web", "bin", "restartme.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(marker)); // the portal's build folder
             bool before = File.Exists(marker);
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 string html = ConfForm.PostBack(client, "CPRestartService.aspx", "ctl00$hfBtnAction", "restart");
                 Assert.Equal("The customer portal is told to restart.", ConfForm.Label(html, "lblInfo"));

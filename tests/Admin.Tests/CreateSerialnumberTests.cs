@@ -38,7 +38,7 @@ namespace Admin.Tests
         [Fact]
         public void CreatesThreeSerialNumbersAndLinksTheLastKey()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string html = Save(client, "DemoProject", "MOD01", "3");
                 Assert.Contains("The serial numbers were created.", html);
@@ -53,10 +53,10 @@ namespace Admin.Tests
         [Fact]
         public void CreatesAKeyOfTheSecondProjectAndDownloadsAKeyList()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateKey(client, "SecondProject", "MOD02");
-                Assert.Equal("SecondProject|MOD02", keys.Scalar("SELECT CONCAT(Projectname, '|', ModuleID) FROM tblWASActivation WHERE idWASActivation = @p0", id));
+                Assert.Equal("SecondProject|MOD02", keys.App.Scalar("SELECT CONCAT(Projectname, '|', ModuleID) FROM tblWASActivation WHERE idWASActivation = @p0", id));
                 string list = Save(client, "SecondProject", "MOD02", "2", "createList");
                 Assert.Matches("^[^<\\r\\n]+\\r?\\n[^<\\r\\n]+\\r?\\n$", list);
             }
@@ -65,7 +65,7 @@ namespace Admin.Tests
         [Fact]
         public void TooManySerialNumbersAndAnUnknownProjectAreRefused()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string html = Save(client, "DemoProject", "MOD01", "1001");
                 Assert.Contains("Number of serial numbers", KeysApp.Text(html, "lblError"));

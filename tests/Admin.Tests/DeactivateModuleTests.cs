@@ -17,7 +17,7 @@ namespace Admin.Tests
         [Fact]
         public void ShowsTheKeyAndAsksForTheDeactivationToken()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateSerialnumberTests.CreateKey(client);
                 string url = "DeactivateModule.aspx?idWasActivation=" + id;
@@ -32,7 +32,7 @@ namespace Admin.Tests
         [Fact]
         public void DeactivatesTheModuleOnTheComputerWithTheGivenCodes()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateSerialnumberTests.CreateKey(client);
                 keys.App.Exec("INSERT INTO tblWASRequest (Projectname, ModuleID, TheKey, RequestTime, Requesttype, Result, Hostname) "
@@ -45,8 +45,8 @@ namespace Admin.Tests
                 {
                     { "ctl00$hfBtnAction", "save" }, { "hfIdWASActivation", id }, { "tbToken", "T-1" }, { "ddmbInstCodes_DM$r0c4", "ABCD1234" }
                 });
-                Assert.Equal("False", keys.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idxWASActivation = @p0", id));
-                Assert.Equal("22", keys.Scalar("SELECT R.Requesttype FROM tblWASRequest R JOIN tblWASActivationSlot S ON S.idxRequestOfLastDeactivation = R.idWASRequest WHERE S.idxWASActivation = @p0", id));
+                Assert.Equal("False", keys.App.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idxWASActivation = @p0", id));
+                Assert.Equal("22", keys.App.Scalar("SELECT R.Requesttype FROM tblWASRequest R JOIN tblWASActivationSlot S ON S.idxRequestOfLastDeactivation = R.idWASRequest WHERE S.idxWASActivation = @p0", id));
             }
         }
     }

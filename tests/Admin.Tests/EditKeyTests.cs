@@ -29,7 +29,7 @@ namespace Admin.Tests
         [Fact]
         public void AnalyseKeyShowsWhatTheSerialNumberHolds()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + CreateSerialnumberTests.CreateKey(client) + "&PI=0";
                 string page = client.GetStringAsync(url).Result;
@@ -43,9 +43,9 @@ namespace Admin.Tests
         [Fact]
         public void LicenceInformationAnalysesAKeyOfAnyProject()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
-                string key = keys.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", CreateSerialnumberTests.CreateKey(client, "SecondProject", "MOD02"));
+                string key = keys.App.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", CreateSerialnumberTests.CreateKey(client, "SecondProject", "MOD02"));
                 string page = client.GetStringAsync("LricenceInformation.aspx").Result;
                 string result = KeysApp.Post(client, "LricenceInformation.aspx", page, new Dictionary<string, string> { { "tbKey", key }, { "btnAnalyseKey", "Analyse key" } });
                 Assert.Contains("Module: MOD02 - Switch<br />", KeysApp.Text(result, "lblResult"));
@@ -57,7 +57,7 @@ namespace Admin.Tests
         [Fact]
         public void UnlockKeyNeedsTheSystemId()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + CreateSerialnumberTests.CreateKey(client) + "&PI=0";
                 string form = Click(client, url, client.GetStringAsync(url).Result, Tabs, "6");
@@ -76,7 +76,7 @@ namespace Admin.Tests
         [Fact]
         public void DeactivatingASlotFreesItAndWritesANotice()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateSerialnumberTests.CreateKey(client);
                 keys.App.Exec("INSERT INTO tblWASRequest (Projectname, ModuleID, TheKey, RequestTime, Requesttype, Result, Hostname, IPAddress) "
@@ -99,7 +99,7 @@ namespace Admin.Tests
                 Assert.DoesNotContain("PC-ONE", Grid(after, "gvDeactivate"));
                 string again = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
                 Assert.DoesNotContain("PC-ONE", Grid(again, "gvDeactivate"));
-                Assert.Contains("Deactivate license:", keys.Scalar("SELECT Text FROM tblNotice WHERE idxWASActivation = @p0", id));
+                Assert.Contains("Deactivate license:", keys.App.Scalar("SELECT Text FROM tblNotice WHERE idxWASActivation = @p0", id));
             }
         }
     }

@@ -44,22 +44,22 @@ namespace Admin.Tests
         [Fact]
         public void ImportsThreeKeys()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string summary = Upload(client, "Entrykey;ModuleID;ExternalID;MaxTries\nIMP-A-1;MOD01;O-1;3\nIMP-A-2;MOD01;O-2;3\nIMP-A-3;MOD01;O-3;\n");
                 Assert.StartsWith("3 lines imported without errors<br />0 ", summary);
-                Assert.Equal("3", keys.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey LIKE 'IMP-A-%' AND Keytype = 2 AND Projectname = 'DemoProject'"));
+                Assert.Equal("3", keys.App.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey LIKE 'IMP-A-%' AND Keytype = 2 AND Projectname = 'DemoProject'"));
             }
         }
 
         [Fact]
         public void ABadLineIsNotImportedAndOfferedAsErrorFile()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string summary = Upload(client, "Entrykey;ModuleID\nIMP-B-1;MOD01\n;MOD01\nIMP-B-3;NOSUCH\n");
                 Assert.StartsWith("1 lines imported without errors<br />2 ", summary);
-                Assert.Equal("1", keys.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey LIKE 'IMP-B-%'"));
+                Assert.Equal("1", keys.App.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE Entrykey LIKE 'IMP-B-%'"));
             }
         }
     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
-using MySql.Data.MySqlClient;
 using Xunit;
 
 namespace Admin.Tests
@@ -26,28 +25,6 @@ namespace Admin.Tests
             App.Exec("INSERT INTO tblPLicence (idxProject, IsMain, ProjectName, MainModuleID, ProjectSecureKey) "
                 + "SELECT idProject, 1, Projectname, 'MOD02', 'Second-PSK-987654321' FROM tblProject WHERE Projectname = 'SecondProject'");
             App.Exec("INSERT INTO tblPModule (idxPLicence, ModuleID, ModuleName, ModuleType) SELECT MAX(idPLicence), 'MOD02', 'Switch', 4 FROM tblPLicence");
-        }
-
-        public string Scalar(string sql, params object[] values)
-        {
-            using (MySqlConnection c = new MySqlConnection("Server=127.0.0.1;Port=3306;Uid=as3;Pwd=as3;SslMode=None;Database=" + App.Db + ";"
-                + "CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;"))
-            {
-                c.Open();
-                MySqlCommand cmd = new MySqlCommand(sql, c);
-                for (int i = 0; i < values.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                return System.Convert.ToString(cmd.ExecuteScalar());
-            }
-        }
-
-        public HttpClient LoggedIn()
-        {
-            HttpClient client = App.NewClient();
-            AdminApp.Login(client, "admin", AdminApp.AdminPassword);
-            return client;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace Admin.Tests
         public void FindsACustomerHandsItToTheCallerAndFindsNoneForUnknownText()
         {
             keys.App.Exec("INSERT INTO tblCustomerInfo (AddressType, CompanyName, LastName, City) VALUES (1, 'Lookup Lumber', 'Ng', 'Chur')");
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 client.GetStringAsync("CreateSerialnumber.aspx").Wait();
                 KeysApp.Ajax(client, "CreateSerialnumber", "PrepareLookup", "{\"field\":\"Customer\"}");
@@ -47,7 +47,7 @@ namespace Admin.Tests
         [Fact]
         public void StoresACustomerAddedInTheLookupAndLinksItToTheNewKey()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 client.GetStringAsync("CreateSerialnumber.aspx").Wait();
                 KeysApp.Ajax(client, "CreateSerialnumber", "PrepareLookup", "{\"field\":\"Customer\"}");
@@ -58,7 +58,7 @@ namespace Admin.Tests
                     { "__EVENTTARGET", "lbSave" }, { "ddmbNewFields$r0c1", "Added Alder" }, { "ddmbNewFields$r3c1", "Aarau" }
                 }, string.Empty));
                 string result = KeysApp.Ajax(client, "CreateSerialnumber", "GetLookupResult", "{\"field\":\"Customer\"}");
-                string id = keys.Scalar("SELECT idCustomerInfo FROM tblCustomerInfo WHERE CompanyName = 'Added Alder' AND City = 'Aarau' AND AddressType = 1");
+                string id = keys.App.Scalar("SELECT idCustomerInfo FROM tblCustomerInfo WHERE CompanyName = 'Added Alder' AND City = 'Aarau' AND AddressType = 1");
                 Assert.Equal("{\"value\":\"" + id + "#Added Alder\",\"error\":null}", result);
                 string html = KeysApp.Post(client, "CreateSerialnumber.aspx", client.GetStringAsync("CreateSerialnumber.aspx").Result, new Dictionary<string, string>
                 {
@@ -66,14 +66,14 @@ namespace Admin.Tests
                     { "tbAmount", "1" }, { "tbMaxTries", "2" }, { "hfCustomerResult", id }, { "tbCustomer", "Added Alder" }
                 });
                 string key = Regex.Match(html, "MKWebRF_idWASActivation=(\\d+)").Groups[1].Value;
-                Assert.Equal(id, keys.Scalar("SELECT idxCustomerInfo FROM tblCustomerInfoWASActivation WHERE idxWASActivation = @p0", key));
+                Assert.Equal(id, keys.App.Scalar("SELECT idxCustomerInfo FROM tblCustomerInfoWASActivation WHERE idxWASActivation = @p0", key));
             }
         }
 
         [Fact]
         public void SearchHelpShowsItsTextsAndTheHelpLink()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string page = client.GetStringAsync("SearchHelpInfo.aspx").Result;
                 Assert.Contains("<span id=\"lblBody4\">More in the</span>", page);

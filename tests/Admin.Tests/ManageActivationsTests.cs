@@ -46,7 +46,7 @@ namespace Admin.Tests
             string rows = page.Substring(page.IndexOf(grid + "_g"));
             foreach (string id in ids)
             {
-                int row = Regex.Matches(rows.Substring(0, rows.IndexOf(keys.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", id))), grid + "\\$sel\" value=").Count - 1;
+                int row = Regex.Matches(rows.Substring(0, rows.IndexOf(keys.App.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", id))), grid + "\\$sel\" value=").Count - 1;
                 form.Add(new KeyValuePair<string, string>(Tabs + "$" + grid + "$sel", row.ToString()));
             }
             return client.PostAsync(filter, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
@@ -55,10 +55,10 @@ namespace Admin.Tests
         [Fact]
         public void ListsTheActivationsFiltersThemByKeyAndExportsThem()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateSerialnumberTests.CreateKey(client);
-                string key = keys.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", id);
+                string key = keys.App.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", id);
                 Assert.Contains(key, client.GetStringAsync(Url).Result);
                 string filtered = client.GetStringAsync(Url + "&key=" + key.Substring(0, 11)).Result;
                 Assert.Contains("lblStatus\">1 Activations", filtered);
@@ -71,12 +71,12 @@ namespace Admin.Tests
         [Fact]
         public void LocksTwoSelectedActivationsAtOnceAndSaysSo()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string first = CreateSerialnumberTests.CreateKey(client);
                 string second = CreateSerialnumberTests.CreateKey(client);
                 string answer = Callback(client, "2", "gvMassLockKey", "Lock", new[] { first, second });
-                Assert.Equal("2", keys.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE IsLocked = 1 AND idWASActivation IN (@p0, @p1)", first, second));
+                Assert.Equal("2", keys.App.Scalar("SELECT COUNT(*) FROM tblWASActivation WHERE IsLocked = 1 AND idWASActivation IN (@p0, @p1)", first, second));
                 Assert.Contains("{\"cpMessage\":\"The selected keys were updated.\"}", answer);
                 Assert.Contains("(function (s, e) { if (s.cpMessage) alert(s.cpMessage); })(window['ctl00_MainContent_keyListTabPage_gvMassLockKey']", answer);
             }
@@ -85,16 +85,16 @@ namespace Admin.Tests
         [Fact]
         public void SetsOnlineCheckDaysAndMaximumUsesOfTheSelectedKeyWithNotices()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateSerialnumberTests.CreateKey(client);
                 Assert.Contains("{\"cpMessage\":\"Enter the number of days between online licence checks.\"}", Callback(client, "3", "gvOnlineChecks", "SaveOC", new[] { id }));
                 Assert.Contains("value=\"Save online checks\"", Callback(client, "3", "gvOnlineChecks", "SaveOC", new[] { id }, "txtOnlineCheckVal", "45"));
-                Assert.Equal("45", keys.Scalar("SELECT CheckLicenceDays FROM tblWASActivation WHERE idWASActivation = @p0", id));
+                Assert.Equal("45", keys.App.Scalar("SELECT CheckLicenceDays FROM tblWASActivation WHERE idWASActivation = @p0", id));
                 Callback(client, "5", "gvKeyIDUsage", "SaveMKIU", new[] { id }, "txtKeyIdUsageVal", "5");
-                Assert.Equal("5", keys.Scalar("SELECT MaxTries FROM tblWASActivation WHERE idWASActivation = @p0", id));
+                Assert.Equal("5", keys.App.Scalar("SELECT MaxTries FROM tblWASActivation WHERE idWASActivation = @p0", id));
                 Assert.Equal("Days between online licence checks set to 45|Maximum uses of the key changed from 2 to 5",
-                    keys.Scalar("SELECT GROUP_CONCAT(Text ORDER BY idNotice SEPARATOR '|') FROM tblNotice WHERE idxWASActivation = @p0", id));
+                    keys.App.Scalar("SELECT GROUP_CONCAT(Text ORDER BY idNotice SEPARATOR '|') FROM tblNotice WHERE idxWASActivation = @p0", id));
             }
         }
 
@@ -103,7 +103,7 @@ namespace Admin.Tests
         {
             keys.App.Exec("INSERT INTO tblWASRequest (Projectname, TheKey, RequestTime, Requesttype, Result, Hostname) "
                 + "VALUES ('DemoProject', 'K-M', NOW(), 61, 0, 'METRICS-PC'), ('DemoProject', 'K-M', NOW(), 31, 0, 'ACTIVATING-PC')");
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string url = "ManageActivations.aspx?showgrid=requests&key=K-M";
                 string page = Click(client, url, client.GetStringAsync(url).Result, "ctl00$MainContent$transactionsTabPage", "1");
@@ -116,12 +116,12 @@ namespace Admin.Tests
         [Fact]
         public void LicenceFileKeyLinksToItsKeyPage()
         {
-            using (HttpClient client = keys.LoggedIn())
+            using (HttpClient client = keys.App.LoggedIn())
             {
                 string id = CreateSerialnumberTests.CreateKey(client);
                 keys.App.Exec("INSERT INTO tblLicValueSet (LVSName, Code, Created) VALUES ('linked.lic', 'L-1', NOW())");
                 keys.App.Exec("INSERT INTO tblLVSActivation (idxLicValueSet, idxWASActivation) SELECT MAX(idLicValueSet), @p0 FROM tblLicValueSet", id);
-                string key = keys.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", id);
+                string key = keys.App.Scalar("SELECT Entrykey FROM tblWASActivation WHERE idWASActivation = @p0", id);
                 Assert.Contains("href=\"EditKey.aspx?MKWebRF_idWASActivation=" + id + "&amp; PI=0\">" + key + "</a>",
                     client.GetStringAsync("ManageActivations.aspx?showgrid=licencefiles&key=" + key).Result);
             }

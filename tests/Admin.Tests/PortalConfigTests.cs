@@ -13,17 +13,10 @@ namespace Admin.Tests
             this.app = app;
         }
 
-        private HttpClient LoggedIn()
-        {
-            HttpClient client = app.NewClient();
-            AdminApp.Login(client, "admin", AdminApp.AdminPassword);
-            return client;
-        }
-
         [Fact]
         public void ApplicationSettingsOfThePortalAreSavedAndShownAgain()
         {
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 string html = ConfForm.PostBack(client, "PortalConfig.aspx", "ctl00$hfBtnAction", "saveappconfig",
                     "ctl00$MainContent$portalConfigTabs$tbContactUs", "http://127.0.0.1/contact",
@@ -41,7 +34,7 @@ namespace Admin.Tests
         public void TheFirstSaveStoresThePasswordExpiry()
         {
             app.Exec("DELETE FROM tblCPConfig");
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 ConfForm.PostBack(client, "PortalConfig.aspx", "ctl00$hfBtnAction", "saveappconfig", "ctl00$MainContent$portalConfigTabs$ddlPwdExpiryPeriod", "90");
                 Assert.Equal("90", app.Scalar("SELECT PasswordExpiryPeriod FROM tblCPConfig"));
@@ -51,7 +44,7 @@ namespace Admin.Tests
         [Fact]
         public void AnInvalidLogoAddressIsNotSaved()
         {
-            using (HttpClient client = LoggedIn())
+            using (HttpClient client = app.LoggedIn())
             {
                 string html = ConfForm.PostBack(client, "PortalConfig.aspx", "ctl00$hfBtnAction", "saveappconfig",
                     "ctl00$MainContent$portalConfigTabs$tbLogoEmail", "not-an-address");

@@ -27,13 +27,6 @@ namespace Admin.Tests
             return acct.App.Scalar("SELECT idUser FROM tblUser WHERE Username = @p0", name);
         }
 
-        private HttpClient Admin()
-        {
-            HttpClient client = acct.App.NewClient();
-            AdminApp.Login(client, "admin", AdminApp.AdminPassword);
-            return client;
-        }
-
         // the form of ManageUser as the browser posts it: its fields and the boxes that are checked
         private static string SaveUser(HttpClient client, string url, string html, params string[] values)
         {
@@ -58,7 +51,7 @@ namespace Admin.Tests
         public void ManageUsersListsTheUsersWithEditLinksAndNoNewUserUnderTheBasicLicence()
         {
             string id = NewUser("lister");
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 string html = client.GetStringAsync("ManageUsers.aspx").Result;
                 Assert.Contains("href=\"ManageUser.aspx?MKWebRF_idUser=" + id + "&amp;PI=0\">lister</a>", html);
@@ -73,7 +66,7 @@ namespace Admin.Tests
         public void EditedUserIsSaved()
         {
             string id = NewUser("editor");
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 string url = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
                 string html = SaveUser(client, url, client.GetStringAsync(url).Result,
@@ -92,7 +85,7 @@ namespace Admin.Tests
             const string items = "SELECT COUNT(*) FROM tblAccessListItem i JOIN tblUserAccessList u ON u.idxAccessList = i.idxAccessList WHERE u.idxUser = 1";
             try
             {
-                using (HttpClient client = Admin())
+                using (HttpClient client = acct.App.LoggedIn())
                 {
                     string html = client.GetStringAsync(url).Result;
                     Assert.Equal("This is no valid e-mail address!", AcctApp.Span(SaveUser(client, url, html, P + "tbEmail", "admin@localhost"), "lblError"));
@@ -100,7 +93,7 @@ namespace Admin.Tests
                     html = SaveUser(client, url, client.GetStringAsync(url).Result, P + "tbIPAddress", "10.20.30.40; 127.0.*.*");
                     Assert.Equal("The data has been saved.", AcctApp.Span(html, "lblInfo"));
                 }
-                using (HttpClient client = Admin())
+                using (HttpClient client = acct.App.LoggedIn())
                 {
                     string html = client.GetStringAsync(url).Result;
                     Assert.Contains("value=\"10.20.30.40; 127.0.*.*\"", html);
@@ -124,7 +117,7 @@ namespace Admin.Tests
         {
             string id = NewUser("leaver");
             acct.App.Exec("UPDATE tblUser SET SecretAccessKey = @p0 WHERE idUser = @p1", SelvaLix.Extensions.StringExtension.EncryptString("JBSWY3DPEHPK3PXP"), id);
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 string url = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
                 string html = client.GetStringAsync(url).Result;
@@ -150,7 +143,7 @@ namespace Admin.Tests
         public void EmptyRequiredFieldIsRefused()
         {
             string id = NewUser("blank");
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 string url = "ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0";
                 string html = SaveUser(client, url, client.GetStringAsync(url).Result, P + "tbAlias", "", P + "tbFirstName", "Changed");
@@ -163,7 +156,7 @@ namespace Admin.Tests
         public void TwoProjectsAreAssignedThroughTheSelectionPopup()
         {
             string id = NewUser("assignee");
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 client.GetStringAsync("ManageUser.aspx?MKWebRF_idUser=" + id + "&PI=0").Wait();
                 Call(client, "PrepareMultipleSelection", "{\"field\":\"Projects\"}");
@@ -195,7 +188,7 @@ namespace Admin.Tests
         {
             acct.App.Exec("INSERT INTO AspNetUsers (Id, Email, UserName, FirstName, LastName, IsActive, EmailConfirmed) VALUES ('pu1', 'pia@mail.local', 'pia@mail.local', 'Pia', 'Portal', 1, 1)");
             acct.App.Exec("INSERT INTO tblLinkedEMailAddress (PrimaryEmail, LinkedEmail, EmailConfirmed, InvitationTime) VALUES ('pia@mail.local', 'pia2@mail.local', 1, NOW())");
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 string html = client.GetStringAsync("ManagePortalUsers.aspx").Result;
                 Match block = Regex.Match(html, "__doPostBack\\(&#39;([^&]+)&#39;,&#39;(Custom\\|Block\\|\\d+)&#39;\\)\">Block<");
@@ -218,7 +211,7 @@ namespace Admin.Tests
         public void ChosenGridColumnsAreStoredAndShownChecked()
         {
             string id = NewUser("columns");
-            using (HttpClient client = Admin())
+            using (HttpClient client = acct.App.LoggedIn())
             {
                 // a visit with an unknown user goes back to the list and leaves the page working
                 Assert.EndsWith("/ManageUsers.aspx", client.GetAsync("DisplayFields.aspx?action=manage&idUser=999999").Result.RequestMessage.RequestUri.AbsolutePath);
