@@ -10,8 +10,8 @@ using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Host.SystemWeb;
 using Microsoft.Owin.Security.Cookies;
 using Microsoft.Owin.Security.DataProtection;
-using MySql.Data.MySqlClient;
 using Owin;
+using SelvaLix.Tests;
 using Xunit;
 
 namespace Identity.Tests
@@ -58,52 +58,25 @@ namespace Identity.Tests
     }
 
     /// <summary>A database of its own holding AspNetUsers and AspNetUserLogins as db/AS3.sql creates them; the cookies registered as the portal's start does.</summary>
-    public sealed class IdentityDb : IDisposable
+    public sealed class IdentityDb : OwnDatabase
     {
-        private const string Server = "Server=127.0.0.1;Port=3306;Uid=as3;Pwd=as3;SslMode=None;"
-            + "CommandInterceptors=PelteLinMySQL.NET.MariaDbCollationInterceptor,PelteLin.NET;";
-        private readonly string name = "idtest_" + Guid.NewGuid().ToString("N").Substring(0, 12);
-
-        public string ConnStr => Server + "Database=" + name + ";";
-
         static IdentityDb()
         {
             OwinHttpModule.App.UseCookieAuthentication(new CookieAuthenticationOptions { AuthenticationType = DefaultAuthenticationTypes.ApplicationCookie });
             OwinHttpModule.App.UseTwoFactorSignInCookie(DefaultAuthenticationTypes.TwoFactorCookie, TimeSpan.FromMinutes(5));
         }
 
-        public IdentityDb()
+        public IdentityDb() : base("idtest_")
         {
-            Exec(Server, "create database " + name);
             var schema = File.ReadAllText(SchemaFile());
             foreach (var table in new[] { "AspNetUsers", "AspNetUserLogins" })
             {
                 var ddl = Regex.Match(schema, @"CREATE TABLE " + table + @" \(.*?\) ENGINE=[^;]*;", RegexOptions.Singleline).Value;
-                Exec(ConnStr, ddl);
+                Exec(ddl);
             }
-        }
-
-        private static string SchemaFile()
-        {
-            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!File.Exists(Path.Combine(dir.FullName, "AS3.sln"))) dir = dir.Parent;
-            return Path.Combine(dir.FullName, "db", "AS3.sql");
         }
 
         public PortalUserManager Manager() => new PortalUserManager(ConnStr);
-
-        public void Exec(string sql) => Exec(ConnStr, sql);
-
-        private static void Exec(string connStr, string sql)
-        {
-            using (var conn = new MySqlConnection(connStr))
-            {
-                conn.Open();
-                new MySqlCommand(sql, conn).ExecuteNonQuery();
-            }
-        }
-
-        public void Dispose() => Exec(Server, "drop database if exists " + name);
 
         /// <summary>A request carrying the cookies a previous response set.</summary>
         public static HttpContext Request(HttpContext previous = null)
