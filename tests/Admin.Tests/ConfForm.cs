@@ -10,17 +10,6 @@ namespace Admin.Tests
     /// </summary>
     public static class ConfForm
     {
-        /// <summary>The folder of AS3.sln.</summary>
-        public static string Root()
-        {
-            string root = System.AppContext.BaseDirectory;
-            while (!System.IO.File.Exists(System.IO.Path.Combine(root, "AS3.sln")))
-            {
-                root = System.IO.Path.GetDirectoryName(root.TrimEnd(System.IO.Path.DirectorySeparatorChar));
-            }
-            return root;
-        }
-
         private static string Attr(string tag, string name)
         {
             Match m = Regex.Match(tag, "\\s" + name + "=\"([^\"]*)\"");

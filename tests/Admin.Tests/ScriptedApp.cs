@@ -32,12 +32,19 @@ namespace Admin.Tests
         {
             this.script = script;
             Db = dbPrefix + Guid.NewGuid().ToString("N").Substring(0, 12);
-            root = AppContext.BaseDirectory;
+            root = Root();
+            env["AS3_DB"] = Db;
+        }
+
+        /// <summary>The folder of AS3.sln.</summary>
+        public static string Root()
+        {
+            string root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "AS3.sln")))
             {
                 root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
             }
-            env["AS3_DB"] = Db;
+            return root;
         }
 
         protected static int FreePort()
