@@ -10,9 +10,11 @@ namespace Admin.Tests
     /// The admin app whose seeded project has a licence definition with one module (MOD01, configured for unlock keys), and a second project with
     /// a yes/no module (MOD02), read before the app first loads its projects; plus form helpers for the key and activation pages.
     /// </summary>
-    public sealed class KeysApp
+    public sealed class KeysApp : System.IDisposable
     {
         public AdminApp App { get; } = new AdminApp();
+
+        public void Dispose() => App.Dispose();
 
         public KeysApp()
         {

@@ -9,9 +9,11 @@ namespace Admin.Tests
     /// The admin app whose seeded project has a licence definition with one module, read before the app first
     /// loads its projects, and two request versions.
     /// </summary>
-    public sealed class MetricsApp
+    public sealed class MetricsApp : System.IDisposable
     {
         public AdminApp App { get; } = new AdminApp();
+
+        public void Dispose() => App.Dispose();
 
         public MetricsApp()
         {
