@@ -340,7 +340,8 @@ namespace LpWeb
             res.Keys = res.Returncode == 0 ? keys : "";
         }
 
-        // Records the request and finds the licence entry of its key (dw.act); 0, 3063 for an
+        // Records the request and finds the entry of its key (dw.act): the module entry (Keytype 2)
+        // of the named module, otherwise the licence entry, as in the licence check; 0, 3063 for an
         // unknown project, 3008 when the request cannot be recorded, 3015 for an unknown key.
         private int openLicenceEntry(LPAdvRequest request, int systemtype, out DataWorker dw, out WebProject proj)
         {
@@ -357,7 +358,11 @@ namespace LpWeb
                 dw = null;
                 return 3008;
             }
-            int n = dw.getNumberOfActivationsForCheckLicence(proj.Projectname, request.EntryKey);
+            int n = string.IsNullOrEmpty(request.Modulename) ? 0 : dw.getNumberOfActivations(proj.Projectname, request.Modulename, request.EntryKey, 2);
+            if (n == 0)
+            {
+                n = dw.getNumberOfActivationsForCheckLicence(proj.Projectname, request.EntryKey);
+            }
             if (n <= 0)
             {
                 dw.onlyStoreRequest = true;

@@ -261,22 +261,29 @@ namespace Admin.Tests
         public void UploadedLicenceValuesAreDownloaded()
         {
             Request("ActivateModule", "DemoProject", "KEY-U", "MOD1");
+            string serial = Serial("2", false);
+            Assert.Equal("0", Field(Request("ActivateModule", "DemoProject", serial, "MOD1"), "Returncode"));
+            Assert.Equal("0", Field(Request("ActivateModule", "DemoProject", serial, "MOD1", "pc-2"), "Returncode"));
             string[] items = { LVSBO_Flag, Hex4("1"), Hex4("Pro"), Hex4("MID"), Hex4("MOD1"), Hex4("MOD1--1"), Hex4("5") };
             string lic = PelteLin64.encryptBase64(Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Join("\0", items))), "");
-            Func<string, XElement[]> req = key => new[] { new XElement(Ns + "request", new XElement(Ns + "Projectname", "DemoProject"),
-                new XElement(Ns + "EntryKey", key), new XElement(Ns + "LicData", lic)) };
-            Assert.Equal("0", (string)Soap("UploadLic", req("KEY-U")));
-            Assert.Equal("3015", (string)Soap("UploadLic", req("KEY-NONE")));
+            Func<string, string, XElement[]> req = (key, module) => new[] { new XElement(Ns + "request", new XElement(Ns + "Projectname", "DemoProject"),
+                new XElement(Ns + "Modulename", module), new XElement(Ns + "EntryKey", key), new XElement(Ns + "LicData", lic)) };
+            Assert.Equal("3015", (string)Soap("UploadLic", req("KEY-NONE", "MOD1")));
 
-            string values = "";
-            for (int i = 0; i < 20 && !values.Contains(Hex4("MOD1--1")); i++)
+            // The licence entry of a key (Keytype 3), and the module entry (Keytype 2) of a serial made in the admin app.
+            foreach (string[] entry in new[] { new[] { "KEY-U", "" }, new[] { serial, "MOD1" } })
             {
-                System.Threading.Thread.Sleep(250); // the values are written after the commit
-                XElement down = Soap("DownloadLic", req("KEY-U"));
-                Assert.Equal("0", Field(down, "Returncode"));
-                values = PelteLin64.decode64(PelteLin64.decryptBase64(Field(down, "licData"), ""));
+                Assert.Equal("0", (string)Soap("UploadLic", req(entry[0], entry[1])));
+                string values = "";
+                for (int i = 0; i < 20 && !values.Contains(Hex4("MOD1--1")); i++)
+                {
+                    System.Threading.Thread.Sleep(250); // the values are written after the commit
+                    XElement down = Soap("DownloadLic", req(entry[0], entry[1]));
+                    Assert.Equal("0", Field(down, "Returncode"));
+                    values = PelteLin64.decode64(PelteLin64.decryptBase64(Field(down, "licData"), ""));
+                }
+                Assert.Equal(items, values.Split('\0'));
             }
-            Assert.Equal(items, values.Split('\0'));
         }
 
         private const string LVSBO_Flag = "$##$ID4##$$#$";
