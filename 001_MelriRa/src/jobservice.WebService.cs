@@ -358,11 +358,7 @@ namespace LpWeb
                 dw = null;
                 return 3008;
             }
-            int n = string.IsNullOrEmpty(request.Modulename) ? 0 : dw.getNumberOfActivations(proj.Projectname, request.Modulename, request.EntryKey, 2);
-            if (n == 0)
-            {
-                n = dw.getNumberOfActivationsForCheckLicence(proj.Projectname, request.EntryKey);
-            }
+            int n = dw.getNumberOfActivationsForRequest(proj.Projectname, request.EntryKey);
             if (n <= 0)
             {
                 dw.onlyStoreRequest = true;

@@ -193,6 +193,16 @@ namespace SelvaLix.service
 			return iRet;
 		}
 		/// <summary>
+		/// The entry of the key that a request is checked against: the module entry (Keytype 2) of the
+		/// request's module, or the licence entry (Keytype 3) when the key has none. Counts as
+		/// getNumberOfActivations.
+		/// </summary>
+		public int getNumberOfActivationsForRequest(string project, string entrykey)
+		{
+			int iRet = string.IsNullOrEmpty(req_bo.request.ModuleID) ? 0 : getNumberOfActivations(project, req_bo.request.ModuleID, entrykey, 2);
+			return iRet == 0 ? getNumberOfActivationsForCheckLicence(project, entrykey) : iRet;
+		}
+		/// <summary>
 		/// Writes activation, slot, link, answers, acknowledge and lic-value updates in one
 		/// transaction, then the request. The order matters because the slot needs the activation
 		/// id and the link needs both ids. Any step failure sets 3008 and rolls back, and a new
@@ -691,13 +701,7 @@ namespace SelvaLix.service
 
 			try
 			{
-				// The module entry (Keytype 2) of the requested module is the one to check; the
-				// licence entry (Keytype 3) only when the key has none.
-				int iNoForResult = string.IsNullOrEmpty(req_bo.request.ModuleID) ? 0 : getNumberOfActivations(project, req_bo.request.ModuleID, entrykey, 2);
-				if (iNoForResult == 0)
-				{
-					iNoForResult = getNumberOfActivationsForCheckLicence(project, entrykey);
-				}
+				int iNoForResult = getNumberOfActivationsForRequest(project, entrykey);
 				if (iNoForResult >= 0)
 				{
 					if (iNoForResult == 0)
