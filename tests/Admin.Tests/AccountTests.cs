@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using OtpNet;
@@ -128,8 +127,7 @@ namespace Admin.Tests
                 using (HttpClient client = acct.App.NewClient())
                 {
                     string form = client.GetStringAsync("Login.aspx").Result;
-                    Dictionary<string, string> fields = Regex.Matches(form, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
-                        .ToDictionary(m => m.Groups[1].Value, m => System.Net.WebUtility.HtmlDecode(m.Groups[2].Value));
+                    Dictionary<string, string> fields = ScriptedApp.HiddenFields(form);
                     fields["__EVENTTARGET"] = "lbRequestPassword";
                     fields["tbEmail"] = "forgot@localhost";
                     HttpResponseMessage res = client.PostAsync("Login.aspx", new FormUrlEncodedContent(fields)).Result;
@@ -169,8 +167,7 @@ namespace Admin.Tests
                     string html = res.Content.ReadAsStringAsync().Result;
                     Assert.Equal("Maintenance", AcctApp.Span(html, "lblHead"));
                     Assert.Contains("display:none", Regex.Match(html, "<input[^>]*id=\"btnReject\"[^>]*>").Value.Replace(" ", ""));
-                    Dictionary<string, string> fields = Regex.Matches(html, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\"").Cast<Match>()
-                        .ToDictionary(m => m.Groups[1].Value, m => System.Net.WebUtility.HtmlDecode(m.Groups[2].Value));
+                    Dictionary<string, string> fields = ScriptedApp.HiddenFields(html);
                     fields["btnOk"] = "OK";
                     res = client.PostAsync("Notification.aspx", new FormUrlEncodedContent(fields)).Result;
                     Assert.EndsWith("/Start.aspx", res.RequestMessage.RequestUri.AbsolutePath);

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Http;
-using System.Text.RegularExpressions;
 using Xunit;
 
 // One collection at a time, and no thread limit: the tests block on HTTP calls, which with a limited
@@ -61,11 +59,7 @@ namespace Admin.Tests
         public static HttpResponseMessage Login(HttpClient client, string user, string password)
         {
             string form = client.GetStringAsync("Login.aspx").Result;
-            Dictionary<string, string> fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(form, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-            {
-                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
-            }
+            Dictionary<string, string> fields = HiddenFields(form);
             fields["tbUsername"] = user;
             fields["tbPassword"] = password;
             fields["Login"] = "Login";

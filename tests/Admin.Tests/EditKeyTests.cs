@@ -16,11 +16,6 @@ namespace Admin.Tests
             this.keys = keys;
         }
 
-        private static string Click(HttpClient client, string url, string page, string target, string argument)
-        {
-            return KeysApp.Post(client, url, page, new Dictionary<string, string> { { "__EVENTTARGET", target }, { "__EVENTARGUMENT", argument } });
-        }
-
         private static string Grid(string html, string id)
         {
             return Regex.Replace(Regex.Replace(Regex.Match(html, id + "_g.*?</table>", RegexOptions.Singleline).Value, "<[^>]+>", " "), "\\s+", " ");
@@ -34,7 +29,7 @@ namespace Admin.Tests
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + CreateSerialnumberTests.CreateKey(client) + "&PI=0";
                 string page = client.GetStringAsync(url).Result;
                 Assert.Contains("<td id=\"key_Projectname\">DemoProject</td>", page);
-                string grid = Grid(Click(client, url, page, Tabs, "4"), "gvAnalyseKey");
+                string grid = Grid(KeysApp.Click(client, url, page, Tabs, "4"), "gvAnalyseKey");
                 Assert.Contains("Key type Serial number", grid);
                 Assert.Contains("Module MOD01 - Main module", grid);
             }
@@ -60,7 +55,7 @@ namespace Admin.Tests
             using (HttpClient client = keys.App.LoggedIn())
             {
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + CreateSerialnumberTests.CreateKey(client) + "&PI=0";
-                string form = Click(client, url, client.GetStringAsync(url).Result, Tabs, "6");
+                string form = KeysApp.Click(client, url, client.GetStringAsync(url).Result, Tabs, "6");
                 Dictionary<string, string> fields = new Dictionary<string, string>
                 {
                     { "editKeyTabPage$customerNameTextBox", "ACME" }, { "editKeyTabPage$EmailTextBox", "it@acme.test" }, { "editKeyTabPage$btnSave", "Save" }
@@ -84,20 +79,16 @@ namespace Admin.Tests
                 keys.App.Exec("INSERT INTO tblWASActivationSlot (idxWASActivation, idxRequestOfLastActivation, Hostname, Hosttype, NoOfActivations, Active) "
                     + "SELECT @p0, MAX(idWASRequest), 'PC-ONE', 0, 1, 1 FROM tblWASRequest", id);
                 string url = "EditKey.aspx?MKWebRF_idWASActivation=" + id + "&PI=0";
-                string usage = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
+                string usage = KeysApp.Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
                 Assert.Contains("PC-ONE Windows 10.0.0.1", Grid(usage, "gvDeactivate"));
-                Dictionary<string, string> export = new Dictionary<string, string>();
-                foreach (Match m in Regex.Matches(usage, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                {
-                    export[m.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
-                }
+                Dictionary<string, string> export = ScriptedApp.HiddenFields(usage);
                 export[Tabs + "$btnGenExport"] = "Export";
                 HttpResponseMessage xlsx = client.PostAsync(url, new FormUrlEncodedContent(export)).Result;
                 Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(xlsx.Content.ReadAsByteArrayAsync().Result, 0, 2));
-                string after = Click(client, url, usage, Tabs + "$gvDeactivate", "Delete|0");
+                string after = KeysApp.Click(client, url, usage, Tabs + "$gvDeactivate", "Delete|0");
                 Assert.Contains("The installation was deactivated.", after);
                 Assert.DoesNotContain("PC-ONE", Grid(after, "gvDeactivate"));
-                string again = Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
+                string again = KeysApp.Click(client, url, client.GetStringAsync(url).Result, Tabs, "3");
                 Assert.DoesNotContain("PC-ONE", Grid(again, "gvDeactivate"));
                 Assert.Contains("Deactivate license:", keys.App.Scalar("SELECT Text FROM tblNotice WHERE idxWASActivation = @p0", id));
             }

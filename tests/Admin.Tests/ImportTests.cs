@@ -1,8 +1,6 @@
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
 using System.Text;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Admin.Tests
@@ -24,9 +22,9 @@ namespace Admin.Tests
         {
             string page = client.GetStringAsync("Import.aspx").Result;
             MultipartFormDataContent form = new MultipartFormDataContent();
-            foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            foreach (KeyValuePair<string, string> field in ScriptedApp.HiddenFields(page))
             {
-                form.Add(new StringContent(WebUtility.HtmlDecode(m.Groups[2].Value)), m.Groups[1].Value);
+                form.Add(new StringContent(field.Value), field.Key);
             }
             Dictionary<string, string> values = new Dictionary<string, string>
             {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -35,16 +34,24 @@ namespace Admin.Tests
         /// </summary>
         public static string Post(HttpClient client, string url, string page, Dictionary<string, string> values, string prefix = "ctl00$MainContent$")
         {
-            Dictionary<string, string> fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-            {
-                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
-            }
+            return client.PostAsync(url, new FormUrlEncodedContent(Form(page, values, prefix))).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>The fields that Post sends: the page's hidden fields plus the given ones.</summary>
+        public static Dictionary<string, string> Form(string page, Dictionary<string, string> values, string prefix = "ctl00$MainContent$")
+        {
+            Dictionary<string, string> fields = ScriptedApp.HiddenFields(page);
             foreach (KeyValuePair<string, string> kv in values)
             {
                 fields[kv.Key.StartsWith("ctl00$") || kv.Key.StartsWith("__") ? kv.Key : prefix + kv.Key] = kv.Value;
             }
-            return client.PostAsync(url, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result;
+            return fields;
+        }
+
+        /// <summary>Posts the page back as a click on target with the given event argument; the HTML of the answer.</summary>
+        public static string Click(HttpClient client, string url, string page, string target, string argument)
+        {
+            return Post(client, url, page, new Dictionary<string, string> { { "__EVENTTARGET", target }, { "__EVENTARGUMENT", argument } });
         }
 
         public static string Ajax(HttpClient client, string type, string method, string json)

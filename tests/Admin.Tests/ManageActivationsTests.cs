@@ -17,24 +17,19 @@ namespace Admin.Tests
             this.keys = keys;
         }
 
-        private static string Click(HttpClient client, string url, string page, string target, string argument)
-        {
-            return KeysApp.Post(client, url, page, new Dictionary<string, string> { { "__EVENTTARGET", target }, { "__EVENTARGUMENT", argument } });
-        }
-
         /// <summary>
         /// Opens the tab of the grid, ticks the rows of the given activations and sends the grid's callback; the answer.
         /// </summary>
         private string Callback(HttpClient client, string tab, string grid, string argument, string[] ids, string field = null, string value = null)
         {
             string filter = Url + "&project=DemoProject";
-            string page = Click(client, filter, client.GetStringAsync(filter).Result, Tabs, tab);
+            string page = KeysApp.Click(client, filter, client.GetStringAsync(filter).Result, Tabs, tab);
             List<KeyValuePair<string, string>> form = new List<KeyValuePair<string, string>>();
-            foreach (Match m in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            foreach (KeyValuePair<string, string> hidden in ScriptedApp.HiddenFields(page))
             {
-                if (m.Groups[1].Value != "__EVENTTARGET" && m.Groups[1].Value != "__EVENTARGUMENT")
+                if (hidden.Key != "__EVENTTARGET" && hidden.Key != "__EVENTARGUMENT")
                 {
-                    form.Add(new KeyValuePair<string, string>(m.Groups[1].Value, System.Net.WebUtility.HtmlDecode(m.Groups[2].Value)));
+                    form.Add(hidden);
                 }
             }
             form.Add(new KeyValuePair<string, string>("__EVENTTARGET", Tabs + "$" + grid));
@@ -106,7 +101,7 @@ namespace Admin.Tests
             using (HttpClient client = keys.App.LoggedIn())
             {
                 string url = "ManageActivations.aspx?showgrid=requests&key=K-M";
-                string page = Click(client, url, client.GetStringAsync(url).Result, "ctl00$MainContent$transactionsTabPage", "1");
+                string page = KeysApp.Click(client, url, client.GetStringAsync(url).Result, "ctl00$MainContent$transactionsTabPage", "1");
                 string grid = Regex.Match(page, "gvMetricsTransactions_g.*?</table>", RegexOptions.Singleline).Value;
                 Assert.Contains("METRICS-PC", grid);
                 Assert.DoesNotContain("ACTIVATING-PC", grid);

@@ -18,21 +18,7 @@ namespace Admin.Tests
         {
             string page = client.GetStringAsync(url).Result;
             Dictionary<string, string> fields = new Dictionary<string, string> { { "ctl00$hfBtnAction", "save" }, { "tbNotice", text } };
-            return client.PostAsync(url, new FormUrlEncodedContent(FormOf(page, fields))).Result;
-        }
-
-        private static Dictionary<string, string> FormOf(string page, Dictionary<string, string> values)
-        {
-            Dictionary<string, string> form = new Dictionary<string, string>();
-            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-            {
-                form[m.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
-            }
-            foreach (KeyValuePair<string, string> kv in values)
-            {
-                form[kv.Key.StartsWith("ctl00$") ? kv.Key : "ctl00$MainContent$" + kv.Key] = kv.Value;
-            }
-            return form;
+            return client.PostAsync(url, new FormUrlEncodedContent(KeysApp.Form(page, fields))).Result;
         }
 
         [Fact]

@@ -47,6 +47,18 @@ namespace Admin.Tests
             return root;
         }
 
+        /// <summary>The hidden fields of a Web Forms page (view state, event target and the like), values decoded.</summary>
+        public static Dictionary<string, string> HiddenFields(string html)
+        {
+            Dictionary<string, string> fields = new Dictionary<string, string>();
+            foreach (System.Text.RegularExpressions.Match m in System.Text.RegularExpressions.Regex.Matches(html,
+                "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
+            {
+                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            }
+            return fields;
+        }
+
         protected static int FreePort()
         {
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);

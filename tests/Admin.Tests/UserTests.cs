@@ -162,11 +162,7 @@ namespace Admin.Tests
                 Call(client, "PrepareMultipleSelection", "{\"field\":\"Projects\"}");
                 string popup = client.GetStringAsync("FormMultipleSelection.aspx").Result;
                 Assert.Contains("DemoProject - Demo project", popup);
-                Dictionary<string, string> fields = new Dictionary<string, string>();
-                foreach (Match m in Regex.Matches(popup, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                {
-                    fields[m.Groups[1].Value] = System.Net.WebUtility.HtmlDecode(m.Groups[2].Value);
-                }
+                Dictionary<string, string> fields = ScriptedApp.HiddenFields(popup);
                 fields["multiSel$cb0"] = "on";
                 fields["multiSel$cb1"] = "on";
                 fields["btnSelect"] = "OK";

@@ -42,9 +42,7 @@ namespace Portal.Tests
         public static HttpResponseMessage Post(HttpClient client, string url, string button, params string[] nameValues)
         {
             string form = client.GetStringAsync(url).Result;
-            var fields = new Dictionary<string, string>();
-            foreach (Match m in Regex.Matches(form, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
-                fields[m.Groups[1].Value] = WebUtility.HtmlDecode(m.Groups[2].Value);
+            var fields = HiddenFields(form);
             foreach (Match m in Regex.Matches(form, "<select[^>]* name=\"([^\"]+)\"[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {
                 Match option = Regex.Match(m.Groups[2].Value, "<option value=\"([^\"]*)\" selected");
