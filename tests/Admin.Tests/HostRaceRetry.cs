@@ -9,7 +9,9 @@ namespace Admin.Tests
 {
     /// <summary>
     /// Sends a request once more when the host answers it with Mono's "Unable to reset abort because no abort was requested"
-    /// (a race of fastcgi-mono-server4, about 1 request in 40 after a redirect); after a followed redirect, the GET that met it.
+    /// (a race of fastcgi-mono-server4, about 1 request in 40 after a redirect), or with a page that shows "Thread was being
+    /// aborted." (the same race: the abort of an earlier redirect met a page's outgoing call, which showed its message);
+    /// after a followed redirect, the GET that met it.
     /// </summary>
     public class HostRaceRetry : DelegatingHandler
     {
@@ -19,8 +21,9 @@ namespace Admin.Tests
         {
             Uri sent = request.RequestUri;
             HttpResponseMessage response = await base.SendAsync(request, cancellationToken).ConfigureAwait(false);
-            if (response.StatusCode != HttpStatusCode.InternalServerError
-                || !(await response.Content.ReadAsStringAsync().ConfigureAwait(false)).Contains("Unable to reset abort because no abort was requested"))
+            string body = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            if (!(response.StatusCode == HttpStatusCode.InternalServerError && body.Contains("Unable to reset abort because no abort was requested"))
+                && !body.Contains("Thread was being aborted."))
             {
                 return response;
             }
