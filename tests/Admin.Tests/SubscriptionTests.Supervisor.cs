@@ -49,7 +49,8 @@ namespace Admin.Tests
             {
                 string html = ConfForm.PostBack(client, "UpdateSubscription.aspx?subscriptionid=5004&productid=112776&runningno=1&cid=EUR",
                     "ctl00$MainContent$productIdComboBox", "1", "ctl00$MainContent$btnChange", "Change");
-                Assert.Contains("(400) Bad Request", html);
+                Assert.Equal("The remote server returned an error: (400) Bad Request.", // the page's message, first in its content
+                    System.Text.RegularExpressions.Regex.Match(html, "<div class=\"content\">\\s*([^<]*?)\\s*<").Groups[1].Value);
             }
         }
 
