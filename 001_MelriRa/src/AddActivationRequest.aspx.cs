@@ -14,7 +14,7 @@ public class ManuallyRequestField
     private int iLanguageID;
     private bool bIsRequired;
 
-    static string sLanguage;
+    private string sLanguage;
 
     public ManuallyRequestField()
     {
