@@ -253,8 +253,11 @@ public partial class CompanyInformationView : ActivationServerPage
         {
             this.Upload();
             string postedName = this.uploadLogo.PostedFile.FileName;
-            string logo = Server.MapPath("pagecontent/img/" + GetUploadFileName(postedName));
-            storeLogo = CompanyInformationService.storeLogo(ASConfiguration.ConnectionString, logo, compInfo);
+            if (IsAllowedLogoFile(postedName))
+            {
+                string logo = Server.MapPath("pagecontent/img/" + GetUploadFileName(postedName));
+                storeLogo = CompanyInformationService.storeLogo(ASConfiguration.ConnectionString, logo, compInfo);
+            }
         }
         compInfo.CompanyName = tbCompanyName.Text;
 		compInfo.Timezone = ddlTimezone.SelectedValue;
@@ -306,6 +309,13 @@ public partial class CompanyInformationView : ActivationServerPage
                 log.Debug("Upload file: " + filePath);
 
                 string filename = GetUploadFileName(filePath);
+                if (!IsAllowedLogoFile(filename))
+                {
+                    log.Error("Upload file type not allowed: " + filename);
+                    lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
+                    lblError.Visible = true;
+                    return;
+                }
                 // Speichern des Files im Verzeichnis /pagecontent/img
                 this.uploadLogo.PostedFile.SaveAs(Server.MapPath(".\\pagecontent\\img\\") + filename);
             }
@@ -327,6 +337,14 @@ public partial class CompanyInformationView : ActivationServerPage
     private static string GetUploadFileName(string postedName)
     {
         return postedName.Substring(postedName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
+    }
+
+    private static bool IsAllowedLogoFile(string postedName)
+    {
+        string name = GetUploadFileName(postedName);
+        int dot = name.LastIndexOf('.');
+        string ext = dot < 0 ? String.Empty : name.Substring(dot).ToLowerInvariant();
+        return ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".gif" || ext == ".bmp";
     }
 
 	private void DeleteImage()
