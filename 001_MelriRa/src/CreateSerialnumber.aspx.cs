@@ -974,8 +974,15 @@ public class CreateSerialnumber : MKWeb.ActivationServerPage
 
                         LPWebFrontend.ForceDownload(Response, filenameWithPath, fileName2);
                     }
-                    catch
+                    catch (System.Threading.ThreadAbortException)
                     {
+                        throw;
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("Error creating key list file: ", ex);
+                        this.lblError.Text = ex.Message;
+                        this.lblError.Visible = true;
                     }
                 }
                 else
