@@ -1163,7 +1163,7 @@ WHERE Modified IS NULL AND idWASActivation = {0}", ActivationIdForSql());
             string idWasRequest = Convert.ToString(gvDeactivate.GetRowValues(e.VisibleIndex, "idWASRequest"));
             string ipAddress = Convert.ToString(gvDeactivate.GetRowValues(e.VisibleIndex, "IPAddress"));
             string hostName = Convert.ToString(gvDeactivate.GetRowValues(e.VisibleIndex, "Hostname"));
-            e.Cell.Attributes.Add("onclick", "deactivateOk('" + idWasRequest + "', '" + ipAddress + "', '" + hostName + "')");
+            e.Cell.Attributes.Add("onclick", "deactivateOk('" + HttpUtility.JavaScriptStringEncode(idWasRequest) + "', '" + HttpUtility.JavaScriptStringEncode(ipAddress) + "', '" + HttpUtility.JavaScriptStringEncode(hostName) + "')");
             e.Cell.HorizontalAlign = HorizontalAlign.Left;
         }
     }
@@ -1328,6 +1328,7 @@ WHERE Modified IS NULL AND idWASActivation = {0}", ActivationIdForSql());
     {
         if (e.Parameters == "Delete")
         {
+            if (!IsUserValid(lpwebfrontend, "dlu")) return;
             List<object> slctValues = gvDeactivate.GetSelectedFieldValues("idWASRequest", "idWASActivation", "idWASActivationSlot");
             bool deactRes = true;
             if (slctValues.Count > 0)
