@@ -163,7 +163,7 @@ namespace LpWeb
             Process proc = null;
             if (ret == 0)
             {
-                String casParams = "-o " + orderfilename + " -c " + algconfig + " -xk " + outputKeyFilename + " -l " + logfilename + " -xml yes -xl " + outputLicFilename;
+                String casParams = "-o \"" + orderfilename + "\" -c \"" + algconfig + "\" -xk \"" + outputKeyFilename + "\" -l \"" + logfilename + "\" -xml yes -xl \"" + outputLicFilename + "\"";
 
                 // -tck adds the current time, scrambled by SWUtil.
                 casParams = casParams + " -tck " + SWUtil.scrambleTimestamp(DateTime.Now, "TIMESTAMP_SCRAMBLE_KEY", 5);
