@@ -136,8 +136,11 @@ public class LicenceInformation : ActivationServerPage
         catch (Exception ex)
         {
             log.Error("LicenseInformation.Page_Load causes an exception: ", ex);
-            lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
-            lblError.Visible = true;
+            if (lpwebfrontend != null)
+            {
+                lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
+                lblError.Visible = true;
+            }
         }
     }
 
