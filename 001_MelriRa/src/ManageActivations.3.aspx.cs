@@ -13,7 +13,7 @@ public class ManuallyActivationField
     private int iLanguageID;
     private bool bIsRequired;
 
-    static string sLanguage;
+    string sLanguage;
 
     public ManuallyActivationField()
     {
