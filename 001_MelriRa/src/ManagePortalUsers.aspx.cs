@@ -359,6 +359,11 @@ public partial class ManagePortalUsers : ActivationServerPage
         try
         {
             lpwebfrontend = (MelriRa.LPWebFrontend)Session["LPWebFrontend"];
+            if (lpwebfrontend == null)
+            {
+                Response.Redirect("Start.aspx?access=denied", false);
+                return;
+            }
             lblError.Visible = false;
             lblError.Text = "";
             
