@@ -408,8 +408,11 @@ public partial class ManageUsers : ActivationServerPage
         catch (Exception ex)
         {
             log.Error("ManageUsers.Page_Load causes an exception: ", ex);
-            lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
-            lblError.Visible = true;
+            if (lpwebfrontend != null)
+            {
+                lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
+                lblError.Visible = true;
+            }
         }
     }
 }
