@@ -479,9 +479,9 @@ namespace MelriRa
                 // 0 means no timeout in Connector/NET. The nested per-entry subqueries can run
                 // long.
                 cmd.CommandTimeout = 0;
-                // Start and end go out as yyyy-MM-dd text, so their time of day is dropped.
+                // Start goes out as yyyy-MM-dd text; end keeps its time of day.
                 cmd.Parameters.AddWithValue("@start", start.ToString("yyyy-MM-dd"));
-                cmd.Parameters.AddWithValue("@end", end.ToString("yyyy-MM-dd"));
+                cmd.Parameters.AddWithValue("@end", end);
                 cmd.Parameters.AddWithValue("@project", project);
                 cmd.Parameters.AddWithValue("@module", module);
                 cmd.Parameters.AddWithValue("@version", version);
@@ -792,35 +792,35 @@ namespace MelriRa
                         {
                             gs.maxValue = gsd.fist;
                         }
-                        else if (gsd.acmm > gs.maxValue)
+                        if (gsd.acmm > gs.maxValue)
                         {
                             gs.maxValue = gsd.acmm;
                         }
-                        else if (gsd.eist > gs.maxValue)
+                        if (gsd.eist > gs.maxValue)
                         {
                             gs.maxValue = gsd.eist;
                         }
-                        else if (gsd.fivd > gs.maxValue)
+                        if (gsd.fivd > gs.maxValue)
                         {
                             gs.maxValue = gsd.fivd;
                         }
-                        else if (gsd.fiva > gs.maxValue)
+                        if (gsd.fiva > gs.maxValue)
                         {
                             gs.maxValue = gsd.fiva;
                         }
-                        else if (gsd.acam > gs.maxValue)
+                        if (gsd.acam > gs.maxValue)
                         {
                             gs.maxValue = gsd.acam;
                         }
 
 
-                        if ((gsd.damm * -1) < gs.minValue)
+                        if (gsd.damm < gs.minValue)
                         {
-                            gs.minValue = (gsd.damm * -1);
+                            gs.minValue = gsd.damm;
                         }
-                        else if ((gsd.daam * -1) < gs.minValue)
+                        if (gsd.daam < gs.minValue)
                         {
-                            gs.minValue = (gsd.daam * -1);
+                            gs.minValue = gsd.daam;
                         }
                     }
 
