@@ -522,23 +522,22 @@ namespace MelriRa
 
         public static bool IsDemoHostingAndUser(LPWASUser user)
         {
+            bool isDemo = false;
             try
             {
-                // Computed once and cached for the app domain. The user passed on the first call
-                // decides the result for all later callers.
-                if (_isDemo == null)
+                // Computed on each call for the user passed in.
                 {
-                    _isDemo = (ASConfiguration.MirageId == "9999999" || ASConfiguration.MirageId == "lptest") && user.getFieldByName("Username").AsString.ToLower().StartsWith("demo");
+                    isDemo = (ASConfiguration.MirageId == "9999999" || ASConfiguration.MirageId == "lptest") && user.getFieldByName("Username").AsString.ToLower().StartsWith("demo");
                 }
             }
             catch (Exception e)
 
             {
                 log.Error("IsDemoHostingAndUser caused an exception:", e);
-                // A null user or a missing Username field ends here and caches false.
-                _isDemo = false;
+                // A null user or a missing Username field ends here and gives false.
+                isDemo = false;
             }
-            return _isDemo.Value;
+            return isDemo;
         }
 
         // Constants
