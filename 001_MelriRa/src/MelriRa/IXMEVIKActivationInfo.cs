@@ -158,8 +158,10 @@ namespace MelriRa
 				strWriter.WriteLine("<td>"+LanguageCollection.getTextForID(lpwebfrontend.Language,36)+":</td>");
 				if(sMaxTries!="")
 					strWriter.WriteLine("<td>"+sMaxTries+"</td>");
-				else
+				else if(sKeyType!="")
 					strWriter.WriteLine("<td>"+lpwebfrontend.getMaxTries(sProjectname,Convert.ToInt32(sKeyType)) +"</td>");
+				else
+					strWriter.WriteLine("<td></td>");
 				strWriter.WriteLine("</tr>");
 				strWriter.WriteLine("<tr class='InfoBoxLine'><td colspan='2'></td></tr>");
 				Elements++;
