@@ -174,6 +174,7 @@ namespace MelriRa
                                 log.Debug("more than one user found for email: " + tbEmail.Text);
                                 lblError.Text = LanguageCollection.getTextForID(this.lpwebfrontend.Language, 342);
                                 lblError.Visible = true;
+                                blnRes = false;
                             }
                         }
                         else
@@ -181,6 +182,7 @@ namespace MelriRa
                             log.Debug("no user found for email: " + tbEmail.Text);
                             lblError.Text = LanguageCollection.getTextForID(this.lpwebfrontend.Language, 308);
                             lblError.Visible = true;
+                            blnRes = false;
                         }
                     }
                     catch (Exception ex)
@@ -621,7 +623,7 @@ namespace MelriRa
                                     else
                                     {
                                         object objORGIN = Session["OriginURL"];
-                                        if (objORGIN != null && !string.IsNullOrEmpty(objORGIN.ToString()) && objORGIN.ToString().ToLower().IndexOf("lookup.aspx") < 0)
+                                        if (objORGIN != null && !string.IsNullOrEmpty(objORGIN.ToString()) && objORGIN.ToString().ToLower().IndexOf("lookup.aspx") < 0 && IsLocalRedirect(Request.Url, objORGIN.ToString()))
                                         {
                                             log.Debug("redirect to " + objORGIN.ToString());
                                             Session.Remove("OriginURL");
@@ -773,6 +775,14 @@ namespace MelriRa
             }
             else
             return result;
+        }
+
+        internal static bool IsLocalRedirect(Uri current, string url)
+        {
+            Uri target;
+            if (!Uri.TryCreate(current, url, out target)) return false;
+            return (target.Scheme == Uri.UriSchemeHttp || target.Scheme == Uri.UriSchemeHttps)
+                && string.Equals(target.Host, current.Host, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
