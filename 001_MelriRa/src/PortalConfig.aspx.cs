@@ -176,17 +176,19 @@ public partial class PortalConfig : ActivationServerPage
             else
             {
                 log.Debug("Access Denied!");
-                // Denied users are sent back to this same page with access=denied.
-                Response.Redirect("PortalConfig.aspx?access=denied");
+                // Denied users are sent to Start with access=denied, as on the other pages.
+                Response.Redirect("Start.aspx?access=denied");
             }
         }
         catch (Exception ex)
         {
             log.Error("PortalConfig.Page_Load causes an exception: ", ex);
-            // If the session holds no frontend, lpwebfrontend is null here and this line throws
-            // too.
-            this.lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
-            this.lblError.Visible = true;
+            // If the session holds no frontend, no localized error text can be shown.
+            if (lpwebfrontend != null)
+            {
+                this.lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
+                this.lblError.Visible = true;
+            }
         }
     }
 
