@@ -146,6 +146,10 @@ public partial class RecoveryCodes : ActivationServerPage
                     else
                     {
                         log.Error("Recovery Codes save failed");
+                        lpwebfrontend.User4Settings.User.RecoveryCodesOpen = null;
+                        lpwebfrontend.userloggedin.User.RecoveryCodesOpen = null;
+                        lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
+                        lblError.Visible = true;
                     }
                 }
             }
