@@ -78,7 +78,7 @@ public partial class TwoFactorAuth : ActivationServerPage
                 
                 string Username = lpwebfrontend.userloggedin.User.Username;
                 string SecretAccessKeyOpen = lpwebfrontend.userloggedin.User.SecretAccessKeyOpen;
-                hfSecretAccessKey.Value = SecretAccessKeyOpen;
+                hfSecretAccessKey.Value = string.Empty;
 
                 if (string.IsNullOrEmpty(SecretAccessKeyOpen))
                 {
@@ -99,10 +99,9 @@ public partial class TwoFactorAuth : ActivationServerPage
                     imgQrCode.ImageUrl = qrCodeImageUrl;
                     lblManualSetupCode.Text = manualEntryKey;
 
+                    // Set the viewstate after posting 
+                    ViewState["SecretAccessKeyOpen"] = SecretAccessKeyOpen;
                 }
-
-                // Set the viewstate after posting 
-                ViewState["SecretAccessKeyOpen"] = SecretAccessKeyOpen;
 
             }
             else
@@ -135,7 +134,9 @@ public partial class TwoFactorAuth : ActivationServerPage
         try
         {
             TwoFactorAuthenticator tfa = new TwoFactorAuthenticator();
-            string SecretAccessKeyOpen = Convert.ToString(ViewState["SecretAccessKeyOpen"]);
+            string SecretAccessKeyOpen = string.IsNullOrEmpty(lpwebfrontend.userloggedin.User.SecretAccessKeyOpen)
+                ? Convert.ToString(ViewState["SecretAccessKeyOpen"])
+                : lpwebfrontend.userloggedin.User.SecretAccessKeyOpen;
 
             bool validPin = tfa.ValidateTwoFactorPIN(SecretAccessKeyOpen, txtCode.Text);
 
