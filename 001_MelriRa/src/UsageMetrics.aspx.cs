@@ -88,12 +88,26 @@ public partial class UsageMetrics : ActivationServerPage
         hfUserId.Value = lpwebfrontend.userloggedin.User.idUser.ToString();
     }
 
+    /// <summary>
+    /// Page_Load's IsUserValid(lpwebfrontend, "met") for the page methods, which have no page to redirect.
+    /// </summary>
+    private static bool MayUseMetrics(LPWebFrontend lpwebfrontend)
+    {
+        return lpwebfrontend != null && lpwebfrontend.userloggedin != null && !lpwebfrontend.IsTwoFactorAuthRequired && lpwebfrontend.userloggedin.User.Metrics;
+    }
+
     [System.Web.Services.WebMethod(EnableSession = true)]
     public static string DetermineModules(string project)
     {
         try
         {
             LPWebFrontend lpwebfrontend = (LPWebFrontend)HttpContext.Current.Session["LPWebFrontend"];
+
+            if (!MayUseMetrics(lpwebfrontend))
+            {
+                log.Debug("Access Denied!");
+                return "{}";
+            }
 
             StringBuilder sb = new StringBuilder();
 
@@ -141,6 +155,12 @@ public partial class UsageMetrics : ActivationServerPage
         try
         {
             LPWebFrontend lpwebfrontend = (LPWebFrontend)HttpContext.Current.Session["LPWebFrontend"];
+
+            if (!MayUseMetrics(lpwebfrontend))
+            {
+                log.Debug("Access Denied!");
+                return "{}";
+            }
 
             StringBuilder sb = new StringBuilder();
 
@@ -196,6 +216,12 @@ public partial class UsageMetrics : ActivationServerPage
         try
         {
             LPWebFrontend lpwebfrontend = (LPWebFrontend)HttpContext.Current.Session["LPWebFrontend"];
+
+            if (!MayUseMetrics(lpwebfrontend))
+            {
+                log.Debug("Access Denied!");
+                return "{}";
+            }
 
             StringBuilder sb = new StringBuilder();
 
