@@ -93,8 +93,8 @@ using PelteLin.NET.Dapper.Domain.Entities;
             {
                 return _idNotice;
             }
-            // Unlike the other setters, the key and idxWASActivation do not record a change, so
-            // assigning them alone marks nothing to be saved.
+            // Unlike the other setters, the key does not record a change, so
+            // assigning it alone marks nothing to be saved.
             set
             {
                     _idNotice = value;
@@ -111,7 +111,11 @@ using PelteLin.NET.Dapper.Domain.Entities;
             }
             set
             {
-                    _idxWASActivation = value;
+                    if (this._idxWASActivation != value)
+                    {
+                        _idxWASActivation = value;
+                        _changedAttributes.Add("idxWASActivation");
+                    }
             }
         } 		
 		
