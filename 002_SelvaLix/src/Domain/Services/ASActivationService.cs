@@ -42,7 +42,7 @@ namespace SelvaLix.Domain.Services
             {
                 //add load, if needed
                 if (_myAggregates == null)
-                    base.LoadAll();
+                    _myAggregates = new ASActivationAggregate(base.LoadAll());
                 return _myAggregates;
             }
         }
