@@ -175,9 +175,8 @@ order by NumberOfLinks desc", ids);
                                 {
                                     // Picks the id with the most tblCustomerInfoWASActivation
                                     // links. Customers with no links drop out of the inner join.
-                                    // If none has links, the default 0 matches no id and ci stays
-                                    // null.
-                                    int idcus = SWUtilMySql.getIntegerByQuery(connectionString, query, "idCustomerInfo", 0);
+                                    // If none has links, the default is the id of the first hit.
+                                    int idcus = SWUtilMySql.getIntegerByQuery(connectionString, query, "idCustomerInfo", cis[0].idCustomerInfo);
                                     foreach (ASCustomerInfo cus in cis)
                                     {
                                         if (cus.idCustomerInfo == idcus)
