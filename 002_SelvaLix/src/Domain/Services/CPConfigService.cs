@@ -21,7 +21,7 @@ namespace SelvaLix.Domain.Services
             get
             {
                 if (_myAggregates == null)
-                    LoadAll(null); //This loads all with repository.LoadAll()
+                    _myAggregates = LoadByQuery("SELECT * FROM tblCPConfig"); //This loads all rows of tblCPConfig
 
                 return _myAggregates;
             }
