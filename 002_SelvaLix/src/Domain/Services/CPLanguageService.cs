@@ -27,7 +27,7 @@ namespace SelvaLix.Domain.Services
             get
             {
                 if (_myAggregates == null)
-                    LoadAll(null); //This loads all with repository.LoadAll()
+                    _myAggregates = LoadByQuery("SELECT * FROM tblCPLanguage"); //This loads all languages
                 return _myAggregates;
             }
         }
