@@ -22,8 +22,7 @@ namespace SelvaLix.Domain.Services
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(
                                System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Nothing in this class assigns it, so MyAggregates depends on LoadAll in the base class
-        /// filling it.
+        /// MyAggregates fills it from LoadAll in the base class on first read.
         /// </summary>
         private PConfigAggregate _myAggregates;
 
@@ -41,7 +40,7 @@ namespace SelvaLix.Domain.Services
                 // Reloads on every read for as long as the cache remains null.
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new PConfigAggregate(LoadAll());
                 }
                 return _myAggregates;
             }
