@@ -22,7 +22,7 @@ namespace SelvaLix.Domain.Services
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(
                                System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Never assigned here, so MyAggregates relies on LoadAll to fill it.
+        /// Filled by MyAggregates from the result of LoadAll on first access.
         /// </summary>
         private PModuleAggregate _myAggregates;
 
@@ -40,7 +40,7 @@ namespace SelvaLix.Domain.Services
                 // Calls LoadAll again on every access while the cache remains null.
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new PModuleAggregate(LoadAll());
                 }
                 return _myAggregates;
             }
