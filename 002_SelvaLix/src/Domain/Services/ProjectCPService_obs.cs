@@ -22,7 +22,7 @@ namespace SelvaLix.Domain.Services
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(
                                System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Never assigned in this class, so MyAggregates depends on LoadAll.
+        /// Loaded from tblProjectCP on the first read of MyAggregates.
         /// </summary>
         private ProjectCPAggregate_obs _myAggregates;
 
@@ -40,7 +40,7 @@ namespace SelvaLix.Domain.Services
                 // Reloads on every read while the cache remains null.
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = LoadByQuery("SELECT * FROM tblProjectCP");
                 }
                 return _myAggregates;
             }
