@@ -49,10 +49,10 @@ namespace SelvaLix.Impl
         }
 
         /// <summary>
-        /// Shared by every caller in the process; ReadLanguageFile clears and refills this one
-        /// instance rather than replacing it.
+        /// Shared by every caller in the process; ReadLanguageFile builds a new instance and
+        /// replaces this one with it once complete.
         /// </summary>
-        private static Languages languages = new Languages();
+        private static volatile Languages languages = new Languages();
         /// <summary>
         /// Remembers the last path that existed on disk, so the parameterless ReadLanguageFile can
         /// reload it later.
@@ -73,8 +73,9 @@ namespace SelvaLix.Impl
         /// </summary>
         public static bool Exists(string language)
         {
-            for (int i = 0; i < Languages.Count; i++)
-                if (Languages[i].ShortName.ToLower() == language.ToLower())
+            Languages current = Languages;
+            for (int i = 0; i < current.Count; i++)
+                if (current[i].ShortName.ToLower() == language.ToLower())
                     return true;
             return false;
         }
@@ -104,18 +105,18 @@ namespace SelvaLix.Impl
                     // Reference elements found in this file are the fallback texts for any
                     // language whose own file is missing.
                     XmlNodeList myReferences = myDoc.GetElementsByTagName("reference");
-                    // Cleared only after Load succeeds, so a malformed file throws and the old
-                    // languages stay. A throw while building a Language leaves the list partly
-                    // filled.
-                    Languages.Clear();
+                    // Built in a new list and swapped in only once complete, so a malformed file
+                    // or a throw while building a Language leaves the old languages in place.
+                    Languages loaded = new Languages();
 
                     if (myLanguages.Count > 0)
                     {
                         for (int i = 0; i < myLanguages.Count; i++)
                         {
-                            Languages.Add(new Language(myLanguages.Item(i), myReferences));
+                            loaded.Add(new Language(myLanguages.Item(i), myReferences));
                         }
                     }
+                    languages = loaded;
                 }
             }
         }
@@ -131,13 +132,14 @@ namespace SelvaLix.Impl
             // Lazy first load. It does nothing until a path has been given once.
             if (Languages.Count == 0)
                 ReadLanguageFile();
-            for (int i = 0; i < Languages.Count; i++ )
+            Languages current = Languages;
+            for (int i = 0; i < current.Count; i++ )
             {
-                if (Languages[i].ShortName.ToLower() == language.ToLower())
+                if (current[i].ShortName.ToLower() == language.ToLower())
                 {
                     // Tabs are removed and the ends trimmed, so layout indentation in the XML
                     // never reaches the caller.
-                    value = Languages[i].getTextForID(id).Replace("\t","").Trim();
+                    value = current[i].getTextForID(id).Replace("\t","").Trim();
                     break;
                 }
             }
@@ -215,12 +217,13 @@ namespace SelvaLix.Impl
                     if (value.IndexOf("-") != -1)
                         value = value.Split(new char[] { '-' })[0];
 
-                    for (int n = 0; n < LanguageCollection.Languages.Count; n++)
+                    Languages current = LanguageCollection.Languages;
+                    for (int n = 0; n < current.Count; n++)
                     {
                         // A substring test, not equality: a Code of "e" would match "de" and "en".
-                        if (value.IndexOf(LanguageCollection.Languages[n].Code) != -1)
+                        if (value.IndexOf(current[n].Code) != -1)
                         {
-                            language = LanguageCollection.Languages[n].ShortName;
+                            language = current[n].ShortName;
                             break;
                         }
                     }
