@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -107,7 +108,7 @@ namespace SelvaLix.Impl
                     {
                         string[] tmp = name.Split(':');
                         log.Debug(tmp[1] + " node doesn't exist...create it!");
-                        child = doc.CreateElement(tmp[1], tmp[0]);
+                        child = doc.CreateElement(tmp[0], tmp[1], nsManager.LookupNamespace(tmp[0]));
                     }
                     else
                     {
@@ -357,7 +358,7 @@ namespace SelvaLix.Impl
             main.Attributes.Append(attr);
 
             attr = doc.CreateAttribute("xmlns:xsi");
-            attr.Value = "http://www.w3c.org/2001/XMLSchema-instance";
+            attr.Value = "http://www.w3.org/2001/XMLSchema-instance";
             main.Attributes.Append(attr);
         }
 
@@ -463,7 +464,7 @@ namespace SelvaLix.Impl
 
         public static double ToDouble(string xmlDouble)
         {
-            return Convert.ToDouble(xmlDouble.Replace('.', ','));
+            return Convert.ToDouble(xmlDouble.Replace(',', '.'), CultureInfo.InvariantCulture);
         }
 
         public static DateTime ToDateTime(string xmlDateTime)
