@@ -138,7 +138,7 @@ namespace SelvaLix.service
 
             if (retco == 0)
             {
-                string parms = "-o " + forder + " -c " + fcfg + " -xk " + flickey + " -l " + flog + " -xml yes -xl " + flicfile;
+                string parms = "-o \"" + forder + "\" -c \"" + fcfg + "\" -xk \"" + flickey + "\" -l \"" + flog + "\" -xml yes -xl \"" + flicfile + "\"";
                 // A scrambled current timestamp is passed to the generator with every call.
                 parms += " -tck " + SWUtil.scrambleTimestamp(DateTime.Now, "TIMESTAMP_SCRAMBLE_KEY_PLACEHOLDER", 5);
 
