@@ -17,7 +17,7 @@ namespace SelvaLix.service
 {
   /// <summary>
   /// Process-wide settings hub; every member is static and the cached fields below are shared by
-  /// all requests without locking.
+  /// all requests; only the project collections are loaded under a lock.
   /// </summary>
   public static class ASConfiguration
   {
@@ -29,6 +29,7 @@ namespace SelvaLix.service
     /// </summary>
     private static WebProjects _activeProjects = new WebProjects();
     private static WebProjects _allProjects = new WebProjects();
+    private static readonly object _projectsLock = new object();
 
     /// <summary>
     /// Cached hosting row, refreshed by the HostingData getter once it is 120 minutes old or after
@@ -61,16 +62,19 @@ namespace SelvaLix.service
       {
         // Count zero doubles as "not loaded", so if no project is active the import and database
         // read repeat on every access.
-        if (_activeProjects.Count==0)
+        lock (_projectsLock)
         {
-          // Messages are cleared before the reload so they only describe the most recent load.
-          ProjectInfoMessages.Clear();
-          // Import runs before the read so new or changed project files are already in the
-          // database when it is read.
-          ImportProjectsIntoDB();
-          ReadProjectsFromDB();
+          if (_activeProjects.Count==0)
+          {
+            // Messages are cleared before the reload so they only describe the most recent load.
+            ProjectInfoMessages.Clear();
+            // Import runs before the read so new or changed project files are already in the
+            // database when it is read.
+            ImportProjectsIntoDB();
+            ReadProjectsFromDB();
+          }
+          return _activeProjects;
         }
-        return _activeProjects;
       }
     }
 
@@ -82,13 +86,16 @@ namespace SelvaLix.service
       get
       {
         // Triggers the same reload as Projects, which also rebuilds the active set.
-        if (_allProjects.Count == 0)
+        lock (_projectsLock)
         {
-          ProjectInfoMessages.Clear();
-          ImportProjectsIntoDB();
-          ReadProjectsFromDB();
+          if (_allProjects.Count == 0)
+          {
+            ProjectInfoMessages.Clear();
+            ImportProjectsIntoDB();
+            ReadProjectsFromDB();
+          }
+          return _allProjects;
         }
-        return _allProjects;
       }
     }
 
@@ -672,11 +679,10 @@ namespace SelvaLix.service
 
             string app_path = Server.MapPath(@"bin");
 
-            // Lower-case match only, so a path holding "LPWeb" in another casing leaves the id
-            // empty.
-            if (app_path.IndexOf(@"lpweb") != -1)
+            // The match ignores casing, so "LPWeb" and "lpweb" are both found.
+            if (app_path.IndexOf(@"lpweb", StringComparison.OrdinalIgnoreCase) != -1)
             {
-              app_path = app_path.Substring(0, app_path.IndexOf(@"lpweb") - 1);
+              app_path = app_path.Substring(0, app_path.IndexOf(@"lpweb", StringComparison.OrdinalIgnoreCase) - 1);
               if (!string.IsNullOrEmpty(app_path))
               {
                 _mirageId = app_path.Substring(app_path.LastIndexOf(@"\") + 1);
@@ -856,9 +862,12 @@ namespace SelvaLix.service
     {
       // New empty collections make the two getters below reload; Projects runs first, so
       // AllProjects finds its set already filled.
-      _activeProjects = new WebProjects();
-      _allProjects = new WebProjects();
-      log.Debug(string.Format("Project have now been refreshed: Of {1} Projects {0} are active.", Projects.Count, AllProjects.Count));
+      lock (_projectsLock)
+      {
+        _activeProjects = new WebProjects();
+        _allProjects = new WebProjects();
+        log.Debug(string.Format("Project have now been refreshed: Of {1} Projects {0} are active.", Projects.Count, AllProjects.Count));
+      }
       // These messages come only from the reload just run, since the Projects getter cleared them
       // first.
       if (ProjectInfoMessages.Count > 0)
@@ -1036,20 +1045,18 @@ namespace SelvaLix.service
 
     public static bool IsDemoHostingAndUser(ASUser user)
     {
+      bool isDemo = false;
       try
       {
-        if (!_isDemo.HasValue)
-        {
-          // Worked out once from the first user checked, and reused for every later user.
-          _isDemo = (MirageId == "9999999" || MirageId == "lptest") && user.Username.ToLower().StartsWith("demo");
-        }
+        // Worked out anew for each user checked.
+        isDemo = (MirageId == "9999999" || MirageId == "lptest") && user.Username.ToLower().StartsWith("demo");
       }
       catch (Exception e)
       {
         log.Error(@"IsDemoHostingAndUser caused an exception:", e);
-        _isDemo = false;
+        isDemo = false;
       }
-      return _isDemo.Value;
+      return isDemo;
     }
 
     #region >> Internal InfoMessage handling <<
