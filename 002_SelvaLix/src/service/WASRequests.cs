@@ -87,7 +87,7 @@ namespace SelvaLix.service
 				{
 				bool bEqual = ((WASRequest)this[i]).matches(act,alCheckInstCodeTypes,
 								iMinIdenticalInstcodes,ignoreLocalInstCodes);
-				if (bEqual != notContained)
+				if (bEqual == notContained)
 					RemoveAt(i);
 				}
 			return (bOk);
