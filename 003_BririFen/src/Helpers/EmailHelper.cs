@@ -257,7 +257,7 @@ namespace BririFen.Helpers
 
         /// <summary>
         /// This loads the file as plain XML only. An encrypted file fails here and returns false.
-        /// It also defaults to a different path than ReadConfiguration when EmailSettingsFile is
+        /// It defaults to the same path as ReadConfiguration when EmailSettingsFile is
         /// not configured.
         /// </summary>
         public bool WriteConfiguration()
@@ -269,7 +269,7 @@ namespace BririFen.Helpers
                 string sFilePath;
                 XmlDocument xmldoc = new XmlDocument();
 
-                sFilePath = SWUtil.getAppConfig("EmailSettingsFile", @"pagecontent\EmailSettings.xml", true);
+                sFilePath = SWUtil.getAppConfig("EmailSettingsFile", @"EmailSettings\EmailSettings.xml", true);
                 xmldoc.Load(sFilePath);
 
                 string sName = ConfigurationManager.AppSettings["EmailSettingsInstance"];
