@@ -254,7 +254,7 @@ namespace BririFen
                 // This cast throws if EmailConfirmed is not a bool. The catch below then leaves
                 // the button's visibility and text unchanged.
                 bool emailConfirmed = (bool)grid.GetRowValues(e.VisibleIndex, "EmailConfirmed");
-                e.Visible = emailConfirmed == true ? DevExpress.Utils.DefaultBoolean.True : DevExpress.Utils.DefaultBoolean.False;
+                e.Visible = emailConfirmed == false ? DevExpress.Utils.DefaultBoolean.True : DevExpress.Utils.DefaultBoolean.False;
                 e.Text = SelvaLix.service.CPConfiguration.getText(ResourceConfig.LanguageToken, "reinvite_user");
             }
             catch (Exception Ex)
