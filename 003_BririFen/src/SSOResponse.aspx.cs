@@ -53,7 +53,7 @@ public partial class _Default : System.Web.UI.Page
                 if (CommonFunctions.CheckUniqueEmailLinkedToZeroAccount(constring, email))
                 {
                     // Single Dataset Authorization Validation (CASE 1: User is registered)
-                    if (user != null && !string.IsNullOrEmpty(user.FirstName))
+                    if (user != null)
                     {
                         if (user.IsActive)
                         {
