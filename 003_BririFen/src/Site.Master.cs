@@ -122,11 +122,11 @@ namespace BririFen
         protected void Page_Load(object sender, EventArgs e)
         {
             try {
-                // Anonymous users may see only pages whose URL contains "default", "resetpassword"
-                // or "twofactorauthenticationsignin"; matching is a substring test on the whole
-                // lower-cased URL, query string included.
-                if ((string.IsNullOrEmpty(Context.User.Identity.Name) && !Request.Url.AbsoluteUri.ToLower().Contains("default")) &&
-                     (!Request.Url.AbsoluteUri.ToLower().Contains("resetpassword")) && (!Request.Url.AbsoluteUri.ToLower().Contains("twofactorauthenticationsignin")))
+                // Anonymous users may see only pages whose path contains "default", "resetpassword"
+                // or "twofactorauthenticationsignin"; matching is a substring test on the
+                // lower-cased file path, query string excluded.
+                if ((string.IsNullOrEmpty(Context.User.Identity.Name) && !Request.FilePath.ToLower().Contains("default")) &&
+                     (!Request.FilePath.ToLower().Contains("resetpassword")) && (!Request.FilePath.ToLower().Contains("twofactorauthenticationsignin")))
                 {
                     // Redirect ends the response with a ThreadAbortException, which the catch
                     // below lets through.
@@ -265,9 +265,13 @@ namespace BririFen
                 strAvatar = string.IsNullOrEmpty(strAvatar) ? strAvatar : strAvatar.Replace("http://", "https://");
                 foreach (DevExpress.Web.MenuItem item in CpMenu.Items)
                 {
-                    // AddRange appends a sorted copy of each top-level item's children.
+                    // Each top-level item's children are replaced by a sorted copy of themselves.
                     if (item.Depth == 0)
-                        item.Items.AddRange(item.Items.OrderBy(o => o.Text).ToList());
+                    {
+                        var sortedItems = item.Items.OrderBy(o => o.Text).ToList();
+                        item.Items.Clear();
+                        item.Items.AddRange(sortedItems);
+                    }
                 }
 
                 // The last top-level item is the user item, showing the avatar and user name.
