@@ -60,7 +60,7 @@ namespace BririFen
                 user.CompanyName = this.companyNameTextBox.Text;
 
                 // Each combo box must have a selected item; if not, SelectedItem is null and the
-                // exception ends in the catch, which only logs.
+                // exception ends in the catch, which logs it and shows the general error message.
                 user.Language = this.languageComboBox.SelectedItem.Value.ToString();
                 // The language token changes at once, so the message text below already uses the
                 // new language.
@@ -88,8 +88,11 @@ namespace BririFen
             }
             catch (Exception ex)
             {
-                // Errors here are only logged and no message is shown to the user.
+                // Errors here are logged and the general error message is shown to the user.
                 log.Error("Error occured in UpdateUser_Click : " + ex);
+
+                this.ErrorMessage.Visible = true;
+                this.ErrorMessage.Text = CPConfiguration.getText(ResourceConfig.LanguageToken, "general_error_msg");
             }          
         }
 
