@@ -30,7 +30,7 @@ namespace BririFen {
             }
             else
             {
-                var targetUrl = GetRouteUrl(switchRouteName, new { state = AlternateView, redirect = true });
+                var targetUrl = GetRouteUrl(switchRouteName, new { view = AlternateView, redirect = true });
                 // The current raw URL is passed back so the switch returns the user to the same
                 // page.
                 targetUrl += "?ReturnUrl=" + HttpUtility.UrlEncode(Request.RawUrl);
