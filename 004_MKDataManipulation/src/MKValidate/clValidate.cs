@@ -224,6 +224,7 @@ namespace MKValidate
             message = message.Replace(" ", "%20");
             message = message.Replace("!", "%21");
             message = message.Replace("#", "%23");
+            message = message.Replace("&", "%26");
             message = message.Replace("*", "%2A");
             message = message.Replace("/", "%2F");
             message = message.Replace("<", "%3C");
