@@ -7,6 +7,7 @@ using PelteLin.NET.Dapper.Domain.Entities;
 using PelteLin.NET.Dapper.Attributes;
 using log4net;
 using System.Data.SqlTypes;
+using System.Globalization;
 
 namespace PelteLin.NET.Dapper.DataAccess.Impl
 {
@@ -84,11 +85,11 @@ namespace PelteLin.NET.Dapper.DataAccess.Impl
             // be sent as parameters.
             string query = "select distinct " + (isSQLServer ? "isnull" : "ifnull") + "((select 1 from " + tablename + " where " + columnname + " = ";
             Type t = typeof(T);
-            // Numbers and bools are written into the SQL as literal text from ToString(), so their
-            // format follows the current culture.
+            // Numbers are written into the SQL as literal text in the invariant culture, and bools
+            // as 1 or 0.
             if (t == typeof(int) || t == typeof(long) || t == typeof(float) || t == typeof(double) || t == typeof(bool))
             {
-                query += entry.ToString();
+                query += t == typeof(bool) ? ((bool)(object)entry ? "1" : "0") : Convert.ToString(entry, CultureInfo.InvariantCulture);
             }
             else if (t == typeof(DateTime))
             {
@@ -100,8 +101,7 @@ namespace PelteLin.NET.Dapper.DataAccess.Impl
                     // The conversion to SqlDateTime throws for dates outside its range, for
                     // example before 1753.
                     SqlDateTime sdt = dt.Value;
-                    SqlString ss = sdt.ToSqlString();
-                    query += "'" + ss.ToString() + "'";
+                    query += "'" + sdt.Value.ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
                 }
                 else return false;
             }
