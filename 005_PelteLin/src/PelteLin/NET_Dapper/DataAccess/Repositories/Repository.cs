@@ -210,7 +210,7 @@ namespace PelteLin.NET.Dapper.DataAccess.Repositories
 
             foreach (PropertyInfo painfo in type.GetProperties())
             {
-                if (painfo.IgnoreAttribute())
+                if (painfo.IgnoreAttribute() || painfo.IsRelatedTable())
                 {
                     log.Debug("The field " + painfo.Name + " has to be ignored.");
                     continue;
@@ -272,10 +272,13 @@ namespace PelteLin.NET.Dapper.DataAccess.Repositories
         /// </summary>
         protected string SqlType(System.Type t, int length = 0, bool unicode = false)
         {
-            if (t == typeof(Int16) || t == typeof(Int16?) || t == typeof(int) || t == typeof(int?) ||
-                    t == typeof(Int64) || t == typeof(Int64?))
+            if (t == typeof(Int16) || t == typeof(Int16?) || t == typeof(int) || t == typeof(int?))
             {
                 return "INT";
+            }
+            else if (t == typeof(Int64) || t == typeof(Int64?))
+            {
+                return "BIGINT";
             }
             else if (t == typeof(Single) || t == typeof(Single?) || t == typeof(decimal) || t == typeof(decimal?) ||
                     t == typeof(Double) || t == typeof(Double?))
