@@ -741,12 +741,16 @@ namespace PelteLin.NET
                                                 break;
                                             case FKT_DIV:
                                                 // Under FKT_DIV a zero divisor sets the value to 0
-                                                // and only logs; a nonzero divisor leaves the held
-                                                // value as it is.
+                                                // and only logs; a nonzero divisor divides the held
+                                                // value.
                                                 if (myInt == 0)
                                                 {
                                                     fIntValue = 0;
                                                     log.Error("Division by Zero! Not raised.");
+                                                }
+                                                else
+                                                {
+                                                    fIntValue /= myInt;
                                                 }
                                                 break;
                                             case FKT_ADD:
@@ -832,6 +836,10 @@ namespace PelteLin.NET
                                                 {
                                                     fDoubleValue = 0;
                                                     log.Error("Division by Zero! Not raised.");
+                                                }
+                                                else
+                                                {
+                                                    fDoubleValue /= myFloat;
                                                 }
                                                 break;
                                             case FKT_ADD:
