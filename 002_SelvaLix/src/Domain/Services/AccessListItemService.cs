@@ -31,8 +31,7 @@ namespace SelvaLix.Domain.Services
         }
 
         /// <summary>
-        /// Calls LoadAll when nothing is cached, but never assigns _myAggregates, so this can still
-        /// return null.
+        /// Calls LoadAll when nothing is cached and keeps the result in _myAggregates.
         /// </summary>
         public AccessListItemAggregate MyAggregates
         {
@@ -40,7 +39,7 @@ namespace SelvaLix.Domain.Services
             {
                 //add load, if needed
                 if (_myAggregates == null)
-                    base.LoadAll();
+                    _myAggregates = new AccessListItemAggregate(base.LoadAll());
                 return _myAggregates;
             }
         }

@@ -26,7 +26,7 @@ namespace SelvaLix.Domain.Services
             get
             {
                 if (_myAggregates == null)
-                    LoadAll(null); //This loads all with repository.LoadAll()
+                    _myAggregates = new CPTextAggregate(LoadAll(null)); //This loads all with repository.LoadAll()
 
                 return _myAggregates;
             }

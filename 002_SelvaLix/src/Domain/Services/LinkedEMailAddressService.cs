@@ -22,8 +22,7 @@ namespace SelvaLix.Domain.Services
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(
                                System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Never assigned anywhere in this class, so it stays null unless LoadAll in the base class
-        /// sets it.
+        /// Filled by MyAggregates from the result of LoadAll on first access.
         /// </summary>
         private LinkedEMailAddressAggregate _myAggregates;
 
@@ -38,11 +37,10 @@ namespace SelvaLix.Domain.Services
         {
             get
             {
-                // Loads only when the cached aggregate is still null. If LoadAll leaves it null,
-                // every read calls LoadAll again and returns null.
+                // Loads only when the cached aggregate is still null.
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new LinkedEMailAddressAggregate(LoadAll());
                 }
                 return _myAggregates;
             }

@@ -26,7 +26,7 @@ namespace SelvaLix.Domain.Services
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(
                                System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Never assigned in this class. MyAggregates relies on LoadAll to set it.
+        /// Filled by MyAggregates from the result of LoadAll on first access.
         /// </summary>
         private PKeyGenConfAggregate _myAggregates;
 
@@ -43,7 +43,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new PKeyGenConfAggregate(LoadAll());
                 }
                 return _myAggregates;
             }

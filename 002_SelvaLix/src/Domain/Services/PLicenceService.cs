@@ -26,7 +26,7 @@ namespace SelvaLix.Domain.Services
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger(
                                System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>
-        /// Nothing in this class assigns it, so MyAggregates depends on LoadAll.
+        /// Filled by MyAggregates from the result of LoadAll on first access.
         /// </summary>
         private PLicenceAggregate _myAggregates;
 
@@ -43,7 +43,7 @@ namespace SelvaLix.Domain.Services
             {
                 if (_myAggregates == null)
                 {
-                    LoadAll();
+                    _myAggregates = new PLicenceAggregate(LoadAll());
                 }
                 return _myAggregates;
             }
