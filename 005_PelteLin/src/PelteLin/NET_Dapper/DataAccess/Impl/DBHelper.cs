@@ -113,8 +113,7 @@ namespace PelteLin.NET.Dapper.DataAccess.Impl
                 if (dt != null)
                 {
                     SqlDateTime sdt = dt.Value;
-                    SqlString ss = sdt.ToSqlString();
-                    query += "'" + ss.ToString() + "'";
+                    query += "'" + sdt.Value.ToString("yyyy-MM-dd'T'HH:mm:ss.fff", CultureInfo.InvariantCulture) + "'";
                 }
                 else return false;
             }
