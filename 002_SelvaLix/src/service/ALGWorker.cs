@@ -147,9 +147,9 @@ namespace SelvaLix.service
 				//Using Ticket-Mechanism to keep ALGC alive...
 				//Do *not* change or find a better way to protect AS...
 				//if you don't know what you're doing, please *please* don't touch this !
-				algPars= "-o "+orderFile+" -c "+configFile+
-					" -xk "+algkeyFile+" -l "+logFile+" -xml yes"+
-					" -xl "+alglicFile;
+				algPars= "-o \""+orderFile+"\" -c \""+configFile+"\""+
+					" -xk \""+algkeyFile+"\" -l \""+logFile+"\" -xml yes"+
+					" -xl \""+alglicFile+"\"";
 				// The generator is given a timestamp scrambled with a fixed key as a ticket,
 				// apparently tied to the current time.
 				algPars+=" -tck "+SWUtil.scrambleTimestamp(DateTime.Now, "<ALGC_TICKET_KEY>", 5);
