@@ -293,9 +293,9 @@ namespace MelriRa
                         string path = Server.MapPath("bin");
                         // For a bin path "...\1234\lpweb\bin", the -1 drops the separator before
                         // "lpweb". That leaves "...\1234", whose last segment "1234" is the id.
-                        if (path.IndexOf("lpweb") != -1)
+                        if (path.IndexOf("lpweb", StringComparison.OrdinalIgnoreCase) != -1)
                         {
-                            path = path.Substring(0, path.IndexOf("lpweb") - 1);
+                            path = path.Substring(0, path.IndexOf("lpweb", StringComparison.OrdinalIgnoreCase) - 1);
                             if (!String.IsNullOrEmpty(path))
                             {
                                 _mirageId = path.Substring(path.LastIndexOf("\\") + 1);
