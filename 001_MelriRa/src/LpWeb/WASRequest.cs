@@ -337,8 +337,8 @@ namespace LpWeb
 		}
 
         /// <summary>
-        /// An entry is removed when its match result differs from notContained: with notContained
-        /// true only matching entries stay, with false only non-matching ones stay. Always returns
+        /// An entry is removed when its match result equals notContained: with notContained
+        /// false only matching entries stay, with true only non-matching ones stay. Always returns
         /// true.
         /// </summary>
         public bool filterForThisWASRequest(WASRequest act, ArrayList alCheckInstCodeTypes, 
@@ -350,7 +350,7 @@ namespace LpWeb
             {
                 bool bMatches = ((WASRequest)this[i]).matches(act, alCheckInstCodeTypes, 
                     iMinIdenticalInstcodes, ignoreLocalInstCodes);
-                if (bMatches != notContained)
+                if (bMatches == notContained)
                 {
                     this.RemoveAt(i);
                 }
