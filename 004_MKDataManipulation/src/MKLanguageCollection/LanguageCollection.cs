@@ -14,7 +14,7 @@ namespace MKLanguageCollection
     /// </summary>
     public class LanguageCollection
     {
-        private static Languages languages = new Languages();
+        private static volatile Languages languages = new Languages();
 
         private static string sPath;
 
@@ -29,9 +29,10 @@ namespace MKLanguageCollection
 
         public static bool Exists(string language)
         {
-            for (int i = 0; i < Languages.Count; i++)
+            Languages current = Languages;
+            for (int i = 0; i < current.Count; i++)
             {
-                if (Languages[i].ShortName.ToLower() == language.ToLower())
+                if (current[i].ShortName.ToLower() == language.ToLower())
                 {
                     return true;
                 }
@@ -59,17 +60,18 @@ namespace MKLanguageCollection
                     XmlNodeList LanList = doc.GetElementsByTagName("language");
                     XmlNodeList RefList = doc.GetElementsByTagName("reference");
 
-                    // Cleared only after the file has loaded. An exception in a Language
-                    // constructor below leaves the list partly filled.
-                    Languages.Clear();
+                    // Built in a new list and swapped in only once complete, so an exception in a
+                    // Language constructor below leaves the old languages in place.
+                    Languages loaded = new Languages();
 
                     if (LanList.Count > 0)
                     {
                         for (int i = 0; i < LanList.Count; i++)
                         {
-                            Languages.Add(new Language(LanList.Item(i), RefList));
+                            loaded.Add(new Language(LanList.Item(i), RefList));
                         }
                     }
+                    languages = loaded;
                 }
             }
         }
@@ -85,11 +87,12 @@ namespace MKLanguageCollection
             {
                 ReadLanguageFile();
             }
-            for (int i = 0; i < Languages.Count; i++)
+            Languages current = Languages;
+            for (int i = 0; i < current.Count; i++)
             {
-                if (Languages[i].ShortName.ToLower() == language.ToLower())
+                if (current[i].ShortName.ToLower() == language.ToLower())
                 {
-                    sRes = Languages[i].getTextForID(id).Replace("\t", "").Trim();
+                    sRes = current[i].getTextForID(id).Replace("\t", "").Trim();
                     break;
                 }
             }
@@ -124,13 +127,14 @@ namespace MKLanguageCollection
                     {
                         sTmp = sTmp.Split(new char[1] { '-' })[0];
                     }
-                    for (int j = 0; j < Languages.Count; j++)
+                    Languages current = Languages;
+                    for (int j = 0; j < current.Count; j++)
                     {
                         // This is a substring test, so an empty Code matches every browser
                         // language.
-                        if (sTmp.IndexOf(Languages[j].Code) != -1)
+                        if (sTmp.IndexOf(current[j].Code) != -1)
                         {
-                            sRes = Languages[j].ShortName;
+                            sRes = current[j].ShortName;
                             break;
                         }
                     }
