@@ -1299,6 +1299,11 @@ WHERE Modified IS NULL AND idWASActivation = {0}", ActivationIdForSql());
 
     protected void gvDeactivate_RowDeleting(object sender, DevExpress.Web.Data.ASPxDataDeletingEventArgs e)
     {
+        if (!IsUserValid(lpwebfrontend, "dlu"))
+        {
+            e.Cancel = true;
+            return;
+        }
         try
         {
             int idWASActivation = Convert.ToInt32(e.Keys["idWASActivation"]);
