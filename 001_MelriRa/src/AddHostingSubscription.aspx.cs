@@ -63,6 +63,10 @@ public partial class AddHostingSubscription : ActivationServerPage
         catch (Exception ex)
         {
             log.Error("AddSubscription.Page_Load causes an exception: ", ex);
+            if (lpwebfrontend == null)
+            {
+                Response.Redirect("Start.aspx?access=denied");
+            }
 
             ErrorMessage.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
             ErrorMessage.Visible = true;

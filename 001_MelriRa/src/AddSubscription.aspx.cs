@@ -64,6 +64,10 @@ public partial class AddSubscription : ActivationServerPage
         catch (Exception ex)
         {
             log.Error("AddSubscription.Page_Load causes an exception: ", ex);
+            if (lpwebfrontend == null)
+            {
+                Response.Redirect("Start.aspx?access=denied");
+            }
             this.ErrorMessage.Text = LPWASLanguageCollection.getErrorText(this.lpwebfrontend.Language, "unexpected.error");
             this.ErrorMessage.Visible = true;
             this.InfoMessage.Visible = false;

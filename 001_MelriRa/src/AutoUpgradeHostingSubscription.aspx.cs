@@ -63,6 +63,10 @@ public partial class AutoUpgradeHostingSubscription : ActivationServerPage
         catch (Exception ex)
         {
             log.Error("AddSubscription.Page_Load causes an exception: ", ex);
+            if (lpwebfrontend == null)
+            {
+                Response.Redirect("Start.aspx?access=denied");
+            }
             this.ErrorMessage.Text = SelvaLix.service.LPWASLanguageCollection.getErrorText(this.lpwebfrontend.Language, "unexpected.error");
             this.ErrorMessage.Visible = true;
             this.InfoMessage.Visible = false;

@@ -61,6 +61,10 @@ public partial class AutoUpgradeSubscription : ActivationServerPage
         catch (Exception ex)
         {
             log.Error("AddSubscription.Page_Load causes an exception: ", ex);
+            if (lpwebfrontend == null)
+            {
+                Response.Redirect("Start.aspx?access=denied");
+            }
             ErrorMessage.Text = SelvaLix.service.LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
             ErrorMessage.Visible = true;
             InfoMessage.Visible = false;

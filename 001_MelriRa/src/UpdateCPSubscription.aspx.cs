@@ -91,6 +91,10 @@ public partial class UpdateCPSubscription : ActivationServerPage
         {
 
             log.Error("UpdateSubscription.Page_Load causes an exception: ", ex);
+            if (lpwebfrontend == null)
+            {
+                Response.Redirect("Start.aspx?access=denied");
+            }
             ErrorMessage.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
             ErrorMessage.Visible = true;
             InfoMessage.Visible = false;

@@ -1399,6 +1399,10 @@ namespace ActivationServer
             catch (Exception ex)
             {
                 log.Error("ManageUser.Page_Load causes an exception: ", ex);
+                if (lpwebfrontend == null)
+                {
+                    Response.Redirect("Start.aspx?access=denied");
+                }
                 lblError.Text = LPWASLanguageCollection.getErrorText(lpwebfrontend.Language, "unexpected.error");
                 lblError.Visible = true;
             }
