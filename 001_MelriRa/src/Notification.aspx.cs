@@ -111,7 +111,7 @@ public class Notification : ActivationServerPage
                 object returnObject = Session["OriginURL"];
                 // The key is removed before redirecting so the origin page is used only once.
                 // Later passes go to Start.aspx.
-                if (returnObject != null && !String.IsNullOrEmpty(returnObject.ToString()))
+                if (returnObject != null && !String.IsNullOrEmpty(returnObject.ToString()) && MelriRa.WebFormLogin.IsLocalRedirect(Request.Url, returnObject.ToString()))
                 {
                     Session.Remove("OriginURL");
                     Response.Redirect(returnObject.ToString());
