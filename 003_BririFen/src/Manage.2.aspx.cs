@@ -145,6 +145,8 @@ namespace BririFen
             catch (Exception ex)
             {
                 log.Error("Error occured in ChangePassword_Click : " + ex);
+                ErrorMessage.Visible = true;
+                ErrorMessage.Text = SelvaLix.service.CPConfiguration.getText(ResourceConfig.LanguageToken, "general_error_msg");
             }
         }
         /// <summary>

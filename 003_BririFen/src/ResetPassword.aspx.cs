@@ -113,6 +113,8 @@ namespace BririFen
             catch (Exception ex)
             {
                 log.Error("Error occured in Reset_Click : " + ex);
+                ErrorMessage.Visible = true;
+                ErrorMessage.Text = SelvaLix.service.CPConfiguration.getText(ResourceConfig.LanguageToken, "general_error_msg");
             }
         }
         protected void FormLayout_Load(object sender, EventArgs e)
