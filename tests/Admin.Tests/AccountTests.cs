@@ -75,6 +75,7 @@ namespace Admin.Tests
             try
             {
                 string[] codes;
+                string secret;
                 using (HttpClient client = acct.App.NewClient())
                 {
                     HttpResponseMessage res = AdminApp.Login(client, "admin", AdminApp.AdminPassword);
@@ -82,6 +83,7 @@ namespace Admin.Tests
                     string html = res.Content.ReadAsStringAsync().Result;
                     Assert.Contains("src=\"data:image/png;base64,", html);
                     string key = AcctApp.Span(html, "lblManualSetupCode");
+                    secret = System.Text.Encoding.ASCII.GetString(Base32Encoding.ToBytes(key));
                     html = AcctApp.Post(client, "TwoFactorAuth.aspx", html, "validate", P + "txtCode", "000000");
                     Assert.Contains("000000 is not a valid PIN", AcctApp.Span(html, "lblValidationResult"));
                     string pin = new Totp(Base32Encoding.ToBytes(key)).ComputeTotp();
@@ -102,6 +104,8 @@ namespace Admin.Tests
                 {
                     string html = AdminApp.Login(client, "admin", AdminApp.AdminPassword).Content.ReadAsStringAsync().Result;
                     Assert.Equal("", AcctApp.Span(html, "lblManualSetupCode"));
+                    Assert.DoesNotContain(secret, html);
+                    Assert.DoesNotContain(secret, System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(ScriptedApp.HiddenFields(html)["__VIEWSTATE"])));
                     html = AcctApp.Post(client, "TwoFactorAuth.aspx", html, "validate", P + "txtCode", codes[0]);
                     Assert.Contains("<div id=\"start\">", html);
                 }
@@ -129,8 +133,13 @@ namespace Admin.Tests
                     string form = client.GetStringAsync("Login.aspx").Result;
                     Dictionary<string, string> fields = ScriptedApp.HiddenFields(form);
                     fields["__EVENTTARGET"] = "lbRequestPassword";
-                    fields["tbEmail"] = "forgot@localhost";
+                    fields["tbEmail"] = "nobody@localhost";
                     HttpResponseMessage res = client.PostAsync("Login.aspx", new FormUrlEncodedContent(fields)).Result;
+                    Assert.Equal("/Login.aspx", res.RequestMessage.RequestUri.PathAndQuery);
+                    Assert.Contains("No user found for this e-mail address!", res.Content.ReadAsStringAsync().Result);
+
+                    fields["tbEmail"] = "forgot@localhost";
+                    res = client.PostAsync("Login.aspx", new FormUrlEncodedContent(fields)).Result;
                     Assert.Equal("/Login.aspx?mail=sent", res.RequestMessage.RequestUri.PathAndQuery);
                 }
                 string mail = acct.WaitForMail("forgot@localhost");

@@ -53,6 +53,11 @@ namespace Admin.Tests
                 + "(9103,9101,@p0,'Windows 11',NULL), (9103,9102,@p0,'SP0',NULL), (9101,9103,@p0,NULL,1), (9102,9103,@p0,NULL,1), (9101,9104,@p0,NULL,7)", yesterday);
             string[] args = { "durationType", "last7days", "entry", "os", "project", "MetricProj", "module", "null", "version", "null", "language", "english" };
             Assert.Equal("{\"total\":0,\"data\":[{\"Value\":\"2\",\"Text\":\"Windows 10 SP1\"},{\"Value\":\"1\",\"Text\":\"Windows 11 SP0\"}]}", Call("GeneralAnalytics", args));
+            app.Exec("INSERT INTO tblMDataHead (idMDataHead, MDKey, Occurred) VALUES (9104,'mk4',@p0)", DateTime.Now.Date.AddSeconds(1));
+            app.Exec("INSERT INTO tblMData (idxMDataHead, idxMDataSection, Occurred, sValue) VALUES (9104,9101,@p0,'Windows 12'), (9104,9102,@p0,'SP2')", DateTime.Now.Date.AddSeconds(1));
+            args[1] = "today";
+            Assert.Equal("{\"total\":0,\"data\":[{\"Value\":\"1\",\"Text\":\"Windows 12 SP2\"}]}", Call("GeneralAnalytics", args));
+            args[1] = "last7days";
             args[3] = "fist";
             string date = yesterday.ToString("MM/dd/yyyy").Replace(".", "/");
             string json = Call("GeneralSignals", args);

@@ -34,15 +34,20 @@ namespace Admin.Tests
         {
             using (HttpClient client = app.LoggedIn())
             {
-                var fields = ConfForm.Fields(client.GetStringAsync("CompanyInformationView.aspx").Result);
-                fields["ctl00$hfBtnAction"] = "save";
-                MultipartFormDataContent form = new MultipartFormDataContent();
-                foreach (var field in fields)
+                string html = client.GetStringAsync("CompanyInformationView.aspx").Result;
+                foreach (string file in new[] { "notes.txt", "upload.png" })
                 {
-                    form.Add(new StringContent(field.Value), field.Key);
+                    var fields = ConfForm.Fields(html);
+                    fields["ctl00$hfBtnAction"] = "save";
+                    MultipartFormDataContent form = new MultipartFormDataContent();
+                    foreach (var field in fields)
+                    {
+                        form.Add(new StringContent(field.Value), field.Key);
+                    }
+                    form.Add(new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), "ctl00$MainContent$uploadLogo", file);
+                    html = client.PostAsync("CompanyInformationView.aspx", form).Result.Content.ReadAsStringAsync().Result;
                 }
-                form.Add(new ByteArrayContent(new byte[] { 0x89, 0x50, 0x4E, 0x47 }), "ctl00$MainContent$uploadLogo", "upload.png");
-                string html = client.PostAsync("CompanyInformationView.aspx", form).Result.Content.ReadAsStringAsync().Result;
+                Assert.False(File.Exists(Path.Combine(app.WebRoot, "pagecontent", "img", "notes.txt")));
                 Assert.Contains("id=\"ctl00_MainContent_imgCompanyLogo\" src=\"pagecontent/img/Mirage_AS6_Logo.png\"", html);
                 Assert.True(File.Exists(Path.Combine(app.WebRoot, "pagecontent", "img", "upload.png")));
             }

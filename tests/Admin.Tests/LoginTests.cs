@@ -89,11 +89,29 @@ namespace Admin.Tests
         {
             using (HttpClient client = app.NewClient())
             {
-                foreach (string page in new[] { "LricenceInformation.aspx", "EditKey.aspx", "ModuleView.aspx", "Lookup.aspx", "SearchHelpInfo.aspx" })
+                foreach (string page in new[] { "LricenceInformation.aspx", "EditKey.aspx", "ModuleView.aspx", "Lookup.aspx", "SearchHelpInfo.aspx",
+                    "ManageUsers.aspx", "ManageUser.aspx", "ManagePortalUsers.aspx", "UpdateSubscription.aspx", "AddSubscription.aspx" })
                 {
                     HttpResponseMessage res = client.GetAsync(page).Result;
                     Assert.EndsWith("/Login.aspx", res.RequestMessage.RequestUri.AbsolutePath);
                 }
+            }
+        }
+
+        [Fact]
+        public void LoginGoesBackToAnOriginOnThisHostOnly()
+        {
+            using (HttpClient client = app.NewClient())
+            {
+                client.GetAsync("Login.aspx?originUrl=ManageUsers.aspx").Wait();
+                Assert.EndsWith("/ManageUsers.aspx", AdminApp.Login(client, "admin", AdminApp.AdminPassword).RequestMessage.RequestUri.AbsolutePath);
+            }
+            using (HttpClient client = app.NewClient())
+            {
+                client.GetAsync("Login.aspx?originUrl=" + System.Uri.EscapeDataString("http://other.invalid/Start.aspx")).Wait();
+                HttpResponseMessage res = AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                Assert.Equal(client.BaseAddress.Host, res.RequestMessage.RequestUri.Host);
+                Assert.EndsWith("/Start.aspx", res.RequestMessage.RequestUri.AbsolutePath);
             }
         }
 

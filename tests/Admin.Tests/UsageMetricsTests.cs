@@ -71,6 +71,25 @@ namespace Admin.Tests
         }
 
         [Fact]
+        public void PageMethodsGiveNothingToAUserWithoutTheMetricsRight()
+        {
+            app.Exec("UPDATE tblUser SET Metrics = 0 WHERE Username = 'admin'");
+            try
+            {
+                using (HttpClient client = app.NewClient())
+                {
+                    AdminApp.Login(client, "admin", AdminApp.AdminPassword);
+                    Assert.Equal("{\"d\":\"{}\"}", PageMethod(client, "DetermineVersions", "{\"project\":\"DemoProject\"}"));
+                    Assert.Equal("{\"d\":\"{}\"}", PageMethod(client, "DetermineModules", "{\"project\":\"DemoProject\"}"));
+                }
+            }
+            finally
+            {
+                app.Exec("UPDATE tblUser SET Metrics = 1 WHERE Username = 'admin'");
+            }
+        }
+
+        [Fact]
         public void ThePageDrawsTheMetricsOfItsSelectionFromTheChartService()
         {
             using (HttpClient client = app.NewClient())

@@ -101,6 +101,11 @@ namespace Portal.Tests
             Assert.EndsWith("/Default.aspx", res.Headers.Location.ToString());
             Assert.True(SignedIn(res));
             Assert.Equal("Known|0", app.Scalar("SELECT CONCAT(FirstName, '|', TwoFactorEnabled) FROM AspNetUsers WHERE UserName = @p0", email));
+
+            app.Scalar("UPDATE AspNetUsers SET FirstName = NULL WHERE UserName = @p0", email);
+            res = Post(email);
+            Assert.EndsWith("/Default.aspx", res.Headers.Location?.ToString());
+            Assert.True(SignedIn(res));
         }
     }
 }

@@ -38,6 +38,7 @@ namespace SelvaLix.Tests
         {
             SaveCustomer("Twin Ltd");
             ASCustomerInfo linked = SaveCustomer("Twin Ltd");
+            Assert.NotNull(ASCustomerInfoService.readByName(db.ConnStr, "Twin Ltd", 1));
             db.Exec("insert into tblCustomerInfoWASActivation (idxCustomerInfo, idxWASActivation) values (" + linked.idCustomerInfo + ", 1)");
 
             Assert.Equal(linked.idCustomerInfo, ASCustomerInfoService.readByName(db.ConnStr, "Twin Ltd", 1).idCustomerInfo);
