@@ -11,7 +11,7 @@ using log4net;
 
 using PelteLinMySQL.NET;
 
-using SelvaLix.Registerserver00000000;
+using SelvaLix.Registerserver;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SelvaLix.Extensions;

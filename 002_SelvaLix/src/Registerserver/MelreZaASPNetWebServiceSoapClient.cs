@@ -1,12 +1,12 @@
 #pragma warning disable 1591
 using SelvaLix.service;
 
-namespace SelvaLix.Registerserver00000000 {
+namespace SelvaLix.Registerserver {
     /// <summary>
     /// Represents the MelreZaASPNetWebServiceSoap ServiceContract.
     /// </summary>
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    [System.ServiceModel.ServiceContractAttribute(Name="MelreZa-ASP.Net-WebServiceSoap", Namespace="http://www.mirage-systems.de/", ConfigurationName="Registerserver00000000.MelreZaASPNetWebServiceSoap")]
+    [System.ServiceModel.ServiceContractAttribute(Name="MelreZa-ASP.Net-WebServiceSoap", Namespace="http://www.mirage-systems.de/", ConfigurationName="Registerserver.MelreZaASPNetWebServiceSoap")]
     public interface MelreZaASPNetWebServiceSoap {
 
         [System.ServiceModel.OperationContractAttribute(Action="http://www.mirage-systems.de/ActivateModule", ReplyAction="*")]

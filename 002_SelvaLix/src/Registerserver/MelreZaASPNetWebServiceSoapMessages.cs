@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 using System.ServiceModel;
 using SelvaLix.service;
 
-namespace SelvaLix.Registerserver00000000
+namespace SelvaLix.Registerserver
 {
     [MessageContract(IsWrapped=false)]
     public partial class ActivateModuleRequest
