@@ -1,6 +1,6 @@
 -- AS3 database schema (MariaDB), created for this repository: the first commit ships no schema.
 -- Tables and columns are those the code's SQL, the PelteLinObjects FieldDefs and the Dapper entities
--- (002_SelvaLix/src/Domain/Entities) read and write.
+-- (SelvaLix/src/Domain/Entities) read and write.
 -- State: the columns that DatabaseUpdater.CheckDatabaseForEE adds are already here (its steps check
 -- for them and skip), tblVersion is created empty, and tblGeoLocationData and the foreign keys of
 -- tblWASActivationSlot / tblWASRequestActivationLink are left to the updater, which creates them

@@ -1,5 +1,5 @@
 #!/bin/bash
-# Starts the admin web app (001_MelriRa): MariaDB with the database (created from db/AS3.sql when
+# Starts the admin web app (MelriRa): MariaDB with the database (created from db/AS3.sql when
 # missing, one admin user seeded), the build, fastcgi-mono-server4 and nginx on 127.0.0.1; prints the URL.
 #   bash scripts/start-admin.sh          start (servers keep running in the background)
 #   bash scripts/start-admin.sh stop     stop the servers this script started
@@ -13,7 +13,7 @@ PORT="${ADMIN_PORT:-8081}"
 FCGI="${ADMIN_FCGI_PORT:-9081}"
 HTTPS_PORT="${ADMIN_HTTPS_PORT:-8443}"
 RUN="${ADMIN_RUN:-/tmp/as3-admin-$PORT}"
-WEB="$ROOT/001_MelriRa/web"
+WEB="$ROOT/MelriRa/web"
 . "$ROOT/scripts/host.sh"
 
 stop() { stop_pids "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/smtp.pid" "$RUN/billing.pid"; }
@@ -37,7 +37,7 @@ SQL
 if [ "$SKIP_BUILD" != "1" ]; then
   dotnet build "$ROOT/stubs/SmtpSink/SmtpSink.csproj" > /dev/null 2>&1
   dotnet build "$ROOT/stubs/Billing/Billing.csproj" > /dev/null 2>&1
-  dotnet build "$ROOT/001_MelriRa/MelriRa.csproj" 2>&1 | grep -E " error |Build succeeded" | sort -u | head -20
+  dotnet build "$ROOT/MelriRa/MelriRa.csproj" 2>&1 | grep -E " error |Build succeeded" | sort -u | head -20
   [ -f "$WEB/bin/MelriRa.dll" ] || { echo "build failed"; exit 1; }
 fi
 

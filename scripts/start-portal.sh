@@ -1,6 +1,6 @@
 #!/bin/bash
-# Starts the customer portal (003_BririFen): MariaDB with the database (created from db/AS3.sql when missing; the portal's
-# English texts and settings row from 003_BririFen/seed/cp-texts.sql), the build, the register-server stand-in (always refuses),
+# Starts the customer portal (BririFen): MariaDB with the database (created from db/AS3.sql when missing; the portal's
+# English texts and settings row from BririFen/seed/cp-texts.sql), the build, the register-server stand-in (always refuses),
 # the SMTP stand-in (mails stored as files in $PORTAL_RUN/mail), fastcgi-mono-server4 and nginx on 127.0.0.1; prints the URL.
 #   bash scripts/start-portal.sh          start (servers keep running in the background)
 #   bash scripts/start-portal.sh stop     stop the servers this script started
@@ -15,7 +15,7 @@ FCGI="${PORTAL_FCGI_PORT:-9082}"
 SMTP="${PORTAL_SMTP_PORT:-2526}"
 REG="${PORTAL_REG_PORT:-8095}"
 RUN="${PORTAL_RUN:-/tmp/as3-portal-$PORT}"
-WEB="$ROOT/003_BririFen/web"
+WEB="$ROOT/BririFen/web"
 
 . "$ROOT/scripts/host.sh"
 
@@ -23,10 +23,10 @@ stop() { stop_pids "$RUN/watch.pid" "$RUN/nginx.pid" "$RUN/fastcgi.pid" "$RUN/sm
 if [ "$1" = "stop" ]; then stop; exit 0; fi
 
 bash "$ROOT/scripts/db-up.sh" "$DB"
-mysql -h127.0.0.1 -uas3 -pas3 "$DB" < "$ROOT/003_BririFen/seed/cp-texts.sql"
+mysql -h127.0.0.1 -uas3 -pas3 "$DB" < "$ROOT/BririFen/seed/cp-texts.sql"
 
 if [ "$SKIP_BUILD" != "1" ]; then
-  for p in 003_BririFen/BririFen.csproj stubs/SmtpSink/SmtpSink.csproj stubs/RegisterServer/RegisterServer.csproj; do
+  for p in BririFen/BririFen.csproj stubs/SmtpSink/SmtpSink.csproj stubs/RegisterServer/RegisterServer.csproj; do
     dotnet build "$ROOT/$p" 2>&1 | grep -E " error |Build succeeded" | sort -u | head -20
   done
   [ -f "$WEB/bin/BririFen.dll" ] || { echo "build failed"; exit 1; }

@@ -1,6 +1,6 @@
 // Stand-in for the billing service's REST API (Cleverbridge, https://rest.cleverbridge.com/) that the subscription
 // pages of the admin app call; the web.config setting CleverBridgeUrl points at it. It runs on this machine only
-// and answers the calls these pages make, in the JSON shapes of 001's MelriRa.helper DTOs, from a JSON store:
+// and answers the calls these pages make, in the JSON shapes of MelriRa's MelriRa.helper DTOs, from a JSON store:
 // {"Subscriptions":[{..., "CustomerEmail":"..", "Items":[..]}], "Products":[{"Id":..,"ProductPrices":[..]}]}.
 // Basic auth with the user and password given. Usage: Billing.exe <prefix> <store.json> <user> <password>.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.AspNet.FriendlyUrls (not served): what 003's RouteConfig and ViewSwitcher call. No extensionless routes and no mobile views.
+// Stand-in for Microsoft.AspNet.FriendlyUrls (not served): what BririFen's RouteConfig and ViewSwitcher call. No extensionless routes and no mobile views.
 using System.Web;
 using System.Web.Routing;
 

@@ -102,7 +102,7 @@ namespace Microsoft.Owin.Host.SystemWeb
     }
 }
 
-// In the global namespace (the real one is in System.Web) because 003's ManageLinkedEmails calls GetOwinContext without importing System.Web.
+// In the global namespace (the real one is in System.Web) because BririFen's ManageLinkedEmails calls GetOwinContext without importing System.Web.
 public static class HttpContextExtensions
 {
     internal const string ItemKey = "owin.Context";

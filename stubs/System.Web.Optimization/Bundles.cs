@@ -1,4 +1,4 @@
-// Stand-in for Microsoft.AspNet.Web.Optimization (not served): the bundle types 003's BundleConfig calls. Bundles are only recorded; pages reference scripts directly.
+// Stand-in for Microsoft.AspNet.Web.Optimization (not served): the bundle types BririFen's BundleConfig calls. Bundles are only recorded; pages reference scripts directly.
 using System.Collections.Generic;
 
 namespace System.Web.Optimization

@@ -201,7 +201,7 @@ namespace Admin.Tests
                 AdminApp.Login(client, "admin", AdminApp.AdminPassword);
                 string html = client.GetStringAsync("MasterSubscriptionAgreement.aspx").Result;
                 Assert.Contains("<p>Master Subscription Agreement</p>", html);
-                Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(ScriptedApp.Root(), "001_MelriRa", "web", "pagecontent", "MasterSubscriptionAgreement.docx")),
+                Assert.Equal(System.IO.File.ReadAllBytes(System.IO.Path.Combine(ScriptedApp.Root(), "MelriRa", "web", "pagecontent", "MasterSubscriptionAgreement.docx")),
                     client.GetByteArrayAsync("pagecontent/MasterSubscriptionAgreement.docx").Result); // the whole file, as a static file
                 Assert.Equal("14 days left to accept the agreement.", AcctApp.Span(html, "lblDaysLeft"));
                 html = AcctApp.Post(client, "MasterSubscriptionAgreement.aspx", html, "save", P + "chkAgree", "on");

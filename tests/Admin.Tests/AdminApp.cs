@@ -28,7 +28,7 @@ namespace Admin.Tests
             env["ADMIN_PORT"] = port.ToString();
             env["ADMIN_FCGI_PORT"] = FreePort().ToString();
             env["ADMIN_RUN"] = Path.Combine(Path.GetTempPath(), "as3-admin-test-" + port);
-            env["SKIP_BUILD"] = "1"; // the test build builds 001 first (project reference)
+            env["SKIP_BUILD"] = "1"; // the test build builds MelriRa first (project reference)
             BaseUrl = "http://127.0.0.1:" + port + "/";
             int httpsPort = FreePort();
             env["ADMIN_HTTPS_PORT"] = httpsPort.ToString();

@@ -139,7 +139,7 @@ namespace Admin.Tests
         [Fact]
         public void RestartTogglesTheMarkerFileOfThePortal()
         {
-            string marker = Path.Combine(ScriptedApp.Root(), "003_BririFen", "web", "bin", "restartme.txt");
+            string marker = Path.Combine(ScriptedApp.Root(), "BririFen", "web", "bin", "restartme.txt");
             Directory.CreateDirectory(Path.GetDirectoryName(marker)); // the portal's build folder
             bool before = File.Exists(marker);
             using (HttpClient client = app.LoggedIn())

@@ -43,7 +43,7 @@ namespace Identity.Tests
             public Task SendAsync(IdentityMessage message) { mails.Add(message); return Task.FromResult(0); }
         }
 
-        // Set up as 003's ApplicationUserManager.Create does.
+        // Set up as BririFen's ApplicationUserManager.Create does.
         public PortalUserManager(string connectionString) : base(new UserStore<PortalUser>(new PortalContext(connectionString)))
         {
             UserValidator = new UserValidator<PortalUser>(this) { AllowOnlyAlphanumericUserNames = false, RequireUniqueEmail = true };

@@ -1,4 +1,4 @@
-// Written for the data layer: the LPUtils members that 002's Domain calls. The service layer
+// Written for the data layer: the LPUtils members that SelvaLix's Domain calls. The service layer
 // adds its own members to this class later.
 // Service layer part (below the Domain members): the protocol helpers the service classes call.
 // The parameter/result encoding of the LP client protocol is this program's own: a keyed

@@ -1,6 +1,6 @@
 // Written for this build: the web service class of jobservice.asmx, which the first commit's
 // LpWeb/jobservice.asmx.cs does not hold (that file has only the protocol helpers). Its operations
-// are those of the SOAP interface in 002 Registerserver/MelreZaASPNetWebServiceSoapClient.cs
+// are those of the SOAP interface in SelvaLix/src/Registerserver/MelreZaASPNetWebServiceSoapClient.cs
 // that a handler of the first commit does: each hands its request to WSWorker, DataWorker and the
 // SelvaLix.service Call* classes and returns their result.
 // Left out: TestMethod (no code does its work).

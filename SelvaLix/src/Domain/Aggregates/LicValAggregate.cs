@@ -48,7 +48,7 @@ namespace SelvaLix.Domain.Aggregates
         /// Unlike getValue, ModuleID and Partname must match exactly here, and empty strings are
         /// not wildcards. All value fields are overwritten from lv, and LastApplied is set to
         /// server time. An LV marked deleteTag is skipped; its value stays marked for setDelIfTagged.
-        /// (Joined from the older copy 001_MelriRa/src/LpWeb/LicVal.cs.)
+        /// (Joined from the older copy MelriRa/src/LpWeb/LicVal.cs.)
         /// </summary>
         public void createOrAdaptByLV(int grouptype, string moduleID, int parttype, string partname, LV lv)
         {
