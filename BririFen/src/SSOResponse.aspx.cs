@@ -17,7 +17,7 @@ using SelvaLix.service;
 using System.Security.Claims;
 using Microsoft.AspNet.Identity;
 
-public partial class _Default : System.Web.UI.Page
+public partial class SSOResponse : System.Web.UI.Page
 {
     private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
     string constring = ConfigurationManager.ConnectionStrings["AS3"].ConnectionString;

@@ -1,4 +1,4 @@
-public partial class _Default
+public partial class SSOResponse
 {
     protected global::System.Web.UI.HtmlControls.HtmlHead Head1;
 

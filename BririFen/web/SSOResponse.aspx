@@ -1,4 +1,4 @@
-<%@ Page Language="C#" AutoEventWireup="true" Inherits="_Default" %>
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="SSOResponse" %>
 <!DOCTYPE html>
 <html>
 <head id="Head1" runat="server"><title>Customer Portal</title></head>

@@ -12,7 +12,7 @@ using Xunit;
 namespace Portal.Tests
 {
     /// <summary>
-    /// SSOResponse (_Default) consuming a SAML response that the test makes and signs as the identity provider would (the key of the
+    /// SSOResponse consuming a SAML response that the test makes and signs as the identity provider would (the key of the
     /// run's SMTP stand-in certificate serves as the provider's; its certificate is put where the setting SamlCertificateFile points),
     /// posted on the single sign-on host (the fixture's HostingIdSSO in the Host header).
     /// </summary>
