@@ -1,5 +1,5 @@
 // Written for this build from its callers (DisplayFields; the numbers are the ones ManageUser stores as a new user's
-// defaults and the info boxes LPWASRequestInfo / IXMEVIKActivationInfo look up): the columns a user may choose for
+// defaults and the info boxes LPWASRequestInfo / LPWASActivationInfo look up): the columns a user may choose for
 // the activation and request grids, each by the number of its caption in the language file.
 namespace MelriRa
 {
