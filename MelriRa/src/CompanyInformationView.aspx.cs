@@ -341,9 +341,7 @@ public partial class CompanyInformationView : ActivationServerPage
 
     private static bool IsAllowedLogoFile(string postedName)
     {
-        string name = GetUploadFileName(postedName);
-        int dot = name.LastIndexOf('.');
-        string ext = dot < 0 ? String.Empty : name.Substring(dot).ToLowerInvariant();
+        string ext = Path.GetExtension(GetUploadFileName(postedName)).ToLowerInvariant();
         return ext == ".png" || ext == ".jpg" || ext == ".jpeg" || ext == ".gif" || ext == ".bmp";
     }
 

@@ -522,22 +522,18 @@ namespace MelriRa
 
         public static bool IsDemoHostingAndUser(LPWASUser user)
         {
-            bool isDemo = false;
             try
             {
                 // Computed on each call for the user passed in.
-                {
-                    isDemo = (ASConfiguration.MirageId == "9999999" || ASConfiguration.MirageId == "lptest") && user.getFieldByName("Username").AsString.ToLower().StartsWith("demo");
-                }
+                return (ASConfiguration.MirageId == "9999999" || ASConfiguration.MirageId == "lptest") && user.getFieldByName("Username").AsString.ToLower().StartsWith("demo");
             }
             catch (Exception e)
 
             {
                 log.Error("IsDemoHostingAndUser caused an exception:", e);
                 // A null user or a missing Username field ends here and gives false.
-                isDemo = false;
+                return false;
             }
-            return isDemo;
         }
 
         // Constants
@@ -549,7 +545,6 @@ namespace MelriRa
         private static HostingData _hd = null;
         private static string _mirageId = string.Empty;
         private static bool? _isHosting = null;
-        private static bool? _isDemo = null;
     }
 
     /// <summary>

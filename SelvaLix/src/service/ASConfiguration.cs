@@ -45,8 +45,6 @@ namespace SelvaLix.service
     /// </summary>
     private static bool? _isHosting = null;
 
-    private static bool? _isDemo = null;
-
     /// <summary>
     /// Negative means not read from config yet; the getter and setter only ever store values from
     /// 10 to 10080.
@@ -1045,18 +1043,16 @@ namespace SelvaLix.service
 
     public static bool IsDemoHostingAndUser(ASUser user)
     {
-      bool isDemo = false;
       try
       {
         // Worked out anew for each user checked.
-        isDemo = (MirageId == "9999999" || MirageId == "lptest") && user.Username.ToLower().StartsWith("demo");
+        return (MirageId == "9999999" || MirageId == "lptest") && user.Username.ToLower().StartsWith("demo");
       }
       catch (Exception e)
       {
         log.Error(@"IsDemoHostingAndUser caused an exception:", e);
-        isDemo = false;
+        return false;
       }
-      return isDemo;
     }
 
     #region >> Internal InfoMessage handling <<
