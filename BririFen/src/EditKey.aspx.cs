@@ -183,7 +183,8 @@ ORDER BY RequestTime DESC;", activationId);
             try
             {
                 string idWasActivation = Request.Params["MKWebRF_idWASActivation"].ToString();
-                string selectCmd = LicenseUsageMySQL_KeyDetails(idWasActivation);
+                // Another customer's activation lists nothing (id 0).
+                string selectCmd = LicenseUsageMySQL_KeyDetails(IsOwnActivation(idWasActivation) ? idWasActivation : "0");
                 SqlDataSourceForDeactivate.SelectCommand = selectCmd;
                 SqlDataSourceForDeactivate.ConnectionString = constring;
                 SqlDataSourceForDeactivate.ProviderName = "MySql.Data.MySqlClient";
@@ -250,6 +251,8 @@ ORDER BY RequestTime DESC;", activationId);
         private Boolean Deactivate(int idWASRequest, int idWASActivation, int idWASActivationSlot)
         {
             bool retVal = true;
+            if (!IsOwnActivation(idWASActivation.ToString()))
+                return false;
             try
             {
                 WSWorker wsWorker = (WSWorker)Application["wsworker"];
@@ -290,6 +293,16 @@ ORDER BY RequestTime DESC;", activationId);
                 retVal = false;
             }
             return retVal;
+        }
+
+        /// <summary>
+        /// Whether the activation is one of the signed-in user's, as ManageKeys lists them.
+        /// </summary>
+        private bool IsOwnActivation(string idWASActivation)
+        {
+            var userData = Context.GetOwinContext().GetUserManager<ApplicationUserManager>().FindById(User.Identity.GetUserId());
+            ASActivationAggregate own = SelvaLix.Domain.Services.ASActivationService.getForCPEMail(constring, userData.Email, "");
+            return own != null && own.Exists(a => a.idWASActivation.ToString() == idWASActivation);
         }
 
         //Only automate notices

@@ -216,7 +216,7 @@ namespace Portal.Tests
         {
             string email = NewEmail("slot");
             app.Scalar("INSERT INTO tblProject (Projectname, Projectdesc, Active) SELECT 'SlotPrj', 'Slot project', 1 FROM DUAL WHERE NOT EXISTS (SELECT 1 FROM tblProject WHERE Projectname = 'SlotPrj')");
-            app.Scalar("INSERT INTO tblWASActivation (Projectname, Keytype, Entrykey, Tries, CPEMail) VALUES ('SlotPrj', 1, @p0, 1, @p0)", "SLOT-" + email);
+            app.Scalar("INSERT INTO tblWASActivation (Projectname, Keytype, Entrykey, Tries, CPEMail) VALUES ('SlotPrj', 1, @p0, 1, @p1)", "SLOT-" + email, email);
             int act = Convert.ToInt32(app.Scalar("SELECT idWASActivation FROM tblWASActivation WHERE Entrykey = @p0", "SLOT-" + email));
             app.Scalar("INSERT INTO tblWASActivationSlot (idxWASActivation, Hostname, Hosttype, Active) VALUES (@p0, 'pc1', 0, 1)", act);
             int slot = Convert.ToInt32(app.Scalar("SELECT idWASActivationSlot FROM tblWASActivationSlot WHERE idxWASActivation = @p0", act));
@@ -228,6 +228,22 @@ namespace Portal.Tests
             PageCall.Call(page, "gvDeactivate_RowDeleting", grid, new ASPxDataDeletingEventArgs(keys, new OrderedDictionary()));
             Assert.False(Convert.ToBoolean(app.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idWASActivationSlot = @p0", slot)));
             Assert.Equal("Customer Portal (" + email + ")", app.Scalar("SELECT CreatedBy FROM tblNotice WHERE idxWASActivation = @p0 AND IsAutomatedNotice = 1", act));
+
+            // another customer's activation, asked for by its id: not listed, not deactivated
+            string other = "SLOT-" + NewEmail("other");
+            app.Scalar("INSERT INTO tblWASActivation (Projectname, Keytype, Entrykey, Tries, CPEMail) VALUES ('SlotPrj', 1, @p0, 2, 'other@example.com')", other);
+            int otherAct = Convert.ToInt32(app.Scalar("SELECT idWASActivation FROM tblWASActivation WHERE Entrykey = @p0", other));
+            app.Scalar("INSERT INTO tblWASActivationSlot (idxWASActivation, Hostname, Hosttype, Active) VALUES (@p0, 'pc2', 0, 1)", otherAct);
+            int otherSlot = Convert.ToInt32(app.Scalar("SELECT idWASActivationSlot FROM tblWASActivationSlot WHERE idxWASActivation = @p0", otherAct));
+            PageCall.SignedIn(app, email, "http://127.0.0.1/EditKey.aspx", "MKWebRF_idWASActivation=" + otherAct);
+            page = PageCall.New<EditKey>();
+            grid = PageCall.Set(page, "gvDeactivate", new ASPxGridView());
+            var source = PageCall.Set(page, "SqlDataSourceForDeactivate", new SqlDataSource());
+            PageCall.Call(page, "gvDeactivate_BeforePerformDataSelect", grid, EventArgs.Empty);
+            Assert.Null(app.Scalar(source.SelectCommand));
+            keys = new OrderedDictionary { { "idWASActivation", otherAct }, { "idWASActivationSlot", otherSlot }, { "idWASRequest", 0 } };
+            PageCall.Call(page, "gvDeactivate_RowDeleting", grid, new ASPxDataDeletingEventArgs(keys, new OrderedDictionary()));
+            Assert.True(Convert.ToBoolean(app.Scalar("SELECT Active FROM tblWASActivationSlot WHERE idWASActivationSlot = @p0", otherSlot)));
         }
 
         [Fact]
