@@ -4,13 +4,20 @@ using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Resources;
+using System.Web;
 
 namespace BririFen
 {
     public class ResourceConfig
     {
         public static Dictionary<string, string> LanguageDictionary = new Dictionary<string, string>();
-        public static string LanguageToken = "en";
+        /// <summary>
+        /// The language of this visitor's session; "en" until one is set.
+        /// </summary>
+        public static string LanguageToken
+        {
+            get { return HttpContext.Current?.Session?["LanguageToken"] as string ?? "en"; }
+        }
 
         public static void SetLanguageCulture(string languageId)
         {
@@ -74,7 +81,7 @@ namespace BririFen
 
         public static void SetLanguageToken(string languageToken)
         {
-            LanguageToken = languageToken;
+            HttpContext.Current.Session["LanguageToken"] = languageToken;
         }
 
         static void AddAllLanguages()

@@ -4,6 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.Security.Claims;
 using System.Web;
+using System.Web.SessionState;
 using BririFen;
 using BririFen.Models;
 using Microsoft.AspNet.Identity;
@@ -52,11 +53,13 @@ namespace Portal.Tests
             application = global;
         }
 
-        /// <summary>A new request to <paramref name="url"/> by the user; the user is made (confirmed) when missing.</summary>
+        /// <summary>A new request to <paramref name="url"/> by the user, in a session of its own; the user is made (confirmed) when missing.</summary>
         public static ApplicationUser SignedIn(PortalApp app, string email, string url = "http://127.0.0.1/Default.aspx", string query = "")
         {
             Start(app);
             HttpContext.Current = new HttpContext(new HttpRequest("", url, query), new HttpResponse(TextWriter.Null)) { ApplicationInstance = application };
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer(Guid.NewGuid().ToString("N"),
+                new SessionStateItemCollection(), new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             KeepClientConfiguration();
             var manager = HttpContext.Current.GetOwinContext().GetUserManager<ApplicationUserManager>();
             var user = manager.FindByName(email);

@@ -67,11 +67,14 @@ namespace Portal.Tests
             PageCall.Set(page, "firstNameTextBox", new ASPxTextBox { Text = "Jo" });
             PageCall.Set(page, "lastNameTextBox", new ASPxTextBox { Text = "Miller" });
             PageCall.Set(page, "companyNameTextBox", new ASPxTextBox { Text = "Miller Inc" });
-            foreach (var (field, value) in new[] { ("languageComboBox", "en"), ("themeComboBox", "Moderno"), ("timezoneComboBox", "UTC"), ("dateFormatComboBox", "dd/MM/yyyy HH:mm:ss") })
+            foreach (var (field, value) in new[] { ("languageComboBox", "de"), ("themeComboBox", "Moderno"), ("timezoneComboBox", "UTC"), ("dateFormatComboBox", "dd/MM/yyyy HH:mm:ss") })
                 PageCall.Set(page, field, new ASPxComboBox()).Items.Add(value, value).Selected = true;
             PageCall.Call(page, "UpdateUser_Click", null, EventArgs.Empty);
             Assert.Equal("", error.Text);
             Assert.Equal("Miller Inc|Moderno|UTC|1", app.Scalar("SELECT CONCAT(CompanyName, '|', Theme, '|', Timezone, '|', TwoFactorEnabled) FROM AspNetUsers WHERE UserName = @p0", email));
+            Assert.Equal("de", ResourceConfig.LanguageToken);
+            PageCall.SignedIn(app, NewEmail("other")); // another visitor keeps the language of their own session
+            Assert.Equal("en", ResourceConfig.LanguageToken);
         }
 
         [Fact]
