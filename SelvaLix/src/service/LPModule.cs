@@ -791,25 +791,26 @@ namespace SelvaLix.service
                 LPUtils.addSimpleXMLElement("ModuleName", ModuleName, lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("ModuleType", Convert.ToString(ModuleType), lpmodule, xmldoc);
                 // Booleans are written via Convert.ToString, so they appear as "True" or "False".
-                // Three-state ints are written as -1, 0 or 1. When reread, the booleans and the
-                // three-state fields pass through isStrYes, and WebActivation is parsed as a
+                // Three-state ints are written as 0 or 1, and left out when -1 (not set), as the
+                // reader takes only a missing element as not set. When reread, the booleans and
+                // the three-state fields pass through isStrYes, and WebActivation is parsed as a
                 // number again.
                 LPUtils.addSimpleXMLElement("AllowDeactivate", Convert.ToString(AllowDeactivate), lpmodule, xmldoc);
-                LPUtils.addSimpleXMLElement("WebActivation", Convert.ToString(WebActivation), lpmodule, xmldoc);
+                if (WebActivation != -1) LPUtils.addSimpleXMLElement("WebActivation", Convert.ToString(WebActivation), lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("TagValueModule", TagValueModule, lpmodule, xmldoc);
 
                 LPUtils.addSimpleXMLElement("Value", Value, lpmodule, xmldoc);
-                LPUtils.addSimpleXMLElement("AbsoluteLics", Convert.ToString(AbsoluteLics), lpmodule, xmldoc);
+                if (AbsoluteLics != -1) LPUtils.addSimpleXMLElement("AbsoluteLics", Convert.ToString(AbsoluteLics), lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("Days", Convert.ToString(Days), lpmodule, xmldoc);
-                LPUtils.addSimpleXMLElement("AbsoluteDays", Convert.ToString(AbsoluteDays), lpmodule, xmldoc);
+                if (AbsoluteDays != -1) LPUtils.addSimpleXMLElement("AbsoluteDays", Convert.ToString(AbsoluteDays), lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("ValidUntilDay", ValidUntilDay, lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("Demoversion", Convert.ToString(Demoversion), lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("LoadAsDefault", Convert.ToString(LoadAsDefault), lpmodule, xmldoc);
 
                 // master settings
-                LPUtils.addSimpleXMLElement("ForceOnlineCheck", Convert.ToString(ForceOnlineCheck), lpmodule, xmldoc);
-                LPUtils.addSimpleXMLElement("LocalReuse", Convert.ToString(LocalReuse), lpmodule, xmldoc);
-                LPUtils.addSimpleXMLElement("IsSerial", Convert.ToString(IsSerial), lpmodule, xmldoc);
+                if (ForceOnlineCheck != -1) LPUtils.addSimpleXMLElement("ForceOnlineCheck", Convert.ToString(ForceOnlineCheck), lpmodule, xmldoc);
+                if (LocalReuse != -1) LPUtils.addSimpleXMLElement("LocalReuse", Convert.ToString(LocalReuse), lpmodule, xmldoc);
+                if (IsSerial != -1) LPUtils.addSimpleXMLElement("IsSerial", Convert.ToString(IsSerial), lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("EasyGoWorkflow", Convert.ToString(EasyGoWorkflow), lpmodule, xmldoc);
 
                 LPUtils.addSimpleXMLElement("CopyProtectionSwitchOnKey", CopyProtectionSwitchOnKey, lpmodule, xmldoc);
@@ -817,10 +818,10 @@ namespace SelvaLix.service
 
                 LPUtils.addSimpleXMLElement("ActivationStateAfterCPon", Convert.ToString(ActivationStateAfterCPon), lpmodule, xmldoc);
 
-                // CheckModuleDays and SubGraceDays are not written. After a write-and-read round
-                // trip they come back as -2 and 0.
                 LPUtils.addSimpleXMLElement("ModuleVerification", Convert.ToString(ModuleVerification), lpmodule, xmldoc);
                 LPUtils.addSimpleXMLElement("EndModuleVerification", EndModuleVerificationString, lpmodule, xmldoc);
+                if (CheckModuleDays != -2) LPUtils.addSimpleXMLElement("CheckModuleDays", Convert.ToString(CheckModuleDays), lpmodule, xmldoc);
+                LPUtils.addSimpleXMLElement("SubGraceDays", Convert.ToString(SubGraceDays), lpmodule, xmldoc);
 
                 modulesnode.AppendChild(lpmodule);
 

@@ -380,6 +380,7 @@ namespace SelvaLix.service
                 LPUtils.addSimpleXMLElement("MainModuleID", MainModuleID, projectdefaultNode, doc);
                 LPUtils.addSimpleXMLElement("AllowApplySerialKey", Convert.ToString(AllowApplySerialKey), projectdefaultNode, doc);
                 LPUtils.addSimpleXMLElement("UseAlwaysAllModulesForCPSwOn", Convert.ToString(UseAlwaysAllModulesForCPSwOn), projectdefaultNode, doc);
+                LPUtils.addSimpleXMLElement("NoKeys", Convert.ToString(NoKeys), projectdefaultNode, doc);
                 LPUtils.addSimpleXMLElement("WebRequestTimeoutInSec", Convert.ToString(WebRequestTimeoutInSec), projectdefaultNode, doc);
                 LPUtils.addSimpleXMLElement("AnonymizedMetrics", Convert.ToString(AnonymizedMetrics), projectdefaultNode, doc);
                 LPUtils.addSimpleXMLElement("SignalState", Convert.ToString(SignalState), projectdefaultNode, doc);
