@@ -32,6 +32,26 @@ namespace PelteLin.Tests
             public string Note { get { return _note; } set { if (_note != value) { _note = value; _changedAttributes.Add("Note"); } } }
         }
 
+        public class Price : Entity
+        {
+            private int _idPrice;
+            private decimal _amount;
+            private double _rate;
+
+            public Price()
+            {
+                _tablename = "tblPrice";
+            }
+
+            [Key]
+            [Editable(false)]
+            public int idPrice { get { return _idPrice; } set { _idPrice = value; } }
+
+            public decimal Amount { get { return _amount; } set { if (_amount != value) { _amount = value; _changedAttributes.Add("Amount"); } } }
+
+            public double Rate { get { return _rate; } set { if (_rate != value) { _rate = value; _changedAttributes.Add("Rate"); } } }
+        }
+
         private readonly TestDb db = new TestDb(
             "create table tblWidget (idWidget int auto_increment primary key, Name varchar(40) not null, Note varchar(200) null)");
 
@@ -58,6 +78,21 @@ namespace PelteLin.Tests
                 Widget again = repo.LoadAll<Widget>().Single();
                 Assert.Equal("cog", again.Name);
                 Assert.Equal("outside", again.Note);
+            }
+        }
+
+        [Fact]
+        public void CreatedTableKeepsAmountsAndRatesAsSaved()
+        {
+            using (MySqlConnection conn = new MySqlConnection(db.ConnStr))
+            {
+                conn.Open();
+                Repository repo = new Repository(conn);
+                repo.CreateTable<Price>();
+                Assert.True(repo.Save(new Price { Amount = 123456.78m, Rate = 0.123456789 }));
+                Price loaded = repo.LoadAll<Price>().Single();
+                Assert.Equal(123456.78m, loaded.Amount);
+                Assert.Equal(0.123456789, loaded.Rate);
             }
         }
 

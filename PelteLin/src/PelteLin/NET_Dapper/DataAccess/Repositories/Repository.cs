@@ -280,10 +280,18 @@ namespace PelteLin.NET.Dapper.DataAccess.Repositories
             {
                 return "BIGINT";
             }
-            else if (t == typeof(Single) || t == typeof(Single?) || t == typeof(decimal) || t == typeof(decimal?) ||
-                    t == typeof(Double) || t == typeof(Double?))
+            else if (t == typeof(Single) || t == typeof(Single?))
             {
                 return "FLOAT";
+            }
+            else if (t == typeof(Double) || t == typeof(Double?))
+            {
+                return "DOUBLE PRECISION";
+            }
+            else if (t == typeof(decimal) || t == typeof(decimal?))
+            {
+                // exact, with SQL Server's money scale
+                return "DECIMAL(19, 4)";
             }
             else if (t == typeof(bool) || t == typeof(bool?))
             {
