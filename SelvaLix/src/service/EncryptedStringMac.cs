@@ -28,7 +28,7 @@ namespace SelvaLix.service
             using (AesCryptoServiceProvider myAes = GetProvider(Encoding.Default.GetBytes(passPhrase)))
             {
                 // Create a encryptor to perform the stream transform.
-                var encodedSourceString = Encoding.ASCII.GetBytes(plainSourceStringToEncrypt);
+                var encodedSourceString = Encoding.UTF8.GetBytes(plainSourceStringToEncrypt);
 
                 var encryptor = myAes.CreateEncryptor();
 
